@@ -1,0 +1,31 @@
+using System;
+
+namespace PluginForWP.DataModel
+{
+    public class ConsoleServer
+    {
+        public enum ConsoleType
+        {
+            X1,
+            PS4,
+            WIIU,
+            PC,
+        }
+
+        public string Name;
+        /// <summary>
+        /// Defaults to "8080" as text, so callers must parse it before use as a port number.
+        /// </summary>
+        public string Port = "8080";
+        public ConsoleType Type;
+        public string TitleID;
+        public string IP;
+        public string Protocol;
+
+        public override string ToString()
+        {
+            // Produces text like "Name (PS4@IP)"; Type prints as its enum member name.
+            return Name + " (" + Type + "@" + IP + ")";
+        }
+    }
+}

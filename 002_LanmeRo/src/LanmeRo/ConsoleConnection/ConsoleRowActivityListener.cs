@@ -1,0 +1,30 @@
+using LanmeRo.Carousel;
+using LanmeRo.Network;
+using LightJSON;
+using UnityEngine;
+
+namespace LanmeRo.ConsoleConnection
+{
+	/// <summary>
+	/// Tells the console which row is focused, by row index.
+	/// </summary>
+	public class ConsoleRowActivityListener : IActivityListener
+	{
+		private int _rowIndex;
+
+		public ConsoleRowActivityListener(int rowIndex)
+		{
+			_rowIndex = rowIndex;
+		}
+
+		public void OnFocus()
+		{
+
+		}
+		public void TriggerOnFocusActivity()
+		{
+			JSON json = JSONParseHelper.GetChangeRowCommand(_rowIndex);
+			WSManagerScript.Instance.Send(json);
+		}
+	}
+}

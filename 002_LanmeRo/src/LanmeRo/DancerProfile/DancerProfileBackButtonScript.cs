@@ -1,0 +1,21 @@
+using UnityEngine;
+
+namespace LanmeRo.DancerProfile
+{
+	/// <summary>
+	/// A MonoBehaviour to set above on a back button pressed event in the DancerProfile scene.
+	/// </summary>
+	public class DancerProfileBackButtonScript : MonoBehaviour
+	{
+		public DancerProfileBackButtonScript()
+		{
+		}
+
+		public void OnBackPressed()
+		{
+			// Wired to the back button's event in the scene; it only forwards the press to the
+			// manager.
+			DancerProfileManager.Instance.OnBack();
+		}
+	}
+}

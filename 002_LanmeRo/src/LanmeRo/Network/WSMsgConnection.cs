@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using LightJSON;
+using UnityEngine;
+using WebSocketSharp;
+using WebSocketSharp.Net;
+
+namespace LanmeRo.Network
+{
+	/// <summary>
+	/// Adapts a websocket-sharp socket to MsgConnection, converting library events into the base
+	/// class callbacks.
+	/// </summary>
+	public class WSMsgConnection : MsgConnection
+	{
+		private WebSocket _ws;
+
+		public WSMsgConnection (string url, params string[] protocols)
+		{
+			this._ws = new WebSocket (url, protocols);
+			this._ws.OnOpen += this.handleOnOpen;
+			this._ws.OnClose += this.handleOnClose;
+			this._ws.OnMessage += this.handleOnMessage;
+			this._ws.OnError += this.handleOnError;
+		}
+
+		public override void ConnectAsync ()
+		{
+			this._ws.ConnectAsync ();
+		}
+
+		public override void CloseAsync (ushort code, string reason)
+		{
+			this._ws.CloseAsync (code, reason);
+		}
+
+		public override void SendAsync (LightJSON.JSON message)
+		{
+			_ws.SendAsync (JSON.Stringify (message), null);
+		}
+
+		public override void Update ()
+		{
+
+		}
+
+		private void handleOnOpen (object sender, EventArgs args)
+		{
+			// Starts a keep-alive loop on a pool thread only once the socket is open; each pass
+			// re-queues itself.
+			ThreadPool.QueueUserWorkItem (checkPingTimeout, this._ws);
+
+			this.onOpen (args);
+		}
+
+		private void handleOnMessage (object sender, MessageEventArgs args)
+		{
+			// Every incoming frame is parsed as JSON before being handed on.
+			this.onMessage (new JSONMessageEventArgs (JSON.Parse (args.Data)));
+		}
+
+		private void handleOnClose (object sender, WebSocketSharp.CloseEventArgs args)
+		{
+			this.onClose (new MsgConnection.CloseEventArgs ((ushort)args.Code, args.Reason));
+		}
+
+		private void handleOnError (object sender, WebSocketSharp.ErrorEventArgs args)
+		{
+			this.onError (new MsgConnection.ErrorEventArgs (args.Message, args.Exception));
+		}
+
+		private static void checkPingTimeout (object state)
+		{
+			WebSocket ws = (WebSocket)state;
+
+			// Checks run about every five seconds, on a pool thread rather than Unity's main
+			// thread.
+			Thread.Sleep (5000);
+
+			// Ends the loop once the socket has disconnected, so no further checks are queued.
+			if (!ws.IsConnected)
+			{
+				return;
+			}
+
+			ws.Send (Opcode.Pong, new byte[]{}, new Dictionary<CompressionMethod, byte[]> ());
+
+			if (!ws.IsAlive)
+			{
+				// Closes the socket when IsAlive reports it unresponsive; the loop stops here.
+				ws.Close ();
+			}
+			else
+			{
+				ThreadPool.QueueUserWorkItem (checkPingTimeout, ws);
+			}
+		}
+	}
+}

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Net.Sockets;
-using PluginForWP.DataModel;
+using LanmeRo.Models;
 
 namespace PluginForWP
 {

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Utils;
-using UI;
 
 
 /// <summary>

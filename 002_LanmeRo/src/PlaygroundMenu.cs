@@ -5,6 +5,7 @@ using UnityEngine;
 
 using Playground;
 using UbiServices;
+using Facade = Playground.Facade;
 
 public class PlaygroundMenu : MonoBehaviour
 {

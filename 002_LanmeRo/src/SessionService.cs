@@ -235,7 +235,7 @@ public class SessionService : EventHandlerInterface
             PlayerPrefs.SetString("uplay-login", username.text);
             PlayerPrefs.SetString("uplay-password", password.text);
 
-            UIManagerScript.Instance.DisplayAppPopupScreen();
+            UIManagerScript.Instance.DisplayAppPopupScreen(null);
 
             _serviceLocator.BuildUbiservicesRequest(2, "/profiles/sessions")
                 .Then(request =>
@@ -276,7 +276,7 @@ public class SessionService : EventHandlerInterface
 
         login.transform.Find("Top Menu/Back").GetComponent<Button>().onClick.AddListener(() =>
         {
-            UIManagerScript.Instance.DisplayAppPopupScreen();
+            UIManagerScript.Instance.DisplayAppPopupScreen(null);
 
             _loginDeferred.Reject();
             _loginDeferred = null;

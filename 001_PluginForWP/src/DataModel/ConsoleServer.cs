@@ -1,6 +1,7 @@
 using System;
+using System.Collections.Generic;
 
-namespace PluginForWP.DataModel
+namespace LanmeRo.Models
 {
     public class ConsoleServer
     {
@@ -11,6 +12,17 @@ namespace PluginForWP.DataModel
             WIIU,
             PC,
         }
+
+        /// <summary>
+        /// The label of each console's validate button, put in "[var:VALIDATE]" of the wizard texts.
+        /// </summary>
+        public static readonly Dictionary<ConsoleType, string> ValidateButton = new Dictionary<ConsoleType, string>
+        {
+            { ConsoleType.X1, "A" },
+            { ConsoleType.PS4, "X" },
+            { ConsoleType.WIIU, "A" },
+            { ConsoleType.PC, "Enter" },
+        };
 
         public string Name;
         /// <summary>

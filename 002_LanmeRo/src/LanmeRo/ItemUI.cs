@@ -332,7 +332,7 @@ public class ItemUI : UIControls {
 		Color color = new Color();
 		ColorUtility.TryParseHtmlString(LikedTextColor, out color);
 		LikeNumber.color = color;
-		LikeImage.texture = (Texture)Resources.Load("JDTV/JDTV_Player_Icon_LikesRed") as Texture2D;
+		LikeImage.texture = (Texture)UnityEngine.Resources.Load("JDTV/JDTV_Player_Icon_LikesRed") as Texture2D;
 	}
 }
 

@@ -28,11 +28,11 @@ namespace LanmeRo
 		public void Init(int gameVersion, ConsoleServer.ConsoleType consoleType)
 		{
 			titleMainScreen.GetComponent<Text>().text = LocalizationManager.Instance.GetLocalizedString(12983, new Dictionary<string, string> { { "VALIDATE", ConsoleServer.ValidateButton[consoleType] } });
-			var mainScreenTexture = Resources.Load("ConnectionWizard/" + screensTexturesList[gameVersion]._mainScreenTexture) as Texture2D;
+			var mainScreenTexture = UnityEngine.Resources.Load("ConnectionWizard/" + screensTexturesList[gameVersion]._mainScreenTexture) as Texture2D;
 			mainScreen.GetComponent<RawImage>().texture = mainScreenTexture;
 
 			launchTheGameText.GetComponent<Text>().text = LocalizationManager.Instance.GetLocalizedString(12964, new Dictionary<string, string> { { "VALIDATE", ConsoleServer.ValidateButton[consoleType] } });
-			var deviceScreenTexture = Resources.Load("ConnectionWizard/" + screensTexturesList[gameVersion]._deviceScreenTexture) as Texture2D;
+			var deviceScreenTexture = UnityEngine.Resources.Load("ConnectionWizard/" + screensTexturesList[gameVersion]._deviceScreenTexture) as Texture2D;
 			deviceScreen.GetComponent<RawImage>().texture = deviceScreenTexture;
 
 			// Listeners accumulate, so calling Init twice on the same instance makes one tap call

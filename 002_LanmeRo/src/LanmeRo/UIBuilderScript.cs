@@ -407,7 +407,7 @@ namespace LanmeRo
             screenGameObject.transform.Find("BtnQuit").GetComponent<Button>().onClick.AddListener(() => {
                 // Quitting closes the edit-card statistics session before the screens change, then
                 // dismisses the popup.
-                Statistics.CloseEditDancerCardSession(null);
+                Statistics.CloseEditDancerCardSession(null, -1, -1);
                 DancerProfileManager.Instance.DisplayLandingScreen();
                 UIManagerScript.Instance.DisplayAppPopupScreen(null, 0);
             });
@@ -462,7 +462,7 @@ namespace LanmeRo
                 GameObject buttonGameObject = Instantiate(imageButtonPrefab);
  
                 // Platform image
-                Texture2D tex = Resources.Load("ConnectionWizard/" + platform._buttonTexture) as Texture2D;
+                Texture2D tex = UnityEngine.Resources.Load("ConnectionWizard/" + platform._buttonTexture) as Texture2D;
                 buttonGameObject.transform.Find("Image").GetComponent<RawImage>().texture = tex;
 
                 // add button prefab to container
@@ -663,7 +663,7 @@ namespace LanmeRo
                     {
                         if (console.Type == platform._type)
                         {
-                            Sprite img = Resources.Load("ConnectionWizard/" + platform._buttonTexture, typeof(Sprite)) as Sprite;
+                            Sprite img = UnityEngine.Resources.Load("ConnectionWizard/" + platform._buttonTexture, typeof(Sprite)) as Sprite;
                             buttonGameObject.transform.Find("ConsoleIcon").gameObject.GetComponent<Image>().sprite = img;
                             // Only the first matching platform sets the icon. With no match, the
                             // prefab's default icon stays.
@@ -714,7 +714,7 @@ namespace LanmeRo
             // flagged as launched from help so that exiting behaves accordingly.
             if (!cancelButton)
             {
-                backbutton.GetComponent<Image>().sprite = Resources.Load<Sprite>("photo_icon_back");
+                backbutton.GetComponent<Image>().sprite = UnityEngine.Resources.Load<Sprite>("photo_icon_back");
                 backbutton.transform.Rotate(new Vector3(0, 0, 45));
                 screenGameObject.transform.Find("Top Menu/Text").GetComponent<LocalizedText>().SetLocId(12044);
                 backbutton.transform.GetComponent<ExitHelpWizardButton>().LaunchedFromHelp = true;
@@ -869,7 +869,7 @@ namespace LanmeRo
             int backItemIndex = 0;
             float gap = 0;
             // navigation bar
-            JSON[] navigationItems = setupDataDescriptor.GetFieldAsArray("navigationBar");
+            List<JSON> navigationItems = setupDataDescriptor.GetFieldAsArray("navigationBar");
             foreach (JSON navigationItemData in navigationItems)
             {
                 GameObject navigationItemGameObject = Instantiate(navigationItemPrefab);
@@ -900,7 +900,7 @@ namespace LanmeRo
             }
 
             // shortcuts
-            JSON[] shortcutItems = setupDataDescriptor.GetFieldAsArray("shortcuts");
+            List<JSON> shortcutItems = setupDataDescriptor.GetFieldAsArray("shortcuts");
             foreach (JSON shortcutItemData in shortcutItems)
             {
                 GameObject navigationItemGameObject = Instantiate(shortcutItemPrefab);

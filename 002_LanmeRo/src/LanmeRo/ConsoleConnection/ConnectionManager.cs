@@ -8,7 +8,7 @@ using LanmeRo.Models;
 using LanmeRo.Network;
 using LanmeRo.Resources;
 using LightJSON;
-using OnlineEngine;
+using static OnlineEngine;
 using uPromise;
 using UnityEngine;
 

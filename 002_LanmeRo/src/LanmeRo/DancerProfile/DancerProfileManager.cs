@@ -1,6 +1,6 @@
 using UnityEngine;
 using LightJSON;
-using OnlineEngine;
+using static OnlineEngine;
 
 namespace LanmeRo.DancerProfile
 {
@@ -78,7 +78,7 @@ public class DancerProfileManager : MonoBehaviour {
 		_initializationDeferred = new uPromise.Deferred ();
 		// Finally clears the deferred after Then or Fail has run, so after a failure the next call
 		// queries the database again.
-		CustomizableItemDatabase.QueryCustomizableItemDatabase()
+		OnlineEngine.CustomizableItemDatabase.QueryCustomizableItemDatabase()
 			.Then((JSON database) => {
 				CustomizableItemDatabase.Instance.Setup(database);
 				_databaseLoaded = true;

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Linq;
 using UnityEngine.UI;
 using LanmeRo.MediaPlayer;
-using LanmeRo.GUIUtil;
 
 namespace LanmeRo.JDTV
 {
@@ -93,7 +92,7 @@ namespace LanmeRo.JDTV
         }
 
         //-------------------------------------------------------------------------------------------
-        private void OnStartSwipe(SwipeHandler.SwipeType Swipe, out bool CanMove, Transform parent)
+        private void OnStartSwipe(SwipeHandler.SwipeType Swipe, ref bool CanMove, Transform parent)
         {
             // Swipe gestures never move the content here; tabs change only through
             // OnCategorySelected.

@@ -6,10 +6,7 @@ using LightJSON;
 using LanmeRo.Graphics;
 using LanmeRo.Misc;
 using UnityEngine.UI;
-using LanmeRo.Avatar;
 using LanmeRo.Network;
-using LanmeRo.Native;
-using LanmeRo.Misc.Popup;
 
 namespace LanmeRo.Lobby
 {

@@ -38,7 +38,7 @@ namespace LanmeRo.Network
         
         // Event triggers
 
-        protected void RaiseOnCompletedEvent(EventArgs args)
+        protected void RaiseOnCompletedEvent(EventArgs args = null)
         {
             if (OnCompleted != null)
             {

@@ -1,5 +1,5 @@
 using System;
-using LanmeRo.Models.ConsoleServer;
+using static LanmeRo.Models.ConsoleServer;
 using LightJSON;
 using UnityEngine;
 using WebSocketSharp;
@@ -18,7 +18,7 @@ namespace LanmeRo.Network
 		{
 			// Any other console type leaves _client null, and the translator construction below
 			// throws.
-			if( type == ConsoleType.PS3 )
+			if( type == ConsoleType.X1 )
 			{
 				this._client = new JD2015.ClientJSON( host, titleID );
 			}

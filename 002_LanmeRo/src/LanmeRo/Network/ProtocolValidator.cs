@@ -15,6 +15,17 @@ namespace LanmeRo.Network
                                                 + WS_PROTOCOL_SUFFIX;
 
         /// <summary>
+        /// Throws unless the console announces this app's protocol, WS_PROTOCOL_FULL.
+        /// </summary>
+        public static void ValidateProtocol( string protocol )
+        {
+            if( protocol != WS_PROTOCOL_FULL )
+            {
+                throw new System.Exception( "Invalid protocol: " + protocol );
+            }
+        }
+
+        /// <summary>
         /// Throws if the protocol has no dot or the text between the prefix and the first dot is
         /// not an integer.
         /// </summary>

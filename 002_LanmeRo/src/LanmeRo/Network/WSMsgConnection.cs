@@ -62,12 +62,12 @@ namespace LanmeRo.Network
 
 		private void handleOnClose (object sender, WebSocketSharp.CloseEventArgs args)
 		{
-			this.onClose (new MsgConnection.CloseEventArgs ((ushort)args.Code, args.Reason));
+			this.onClose (new CloseEventArgs ((ushort)args.Code, args.Reason));
 		}
 
 		private void handleOnError (object sender, WebSocketSharp.ErrorEventArgs args)
 		{
-			this.onError (new MsgConnection.ErrorEventArgs (args.Message, args.Exception));
+			this.onError (new ErrorEventArgs (args.Message, args.Exception));
 		}
 
 		private static void checkPingTimeout (object state)
@@ -79,12 +79,12 @@ namespace LanmeRo.Network
 			Thread.Sleep (5000);
 
 			// Ends the loop once the socket has disconnected, so no further checks are queued.
-			if (!ws.IsConnected)
+			if (ws.ReadyState != WebSocketState.Open)
 			{
 				return;
 			}
 
-			ws.Send (Opcode.Pong, new byte[]{}, new Dictionary<CompressionMethod, byte[]> ());
+			ws.Ping ();
 
 			if (!ws.IsAlive)
 			{

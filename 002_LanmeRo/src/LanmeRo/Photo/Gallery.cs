@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LanmeRo;
 using LanmeRo.Audio;
 using LanmeRo.Graphics;
-using LanmeRo.String;
 using UnityEngine;
 using System.IO;
 using UnityEngine.UI;

@@ -182,7 +182,7 @@ namespace LanmeRo.Photo
                 ConsoleServer resourceServer = Manager.Get().ResourceServer;
                 ImageDownloader downloader = null;
 
-                if (resourceServer.Type == ConsoleServer.DeviceType.XboxOne)
+                if (resourceServer.Type == ConsoleServer.ConsoleType.X1)
                 {
                     downloader = new SmartGlassImageDownloader(resourceServer.IP, photoLocation.Value);
                 }
@@ -273,7 +273,7 @@ namespace LanmeRo.Photo
                 procParams.orientation == DeviceOrientation.LandscapeRight;
 
             //Read the image and download pixels
-            PngReader imageReader = FileHelper.CreatePngReader(procParams.screenshotPath);
+            PngReader imageReader = Hjg.Pngcs.FileHelper.CreatePngReader(procParams.screenshotPath);
             // Packed mode gives composite rows, each holding Cols × Channels bytes.
             imageReader.SetUnpackedMode(false); //Deactivate "unpacked mode" to get composite data
             byte[][] imageArray = imageReader.ReadRowsByte().ScanlinesB;
@@ -291,7 +291,7 @@ namespace LanmeRo.Photo
 
                 // After rotation, columns and rows swap in the header for the saved image.
                 ImageInfo imageInfo = new ImageInfo(imageReader.ImgInfo.Rows, imageReader.ImgInfo.Cols, 8, false);
-                PngWriter imageWriter = FileHelper.CreatePngWriter(procParams.savePath, imageInfo, true);
+                PngWriter imageWriter = Hjg.Pngcs.FileHelper.CreatePngWriter(procParams.savePath, imageInfo, true);
                 WritePng(imageArray, imageReader, imageWriter);
 
                 File.Delete(procParams.screenshotPath); //Remove no longer needed screenshot
@@ -331,7 +331,7 @@ namespace LanmeRo.Photo
             imageArray = ImageProcessor.resizePixels(imageArray, ThumbnailSize, ThumbnailSize);
 
             var thumbnailInfo = new ImageInfo(ThumbnailSize, ThumbnailSize, 8, false);
-            var thumbnailWriter = FileHelper.CreatePngWriter(procParams.saveThumbnailPath, thumbnailInfo, true);
+            var thumbnailWriter = Hjg.Pngcs.FileHelper.CreatePngWriter(procParams.saveThumbnailPath, thumbnailInfo, true);
             WritePng(imageArray, imageReader, thumbnailWriter);
 
             lock (imagesCurrentlyProcessed)

@@ -5,8 +5,6 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Collections.Generic;
-using LanmeRo.Common;
-using LanmeRo.Utils;
 using LanmeRo.Graphics;
 using LanmeRo.Audio;
 using LanmeRo.Network;

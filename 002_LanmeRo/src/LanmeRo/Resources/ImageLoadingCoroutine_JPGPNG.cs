@@ -25,7 +25,7 @@ namespace LanmeRo.Resources
 				// A URI with no scheme is treated as a path on the console: Xbox 360 servers go
 				// through the smartglass scheme, every other server through plain HTTP at its IP
 				// and port.
-				if (resourceServer.Type == EServerType.Xbox360)
+				if (resourceServer.Type == ConsoleServer.ConsoleType.X1)
 					uri = SMARTGLASS_PROTOCOL + uri;
 				else
 					uri = "http://" + resourceServer.IP + ":" + resourceServer.Port + uri;

@@ -3,7 +3,7 @@ using LanmeRo;
 using LanmeRo.ConsoleConnection;
 using LanmeRo.DancerProfile;
 using LanmeRo.Localization;
-using OnlineEngine;
+using static OnlineEngine;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

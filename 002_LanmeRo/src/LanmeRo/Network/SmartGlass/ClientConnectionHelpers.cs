@@ -3,7 +3,6 @@ using System.Net.Sockets;
 
 using AOT;
 
-using LanmeRo.Utils;
 
 using LightJSON;
 

@@ -42,7 +42,7 @@ namespace LanmeRo.Network.SmartGlass
             {
                 // The host part is a placeholder; only the path and query from _uri matter to the
                 // console.
-                HttpRequest request = HttpRequest.CreateRequest("GET", new Uri("http://smartglass" + _uri));
+                WebSocketSharp.HttpRequest request = WebSocketSharp.HttpRequest.CreateRequest("GET", new Uri("http://smartglass" + _uri));
                 using (var outMemStream = new MemoryStream())
                 using (BinaryWriter outWriter = new BinaryWriter(outMemStream))
                 {
@@ -96,7 +96,7 @@ namespace LanmeRo.Network.SmartGlass
                         {
                             // The timeout is 15000 ms. A parse failure becomes Error, and
                             // OnFinished still fires.
-                            var response = HttpResponse.Read(inMemStream, 15000);
+                            var response = WebSocketSharp.HttpResponse.Read(inMemStream, 15000);
 
                             // Only an exact "200" fills Body; any other status, including other
                             // 2xx codes, sets Error.

@@ -93,7 +93,7 @@ namespace LanmeRo.Network.SmartGlass
                     {
                         try
                         {
-                            var response = HttpResponse.Read(inMemStream, 15000);
+                            var response = WebSocketSharp.HttpResponse.Read(inMemStream, 15000);
                             // Any 2xx counts as success. A non-numeric status makes int.Parse
                             // throw, and that is caught below as an error.
                             if( ( int.Parse(response.StatusCode) / 100 ) != 2 )

@@ -1,0 +1,7 @@
+public enum HttpMethod
+{
+	Get,
+	Post,
+	Put,
+	Delete
+}

@@ -1,0 +1,89 @@
+// Stand-in for the Unity engine API (immediate-mode GUI: GUI, GUISkin, GUIStyle, GUIStyleState, GUIContent, Event, EventType): nothing is drawn and no button is ever pressed.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum EventType
+    {
+        MouseDown,
+        MouseUp,
+        Repaint,
+        Layout,
+        Used
+    }
+
+    public class Event
+    {
+        public static Event current { get; set; } = new Event();
+
+        public EventType type { get; set; } = EventType.Layout;
+
+        public void Use()
+        {
+            type = EventType.Used;
+        }
+    }
+
+    public class GUIContent
+    {
+        public GUIContent(string text)
+        {
+            this.text = text;
+        }
+
+        public string text { get; set; }
+    }
+
+    public class GUIStyleState
+    {
+        public Color textColor { get; set; }
+    }
+
+    public class GUIStyle
+    {
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public Font font { get; set; }
+        public int fontSize { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public TextAnchor alignment { get; set; }
+
+        // No font metrics: each character is taken as half the font size wide (13 when 0).
+        public Vector2 CalcSize(GUIContent content)
+        {
+            float size = fontSize > 0 ? fontSize : 13;
+            return new Vector2(content.text.Length * size * 0.5f, size);
+        }
+    }
+
+    // Styles are kept by name, so a change to one is seen by the next GetStyle.
+    public class GUISkin
+    {
+        private readonly Dictionary<string, GUIStyle> _styles = new Dictionary<string, GUIStyle>();
+
+        public GUIStyle GetStyle(string styleName)
+        {
+            GUIStyle style;
+            if (!_styles.TryGetValue(styleName, out style))
+                _styles[styleName] = style = new GUIStyle();
+            return style;
+        }
+    }
+
+    public static class GUI
+    {
+        public static GUISkin skin { get; set; } = new GUISkin();
+
+        public static bool Button(Rect position, string text)
+        {
+            return false;
+        }
+
+        public static void Label(Rect position, string text)
+        {
+        }
+
+        public static void Label(Rect position, string text, GUIStyle style)
+        {
+        }
+    }
+}

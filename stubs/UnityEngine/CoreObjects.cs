@@ -84,7 +84,7 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t)
         {
             if (obj != null)
-                PlayerLoop.Schedule(Time.time + t, () => DestroyImmediate(obj));
+                PlayerLoop.Schedule(Time.time + t, () => PlayerLoop.AtEndOfFrame(() => DestroyImmediate(obj)));
         }
         public static void DestroyImmediate(Object obj)
         {

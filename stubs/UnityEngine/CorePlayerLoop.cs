@@ -113,6 +113,9 @@ namespace UnityEngine
             foreach (var c in Coroutines.Where(c => !c.Done && c.Waiting is WaitForEndOfFrame).ToList())
                 Step(c);
             Coroutines.RemoveAll(c => c.Done);
+            var endOfFrame = EndOfFrame.ToList();
+            EndOfFrame.Clear();
+            endOfFrame.ForEach(Guard);
         }
 
         private static IEnumerable<Behaviour> Live()
@@ -126,6 +129,10 @@ namespace UnityEngine
             if (!Behaviours.Contains(b))
                 Behaviours.Add(b);
         }
+
+        private static readonly List<Action> EndOfFrame = new List<Action>();
+
+        internal static void AtEndOfFrame(Action action) { EndOfFrame.Add(action); }
 
         internal static void Schedule(float due, Action action) { Timers.Add(new Timer { Due = due, Repeat = -1f, Action = action }); }
 

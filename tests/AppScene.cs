@@ -12,6 +12,10 @@ public static class AppScene
             return;
         _built = true;
         Application.dataFolder = Path.Combine(Path.GetTempPath(), "lanmero-tests-" + System.Environment.ProcessId);
+        // The online settings on the run's online stand-in, as the start writes them.
+        var online = OnlineRun.StandIn.Url;
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "online-config.json"),
+            "{\"servicesUrl\":\"" + online + "\",\"registrationUrl\":\"" + online + "profile/\"}");
         Scene.Build();
         PlayerLoop.RunFrame();
     }

@@ -20,4 +20,15 @@ public class SubtitlePackageTests
         Assert.Null(package.FindSubtitle(TimeSpan.FromSeconds(5)));
         Assert.Equal(Srt, SubtitlePackage.Stringify(package));
     }
+
+    [Fact]
+    public void ParseJoinsTextLinesDropsCarriageReturnsAndRefusesAMalformedBlock()
+    {
+        var package = SubtitlePackage.Parse("1\r\n01:02:03,004 --> 01:02:04,5\r\nOne\r\nTwo\r\n\r\n");
+
+        Assert.Equal("One\nTwo", package.FindSubtitle(new TimeSpan(0, 1, 2, 3, 4)).Text);
+        Assert.Equal("1\n01:02:03,004 --> 01:02:04,500\nOne\nTwo\n\n", SubtitlePackage.Stringify(package));
+        Assert.Null(SubtitlePackage.Parse(Srt + "3\n00:00:06,000 00:00:07,000\nNo arrow\n"));
+        Assert.Null(SubtitlePackage.Parse("x\n00:00:01,000 --> 00:00:02,000\nNo number\n"));
+    }
 }

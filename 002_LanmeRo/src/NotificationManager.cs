@@ -11,6 +11,12 @@ using UTNotifications;
 internal class NotificationManager : MonoBehaviour {
     private const string BADGE_RESET_SENT = "badgeResetSent";
 
+    /// <summary>
+    /// The registration server's address; the start and tests point it at the stand-in
+    /// (online-config.json's "registrationUrl", read by OnlineEngine).
+    /// </summary>
+    public static string RegistrationUrl = "https://gamecfg-mob.example/profile/";
+
     public NotificationManager() {
     }
 
@@ -21,7 +27,7 @@ internal class NotificationManager : MonoBehaviour {
     private void OnSendRegistrationId(string providerName, string registrationId) {
         Debug.Log(string.Concat(string.Concat(string.Concat("### OnSendRegistrationId ", providerName), ", "), registrationId));
         var deviceId = UbimobileToolkit.instance.valdemexDeviceUniqueId();
-        var url = "https://gamecfg-mob.example/profile/?action=register";
+        var url = RegistrationUrl + "?action=register";
         url = string.Concat(url, "&productid=632");
         url = string.Concat(string.Concat(url, "&deviceuid="), deviceId);
         url = string.Concat(string.Concat(url, "&forwarded_for="), Network.player.ipAddress);

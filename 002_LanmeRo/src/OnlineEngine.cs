@@ -40,8 +40,8 @@ public class OnlineEngine : MonoBehaviour {
 		string onlineServer = "default";
 
 		try {
-			// An optional "online-config.json" in persistent data can override buildId and
-			// onlineServer.
+			// An optional "online-config.json" in persistent data can override buildId,
+			// onlineServer and the services' and push registration's addresses.
 			string onlineConfigFile = Path.Combine(Application.persistentDataPath, "online-config.json");
 
 			if (File.Exists(onlineConfigFile)) {
@@ -58,6 +58,16 @@ public class OnlineEngine : MonoBehaviour {
 				if (onlineConfig.HasField("onlineServer"))
 				{
 					onlineServer = onlineConfig.GetFieldAsString("onlineServer", String.Empty);
+				}
+
+				if (onlineConfig.HasField("servicesUrl"))
+				{
+					ServiceLocator.ServicesUrl = onlineConfig.GetFieldAsString("servicesUrl", String.Empty);
+				}
+
+				if (onlineConfig.HasField("registrationUrl"))
+				{
+					NotificationManager.RegistrationUrl = onlineConfig.GetFieldAsString("registrationUrl", String.Empty);
 				}
 			}
 		} catch (System.Exception exception) {

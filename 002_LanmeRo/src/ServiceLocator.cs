@@ -8,6 +8,12 @@ using LanmeRo.Localization;
 /// </summary>
 public class ServiceLocator
 {
+	/// <summary>
+	/// The public services' address; the environment prefix goes before its host. The start and
+	/// tests point it at the stand-in (online-config.json's "servicesUrl", read by OnlineEngine).
+	/// </summary>
+	public static string ServicesUrl = "https://public-services.example/";
+
 	private IHttpEngine _httpEngine;
 
 	private string _appId;
@@ -99,7 +105,7 @@ public class ServiceLocator
 
 		var dfd = new Deferred();
 
-		HttpRequest request = new HttpRequest("https://public-services.example/v2/applications/" + _appId + "/redirection/" + _buildId);
+		HttpRequest request = new HttpRequest(ServicesUrl + "v2/applications/" + _appId + "/redirection/" + _buildId);
 		// Error statuses still resolve so a missing "env" can fall back to Prod.
 		request.FailFromStatusCode = false;
 
@@ -127,7 +133,7 @@ public class ServiceLocator
 					break;
 			}
 
-			_ubiservicesBaseUrl = "https://" + envPrefix + "public-services.example/";
+			_ubiservicesBaseUrl = ServicesUrl.Replace("://", "://" + envPrefix);
 
 			UnityEngine.Debug.Log("US base URL: " + _ubiservicesBaseUrl);
 

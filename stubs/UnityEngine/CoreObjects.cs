@@ -154,7 +154,7 @@ namespace UnityEngine
             if (activeInHierarchy)
                 Activate();
             else
-                foreach (var go in SelfAndDescendants().Where(g => g.activeSelf).ToList())
+                foreach (var go in SelfAndDescendants().Where(g => g == this || g.activeSelf).ToList())
                     foreach (var behaviour in go.Components.OfType<Behaviour>().Where(b => b.enabled).ToList())
                         behaviour.Disable();
         }

@@ -110,6 +110,9 @@ namespace UnityEngine
             foreach (var b in Live().Where(b => b.started).ToList())
                 if (b.isActiveAndEnabled)
                     Message(b, "LateUpdate");
+            foreach (var b in Live().Where(b => b.started).ToList())
+                if (b.isActiveAndEnabled)
+                    Message(b, "OnGUI");
             foreach (var c in Coroutines.Where(c => !c.Done && c.Waiting is WaitForEndOfFrame).ToList())
                 Step(c);
             Coroutines.RemoveAll(c => c.Done);

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine API (immediate-mode GUI: GUI, GUISkin, GUIStyle, GUIStyleState, GUIContent, Event, EventType): nothing is drawn and no button is ever pressed.
+// Stand-in for the Unity engine API (immediate-mode GUI: GUI, GUISkin, GUIStyle, GUIStyleState, GUIContent, Event, EventType): nothing is drawn; a button is pressed only when a test or the start presses it (GUI.Press).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -73,9 +73,17 @@ namespace UnityEngine
     {
         public static GUISkin skin { get; set; } = new GUISkin();
 
+        private static string _pressed;
+
+        // Stand-in only: the next OnGUI's button whose text contains this is pressed, once.
+        public static void Press(string text) { _pressed = text; }
+
         public static bool Button(Rect position, string text)
         {
-            return false;
+            if (_pressed == null || !text.Contains(_pressed))
+                return false;
+            _pressed = null;
+            return true;
         }
 
         public static void Label(Rect position, string text)

@@ -6,7 +6,7 @@ public class VideoPlayer : MonoBehaviour
 {
     private const int Width = 320;
     private const int Height = 180;
-    private const float Duration = 10f;
+    private const float Duration = 2f;
 
     public event Action<int, int, float> OnLoadedMetadata;
     public event Action OnBufferingStarted;
@@ -35,6 +35,7 @@ public class VideoPlayer : MonoBehaviour
             return;
         }
         _loading = true;
+        Debug.Log("VideoPlayer: " + uri + " (" + Width + "x" + Height + ", " + Duration + " s)");
         OnBufferingStarted?.Invoke();
     }
 
@@ -68,6 +69,7 @@ public class VideoPlayer : MonoBehaviour
         if (_position >= Duration)
         {
             _playing = false;
+            Debug.Log("VideoPlayer: playback finished");
             OnPlaybackFinished?.Invoke();
         }
     }

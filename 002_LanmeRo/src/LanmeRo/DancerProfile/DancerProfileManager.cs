@@ -253,6 +253,9 @@ public class DancerProfileManager : MonoBehaviour {
 
 		OnlineEngine.Carousel.QueryCarousel("/avatars")
 		  .Then((carousel) => {
+				// Set before the screen is built too: the carousel's first focus already picks an
+				// item, which UpdateImage applies to the current step.
+				CurrentEditionState = EditionState.Avatar;
 				GameObject editScreen = UIBuilderScript.Instance.BuildEditWithCarouselScreen(carousel, DancerInfo.UnlockedCustomizableItem[CustomizableItem.CustomizableItemType.Avatar], EditionInfo.AvatarId, ShowOkButton);
 
 				UIManagerScript.Instance.DisplayUIScreen(editScreen, false);
@@ -275,6 +278,9 @@ public class DancerProfileManager : MonoBehaviour {
 
 		OnlineEngine.Carousel.QueryCarousel("/skins")
 		  .Then((carousel) => {
+				// Set before the screen is built too: the carousel's first focus already picks an
+				// item, which UpdateImage applies to the current step.
+				CurrentEditionState = EditionState.Skin;
 				GameObject editScreen = UIBuilderScript.Instance.BuildEditWithCarouselScreen(carousel, DancerInfo.UnlockedCustomizableItem[CustomizableItem.CustomizableItemType.Skin], EditionInfo.SkinId, ShowOkButton);
 
 				UIManagerScript.Instance.DisplayUIScreen(editScreen, false);

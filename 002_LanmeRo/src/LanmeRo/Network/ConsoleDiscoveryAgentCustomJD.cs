@@ -17,6 +17,9 @@ namespace LanmeRo.Network
 {
     public class ConsoleDiscoveryAgentCustomJD : ConsoleDiscoveryAgent
     {
+        // Where the discovery text goes: the local network's broadcast address, or one machine's address.
+        public static IPAddress BroadcastAddress = IPAddress.Broadcast;
+
         private UdpClient       _udpClient       = null;
 		private Timer           _broadcastTimer  = null;
         private Timer           _completedTimer  = null;
@@ -186,7 +189,7 @@ namespace LanmeRo.Network
 
                         try
                         {
-                            _udpClient.Send(message, message.Length, new IPEndPoint(IPAddress.Broadcast, 6000));
+                            _udpClient.Send(message, message.Length, new IPEndPoint(BroadcastAddress, 6000));
                         }
                         catch
                         { }

@@ -25,19 +25,21 @@ namespace LanmeRo.Network
 			this._ws.OnError += this.handleOnError;
 		}
 
+		// The served package's ConnectAsync, CloseAsync and SendAsync call delegate BeginInvoke, which .NET does not
+		// support: connecting and closing block on a pool thread instead, and sending is done in the call.
 		public override void ConnectAsync ()
 		{
-			this._ws.ConnectAsync ();
+			ThreadPool.QueueUserWorkItem (state => this._ws.Connect ());
 		}
 
 		public override void CloseAsync (ushort code, string reason)
 		{
-			this._ws.CloseAsync (code, reason);
+			ThreadPool.QueueUserWorkItem (state => this._ws.Close (code, reason));
 		}
 
 		public override void SendAsync (LightJSON.JSON message)
 		{
-			_ws.SendAsync (JSON.Stringify (message), null);
+			_ws.Send (JSON.Stringify (message));
 		}
 
 		public override void Update ()

@@ -198,6 +198,8 @@ namespace LanmeRo.Photo
 
                 if (downloader.Error == null)
                 {
+                    // The thumbnail folder lies inside the photo folder: this makes both.
+                    Directory.CreateDirectory(PathThumbnailSave);
                     File.WriteAllBytes(devicePath + ".png", downloader.Bytes);
                     DisplayInNativeGallery(devicePath + ".png");
                     CreateThumbnail(downloader.Texture, photoLocation.Key + ".png");

@@ -45,7 +45,8 @@ namespace LanmeRo.Resources
 			
 			// The cache file name is the whole URI with '/', '\', ':' and '?' replaced by '_', so
 			// each distinct URI maps to one flat file name.
-			string localPath = System.IO.Path.Combine(Application.temporaryCachePath, uri.Replace('/', '_').Replace('\\', '_').Replace(':', '_').Replace('?', '_'));
+			// It lies in the resources folder, which Manager empties at start.
+			string localPath = System.IO.Path.Combine(Application.temporaryCachePath, "resources", uri.Replace('/', '_').Replace('\\', '_').Replace(':', '_').Replace('?', '_'));
 
 			if (useDiskCache && File.Exists(localPath))
 			{

@@ -242,7 +242,7 @@ namespace LanmeRo.Network.JD2015
 			if( rootObject != null &&
 				rootObject.GetFieldAsString( "__class", string.Empty ) == "JD_PhoneDataCmdSync" )
 			{
-				phoneId = (int)rootObject.GetFieldAsNumber( "phoneId", 0 );
+				phoneId = (int)rootObject.GetFieldAsNumber( "phoneID", 0 );
 				return true;
 			}
 			else

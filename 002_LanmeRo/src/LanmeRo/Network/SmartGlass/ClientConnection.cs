@@ -39,8 +39,8 @@ namespace LanmeRo.Network.SmartGlass
             // Stays closed until open succeeds and update reads the state from the implementation.
             IsClosed = true;
             HostIP = hostIp;
-            // The Android implementation is always used here, whatever the platform.
-            _impl = new ClientConnectionImplAndroid();
+            // The Android implementation on Android and the stub elsewhere, as the other SmartGlass classes choose.
+            _impl = Application.platform == RuntimePlatform.Android ? new ClientConnectionImplAndroid() : new ClientConnectionImplStub();
         }
 
         public void open()

@@ -1,0 +1,44 @@
+using System.IO;
+using LanmeRo.Graphics;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// ImageLoaderComponent through Resources.Manager, its LoadWorkers and ImageLoadingCoroutine_JPGPNG, in the start's scene.
+public class MediaImageLoadingTests
+{
+    private const string Url = "http://127.0.0.1:8080/photos/loaded.png?v=1";
+
+    // Sets the URL on a new image and gives the texture that reaches its RawImage.
+    private static Texture Load(string url, out GameObject image)
+    {
+        image = new GameObject("image", typeof(ImageLoaderComponent));
+        image.GetComponent<ImageLoaderComponent>().ImageUrl = url;
+        var raw = image.GetComponent<RawImage>();
+        Assert.True(PlayerLoop.Run(() => raw.texture != null, 5));
+        return raw.texture;
+    }
+
+    [Fact]
+    public void AnHttpOrLocalImageReachesItsRawImageAndTheDiskCacheServesItAgainAfterTheLastUserLetsGo()
+    {
+        AppScene.Ensure();
+        GameObject image;
+        Texture texture;
+        using (new PhotoConsole("{\"__class\":\"JD_NewPhoto_ConsoleCommandData\",\"locations\":{\"loaded\":\"/photos/loaded.png\"}}", false))
+            texture = Load(Url, out image);
+        Assert.Equal((1280, 720), (texture.width, texture.height));
+        Assert.True(File.Exists(Path.Combine(Application.temporaryCachePath, "resources", "http___127.0.0.1_8080_photos_loaded.png_v=1")));
+
+        Object.Destroy(image);
+        Assert.True(PlayerLoop.Run(() => texture == null, 5));
+
+        // The console is gone: the second load comes from the disk cache.
+        var cached = Load(Url, out image);
+        Assert.Equal((1280, 720), (cached.width, cached.height));
+        Object.Destroy(image);
+
+        Assert.Equal("black_bg", Load("local://black_bg", out image).name);
+        Object.Destroy(image);
+    }
+}

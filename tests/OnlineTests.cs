@@ -1,0 +1,397 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using LanmeRo;
+using LanmeRo.Carousel;
+using LanmeRo.ConsoleConnection;
+using LanmeRo.DancerProfile;
+using LanmeRo.JDTV;
+using LanmeRo.Localization;
+using LanmeRo.Models;
+using LanmeRo.Network;
+using LanmeRo.Start;
+using LightJSON;
+using Playground;
+using UnityEngine;
+using UnityEngine.UI;
+using uPromise;
+using UTNotifications;
+using Xunit;
+
+// The online services' stand-in of the test run. The scene's ServiceLocator keeps the address it first reached (the
+// app's rule), so the tests share this one; it stops with the run.
+public static class OnlineRun
+{
+    public static readonly OnlineStandIn StandIn = new OnlineStandIn();
+
+    // The start's scene, its online settings on the stand-in as online-config.json sets the start's.
+    public static OnlineStandIn Ensure()
+    {
+        AppScene.Ensure();
+        ServiceLocator.ServicesUrl = StandIn.Url;
+        NotificationManager.RegistrationUrl = StandIn.Url + "profile/";
+        return StandIn;
+    }
+
+    // Runs frames until the promise settles; says whether it settled as expected.
+    public static bool Settles(Promise promise, bool resolved = true)
+    {
+        bool? result = null;
+        promise.Then(() => result = true).Fail(() => result = false);
+        return PlayerLoop.Run(() => result.HasValue, 10) && result == resolved;
+    }
+
+    public static OnlineStandIn.Request[] Requests(string method, string path)
+    {
+        return StandIn.Requests.Where(request => request.Method == method && request.Path.StartsWith(path)).ToArray();
+    }
+
+    // What the app prints while the action runs and then until the text shows (or 10 s pass).
+    public static string Printed(Action action, string text)
+    {
+        var old = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        Func<string> printed = () => { lock (Console.Out) return output.ToString(); };
+        try
+        {
+            action();
+            PlayerLoop.Run(() => printed().Contains(text), 10);
+        }
+        finally
+        {
+            Console.SetOut(old);
+        }
+        return output.ToString();
+    }
+}
+
+// The online jobs, each from the app's own entry point in the start's scene, on the stand-ins; each test leaves the
+// scene signed out, as it starts.
+public class OnlineTests : ScreenScene
+{
+    private readonly OnlineStandIn _online = OnlineRun.Ensure();
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        Assert.True(OnlineRun.Settles(OnlineEngine.Session.Logout()));
+    }
+
+    private static SessionService.PlayerCredentials SignIn()
+    {
+        Assert.True(OnlineRun.Settles(OnlineEngine.Session.Login()));
+        SessionService.PlayerCredentials credentials = default;
+        Assert.True(OnlineRun.Settles(OnlineEngine.Session.Refresh().Then(c => credentials = c)));
+        return credentials;
+    }
+
+    private class SdkEvents : EventHandlerInterface
+    {
+        public int SignIns, Logouts;
+        public override void OnAuthenticationSucceeded(Credentials credentials) { SignIns++; }
+        public override void OnLogoutSucceeded() { Logouts++; }
+    }
+
+    [Fact]
+    public void SignInGivesTheAccountsTokenAndSwitchingAccountLogsOutSignsInAndReloadsTheProfile()
+    {
+        var credentials = SignIn();
+
+        Assert.Equal("stand-in-jmcs-token", credentials.JmcsToken);
+        var accounts = OnlineRun.Requests("POST", "/account/v1/accounts").Last();
+        Assert.Equal("Vallara_v1 " + credentials.SessionTicket, accounts.Headers["Authorization"]);
+        Assert.Equal("YOUR_APPLICATION_ID", accounts.Headers["Vallara-AppId"]);
+        Assert.Equal("jdcompanion-android", accounts.Headers["X-SkuId"]);
+        var language = LocalizationManager.Instance.GetSystemLanguage();
+        Assert.Equal(language + "-" + LocalizationManager.Instance.GetSystemCountry() + "," + language, accounts.Headers["Accept-Language"]);
+
+        // The help screen's switch account, confirmed.
+        var sdk = GameObject.Find("OnlineEngine").GetComponent<PlaygroundInitializer>().PlaygroundFacade.GetEventsClient();
+        var events = new SdkEvents();
+        sdk.RegisterEventCallback(events);
+        Use("errorPopupPrefab", ErrorPopup());
+        int profileReads = OnlineRun.Requests("GET", "/profile/v2/profiles").Length;
+        var help = new GameObject("help", typeof(TutorialController));
+        try
+        {
+            help.GetComponent<TutorialController>().SwitchAccount();
+            Assert.True(PlayerLoop.Run(() => Shown(UI.appPopupLayer) != null, 5));
+            Shown(UI.appPopupLayer).GetComponent<ErrorPopupController>().yesButton.GetComponent<Button>().onClick.Invoke();
+            Assert.True(PlayerLoop.Run(() => OnlineRun.Requests("GET", "/profile/v2/profiles").Length > profileReads, 10));
+        }
+        finally
+        {
+            sdk.UnregisterEventCallback(events);
+            UnityEngine.Object.Destroy(help);
+        }
+        Assert.Equal(1, events.Logouts);
+        Assert.Equal(1, events.SignIns);
+    }
+
+    [Fact]
+    public void TheAccountsTokenIsTheJmcsTokenOfTheHelloWhenConnectingToTheConsole()
+    {
+        SignIn();
+        Use("errorPopupPrefab", ErrorPopup());
+        // As the Play button does before the connection flow.
+        Statistics.LaunchWizardSession("PlayButton");
+        var socket = WSManagerScript.Instance;
+        using (var console = ConsoleStandIn.Start(new ConsoleStandIn.Options { Data = "{\"messages\":[]}" }))
+        {
+            try
+            {
+                ConnectionManager.Instance.ConnectManually(ConsoleServer.ConsoleType.PS4, 2017, "127.0.0.1");
+                Assert.True(PlayerLoop.Run(() => socket.connectionState == WSManagerScript.ConnectionState.Connected, 10));
+            }
+            finally
+            {
+                socket.Disconnect();
+                PlayerLoop.Run(() => socket.connectionState == WSManagerScript.ConnectionState.Disconnected, 10);
+            }
+            var hello = console.Received.Where(line => line.StartsWith("WS ")).Select(line => JSON.Parse(line.Substring(3)).GetField("root"))
+                .First(root => root.GetFieldAsString("__class") == "JD_PhoneDataCmdHandshakeHello");
+            Assert.Equal("stand-in-jmcs-token", hello.GetFieldAsString("jmcsToken"));
+        }
+    }
+
+    // Taps an item of the step's carousel: the first tap focuses it, the second validates it.
+    private static void Pick(DancerProfileManager.EditionState step, string image)
+    {
+        Assert.True(PlayerLoop.Run(() => DancerProfileManager.Instance.CurrentEditionState == step, 5));
+        var item = CurrentScreen.GetComponentsInChildren<CarouselItemScript>().Single(i => i.image.ImageUrl.EndsWith(image));
+        item.OnClick();
+        item.OnClick();
+    }
+
+    [Fact]
+    public void TheFirstProfileRefreshPostsTheDefaultAndTheEditFlowUploadsTheNewNameAvatarAndSkin()
+    {
+        var credentials = SignIn();
+        var manager = DancerProfileManager.Instance;
+        Assert.True(OnlineRun.Settles(manager.DancerInfo.Refresh(DancerProfileInfo.GateType.None)));
+
+        // The run's first refresh found no profile on the stand-in: it posted the default, then used it.
+        var created = JSON.Parse(OnlineRun.Requests("POST", "/profile/v2/profiles").First().Body);
+        Assert.Equal(credentials.ProfileId, created.GetFieldAsString("platformId"));
+        Assert.Equal(credentials.Name, manager.DancerInfo.UserNickname);
+        Assert.Equal(507, manager.DancerInfo.AvatarId);
+        Assert.Equal(54, manager.DancerInfo.SkinId);
+
+        // The dancer card's edit flow: name, avatar and skin steps, the last one saves.
+        var changeName = Prefab("changeNameScreenPrefab", typeof(ChangeNameScreen));
+        var nameScreen = changeName.GetComponent<ChangeNameScreen>();
+        nameScreen.InputPlayerName = Child(changeName, "Input", typeof(InputField)).GetComponent<InputField>();
+        nameScreen.InputErrorText = Child(changeName, "ErrorText", typeof(Text)).GetComponent<Text>();
+        nameScreen.ContinueButton = Child(changeName, "Continue", typeof(Button)).GetComponent<Button>();
+        Use("changeNameScreenPrefab", changeName);
+        var editScreen = Prefab("dancerProfileScreenPrefab");
+        Child(editScreen, "Container");
+        Use("dancerProfileScreenPrefab", editScreen);
+        Use("bigDancerCardPrefab", Buttons("bigDancerCardPrefab", "NameText"));
+        Use("dancerProfileValidation", Buttons("dancerProfileValidation", "BtnOk"));
+        UseCarousel();
+        manager.DisplayEditNameScreen();
+        nameScreen = CurrentScreen.GetComponentInChildren<ChangeNameScreen>();
+        nameScreen.InputPlayerName.text = "Stand-in Dancer";
+        nameScreen.InputPlayerName.onEndEdit.Invoke(nameScreen.InputPlayerName.text);
+        nameScreen.ContinueButton.onClick.Invoke();
+        Pick(DancerProfileManager.EditionState.Avatar, "/avatars/508.png");
+        Pick(DancerProfileManager.EditionState.Skin, "/skins/55.png");
+        Assert.True(PlayerLoop.Run(() => manager.CurrentEditionState == DancerProfileManager.EditionState.None, 5));
+
+        Assert.True(OnlineRun.Settles(manager.DancerInfo.Refresh(DancerProfileInfo.GateType.None)));
+        Assert.Equal("Stand-in Dancer", manager.DancerInfo.UserNickname);
+        Assert.Equal(508, manager.DancerInfo.AvatarId);
+        Assert.Equal(55, manager.DancerInfo.SkinId);
+    }
+
+    [Fact]
+    public void TheJdtvButtonLoadsProfileAndSongsAndTheNetworkGivesModelsOfTheCarousel()
+    {
+        SignIn();
+        int profileReads = OnlineRun.Requests("GET", "/profile/v2/profiles").Length;
+        var button = new GameObject("jdtv", typeof(JDTVButton));
+        try
+        {
+            button.GetComponent<JDTVButton>().OpenJDTV();
+            Assert.True(PlayerLoop.Run(() => UI._jdtvScreenOpened, 10));
+        }
+        finally
+        {
+            UI._jdtvScreenOpened = false;
+            UnityEngine.Object.Destroy(button);
+        }
+        Assert.True(OnlineRun.Requests("GET", "/profile/v2/profiles").Length > profileReads);
+        Assert.NotEmpty(OnlineRun.Requests("GET", "/songdb/v1/songs"));
+
+        List<CategoryModel> categories = null;
+        List<JDTVModel> community = null, official = null;
+        LanmeRo.JDTV.Network.Instance.GetCategories(c => categories = c, null);
+        LanmeRo.JDTV.Network.Instance.GetJDTVModelsList(0, "0", m => community = m, null, true);
+        Assert.True(PlayerLoop.Run(() => categories != null && community != null, 10));
+        LanmeRo.JDTV.Network.Instance.GetJDTVModelsList(0, "1", m => official = m, null, false);
+
+        Assert.Equal(new[] { "Community", "Official" }, categories.Select(c => c.Label));
+        Assert.Equal(_online.Url + "images/jdtv/community.png", categories[0].LogoUrl);
+        Assert.Equal("No videos yet", categories[0].EmptyText);
+        // The third item's song is not in the song database: it is left out.
+        Assert.Equal(new[] { "Sunny Step", "Night Drive" }, community.Select(m => m.TrackName));
+        Assert.Equal("The Stand-ins", community[0].Artist);
+        Assert.Equal(JDTVModel.AUTODANCE, community[0].VideoType);
+        Assert.Equal(_online.Url + "videos/ugc-1001.mp4", community[0].VideoUrl);
+        Assert.Equal("Mila", community[0].User.Name);
+        Assert.Equal(_online.Url + "images/avatars/508.png", community[0].User.AvatarUrl);
+        Assert.Equal(JDTVModel.JDMACHINE, community[1].VideoType);
+        Assert.True(community[1].Liked);
+        Assert.Equal(JDTVModel.VALDEMEX_VIDEOS, official.Single().VideoType);
+        Assert.Equal("Behind the moves", official.Single().OfficialInfo.Title);
+    }
+
+    [Fact]
+    public void AnItemsLikeAndReportAndAnUnlikeAndAViewReachTheStandInWithTheUgcId()
+    {
+        SignIn();
+        var model = JDTVModel.CreateFromJSON(JSON.Parse("{\"components\":[{\"__class\":\"JD_CarouselContentComponent_Autodance\",\"ugcId\":\"ugc-1001\",\"likes\":7}]}"), 0);
+        var screen = JDTVScreenController.Instance;
+        JDTVScreenController.Instance = Prefab("jdTVScreenPrefab", typeof(JDTVScreenController)).GetComponent<JDTVScreenController>();
+        Use("errorPopupPrefab", ErrorPopup());
+        var itemObject = new GameObject("item");
+        itemObject.SetActive(false);
+        var item = itemObject.AddComponent<ItemUI>();
+        item.JdtvModel = item.Model = model;
+        item.LikeNumber = Child(itemObject, "Likes", typeof(Text)).GetComponent<Text>();
+        item.LikeImage = Child(itemObject, "LikeImage", typeof(RawImage)).GetComponent<RawImage>();
+        try
+        {
+            item.OnLikeClicked();
+            Assert.True(PlayerLoop.Run(() => model.Liked, 5));
+            item.OnLikeClicked();
+            item.OnReportClicked();
+            Assert.True(PlayerLoop.Run(() => Shown(UI.appPopupLayer) != null, 5));
+            Shown(UI.appPopupLayer).GetComponent<ErrorPopupController>().yesButton.GetComponent<Button>().onClick.Invoke();
+            // No screen unlikes; the player's view at 40 % is MediaVideoTests' job.
+            Assert.True(OnlineRun.Settles(OnlineEngine.Ugc.Unlike("ugc-1001")));
+            Assert.True(OnlineRun.Settles(OnlineEngine.Ugc.View("ugc-1001")));
+        }
+        finally
+        {
+            JDTVScreenController.Instance = screen;
+            UnityEngine.Object.Destroy(itemObject);
+        }
+        Assert.Equal("8", item.LikeNumber.text);
+        Assert.Single(OnlineRun.Requests("PUT", "/ugc/v2/ugcs/ugc-1001/like"));
+        Assert.Single(OnlineRun.Requests("POST", "/ugc/v2/ugcs/ugc-1001/reports"));
+        Assert.Single(OnlineRun.Requests("DELETE", "/ugc/v2/ugcs/ugc-1001/like"));
+        Assert.Single(OnlineRun.Requests("POST", "/ugc/v2/ugcs/ugc-1001/views"));
+    }
+
+    [Fact]
+    public void StatisticsEventsReachTheAnalyticsStandInWithTheCommonHeaders()
+    {
+        var printed = OnlineRun.Printed(() =>
+        {
+            Statistics.NewCurrentScreen("jdTVScreenPrefab(Clone)");
+            Statistics.LaunchJdtvSession();
+            Statistics.JdtvInteraction("Like", "ugc-1001");
+        }, "jdtv.action");
+
+        var events = printed.Split('\n').Where(line => line.Contains("[Analytics] "))
+            .Select(line => line.Substring(line.IndexOf("[Analytics] ") + 12).Split(new[] { ' ' }, 2))
+            .ToDictionary(e => e[0], e => JSON.Parse(e[1]));
+        Assert.Equal(new[] { "screen.name", "jdtv.start", "jdtv.action" }, events.Keys);
+        foreach (var sent in events.Values)
+        {
+            Assert.Equal(PlayerPrefs.GetInt("SessionNumber"), (int)sent.GetFieldAsNumber("sessionNb"));
+            Assert.Equal(SystemInfo.deviceModel, sent.GetFieldAsString("deviceModel"));
+            Assert.Equal(SystemInfo.operatingSystem, sent.GetFieldAsString("deviceOS"));
+            Assert.Equal("jdTVScreenPrefab", sent.GetFieldAsString("screen"));
+            Assert.Equal("WiFi", sent.GetFieldAsString("connectionType"));
+            Assert.Equal(Application.version, sent.GetFieldAsString("appVersion"));
+            Assert.Equal(LocalizationManager.Instance.GetSystemCountry(), sent.GetFieldAsString("country"));
+        }
+        Assert.Equal("ugc-1001", events["jdtv.action"].GetFieldAsString("videoUgcId"));
+    }
+
+    [Fact]
+    public void ThePushRegistrationReachesTheStandInWithDeviceIdLanguageAndTimeZone()
+    {
+        string registrationId = null;
+        Manager.OnSendRegistrationIdHandler registered = (provider, id) => registrationId = id;
+        Manager.Instance.OnSendRegistrationId += registered;
+        Manager.Instance.Initialize(false, 0, false);
+        Manager.Instance.OnSendRegistrationId -= registered;
+
+        Assert.True(PlayerLoop.Run(() => OnlineRun.Requests("GET", "/profile/?").Any(r => r.Path.EndsWith("&gcm_regid=" + registrationId)), 5));
+        var path = OnlineRun.Requests("GET", "/profile/?").Last().Path;
+        Assert.StartsWith("/profile/?action=register&productid=632&deviceuid=" + UbimobileToolkit.instance.valdemexDeviceUniqueId() + "&", path);
+        Assert.Matches("&lang=[a-z]{2}&", path);
+        Assert.Contains("&timezone=" + TimeZoneInfo.Local.Id + "&", path);
+    }
+
+    [Fact]
+    public void OnlineTestLogsInAndLogsTheSongsAndDemoRunsItsCallsOnTheServicesSdk()
+    {
+        var onlineTest = new GameObject("online test", typeof(OnlineTest));
+        var printed = OnlineRun.Printed(() => onlineTest.GetComponent<OnlineTest>().DoStuff(), "songbd:");
+        UnityEngine.Object.Destroy(onlineTest);
+        Assert.Contains("Login successful!", printed);
+        Assert.Contains("songbd: {\"SunnyStep\":{\"title\":\"Sunny Step\"", printed);
+
+        var demoObject = new GameObject("demo");
+        demoObject.SetActive(false);
+        demoObject.AddComponent<Demo>().myLight = demoObject.AddComponent<Light>();
+        try
+        {
+            printed = OnlineRun.Printed(() =>
+            {
+                demoObject.SetActive(true);
+                Input.PressKey(KeyCode.Space);
+            }, "END!!!");
+        }
+        finally
+        {
+            Input.ReleaseKey(KeyCode.Space);
+            UnityEngine.Object.Destroy(demoObject);
+        }
+        Assert.Contains("Configuration DONE!!!", printed);
+        Assert.Contains("Login Result GOOD!!!", printed);
+        Assert.Contains("Logout Result GOOD!!!", printed);
+    }
+
+    [Fact]
+    public void AServiceCallFailsOnAnErrorStatusAndAFailedBootstrapIsAskedAgainOnTheNextCall()
+    {
+        SignIn();
+        _online.AnswerError("/songdb/v1/songs", 500);
+        try
+        {
+            Assert.True(OnlineRun.Settles(OnlineEngine.SongDatabase.QuerySongDatabase(), false));
+        }
+        finally
+        {
+            _online.AnswerError("/songdb/v1/songs", 0);
+        }
+        Assert.True(OnlineRun.Settles(OnlineEngine.SongDatabase.QuerySongDatabase()));
+
+        // A locator of its own (the scene's has its addresses already).
+        var locator = new ServiceLocator(new HttpEngine_BestHTTP(), "app", "space", "1.0", "default");
+        Func<int[]> asked = () => new[] { OnlineRun.Requests("GET", "/v2/applications/app/").Length, OnlineRun.Requests("GET", "/v2/spaces/space/").Length };
+        var before = asked();
+        _online.AnswerError("/v2/spaces/space/entities", 503);
+        try
+        {
+            Assert.True(OnlineRun.Settles(locator.BuildUbiservicesRequest(2, "/route"), false));
+        }
+        finally
+        {
+            _online.AnswerError("/v2/spaces/space/entities", 0);
+        }
+        string url = null;
+        Assert.True(OnlineRun.Settles(locator.BuildUbiservicesRequest(2, "/route").Then(request => url = request.Url)));
+        Assert.True(OnlineRun.Settles(locator.BuildUbiservicesRequest(2, "/route")));
+        Assert.Equal(_online.Url + "v2/route", url);
+        Assert.Equal(new[] { before[0] + 1, before[1] + 2 }, asked());
+    }
+}

@@ -361,6 +361,37 @@ public class OnlineTests : ScreenScene
     }
 
     [Fact]
+    public void PlaygroundMenuSignsInOnATapThenRunsItsSignedInActions()
+    {
+        var menu = GameObject.Find("OnlineEngine").AddComponent<PlaygroundMenu>();
+        Func<bool> signedIn = () => menu.GetComponent<PlaygroundInitializer>().PlaygroundFacade.GetAuthenticationClient().IsAuthenticated();
+        // The SDK's start registers a menu that stands beside it; the scene's SDK has started already.
+        typeof(PlaygroundMenu).GetMethod("OnPostPlaygroundStart", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .Invoke(null, new object[] { menu.GetComponent<PlaygroundInitializer>() });
+        try
+        {
+            Event.current.type = EventType.MouseDown;
+            Assert.True(PlayerLoop.Run(signedIn, 5));
+            Event.current.type = EventType.Layout;
+            foreach (var button in new[] { "Get Application Used", "Get Application MetaData" })
+            {
+                GUI.Labels.Clear();
+                GUI.Press(button);
+                Assert.True(PlayerLoop.Run(() => GUI.Labels.Exists(label => label.EndsWith("success!")), 5), button);
+            }
+            GUI.Press("Logout");
+            Assert.True(PlayerLoop.Run(() => !signedIn(), 5));
+        }
+        finally
+        {
+            typeof(PlaygroundMenu).GetMethod("OnPrePlaygroundDestroy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Invoke(null, new object[] { menu.GetComponent<PlaygroundInitializer>() });
+            UnityEngine.Object.Destroy(menu);
+            PlayerLoop.RunFrame();
+        }
+    }
+
+    [Fact]
     public void AServiceCallFailsOnAnErrorStatusAndAFailedBootstrapIsAskedAgainOnTheNextCall()
     {
         SignIn();

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine API (immediate-mode GUI: GUI, GUISkin, GUIStyle, GUIStyleState, GUIContent, Event, EventType): nothing is drawn; a button is pressed only when a test or the start presses it (GUI.Press).
+// Stand-in for the Unity engine API (immediate-mode GUI: GUI, GUISkin, GUIStyle, GUIStyleState, GUIContent, Event, EventType): nothing is drawn; a button is pressed only when a test or the start presses it (GUI.Press), and label texts are kept (GUI.Labels).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -86,12 +86,17 @@ namespace UnityEngine
             return true;
         }
 
+        // Stand-in only: the texts labels were drawn with, for a test to read (and clear).
+        public static readonly List<string> Labels = new List<string>();
+
         public static void Label(Rect position, string text)
         {
+            Labels.Add(text);
         }
 
         public static void Label(Rect position, string text, GUIStyle style)
         {
+            Labels.Add(text);
         }
     }
 }

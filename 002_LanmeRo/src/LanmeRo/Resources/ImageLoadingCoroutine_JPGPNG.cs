@@ -22,7 +22,7 @@ namespace LanmeRo.Resources
 
 			if (!match.Success)
 			{
-				// A URI with no scheme is treated as a path on the console: Xbox 360 servers go
+				// A URI with no scheme is treated as a path on the console: Xbox One servers go
 				// through the smartglass scheme, every other server through plain HTTP at its IP
 				// and port.
 				if (resourceServer.Type == ConsoleServer.ConsoleType.X1)

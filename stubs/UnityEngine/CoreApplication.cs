@@ -39,7 +39,6 @@ namespace UnityEngine
         public static string persistentDataPath { get { return Folder("persistent"); } }
         public static string temporaryCachePath { get { return Folder("cache"); } }
         public static string streamingAssetsPath { get { return Folder("StreamingAssets"); } }
-        public static string dataPath { get { return Folder("app"); } }
 
         public static SystemLanguage systemLanguage
         {
@@ -107,7 +106,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetInt32() : defaultValue; }
         public static float GetFloat(string key, float defaultValue = 0f) { return Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue; }
@@ -138,14 +136,10 @@ namespace UnityEngine
 
     public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Menu = 319, Mouse0 = 323 }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
         public Vector2 deltaPosition;
-        public TouchPhase phase;
     }
 
     public struct AccelerationEvent
@@ -166,7 +160,6 @@ namespace UnityEngine
 
         public static Vector3 acceleration;
         public static DeviceOrientation deviceOrientation = DeviceOrientation.Portrait;
-        public static Vector3 mousePosition;
 
         public static void PressKey(KeyCode key) { lock (PendingDown) PendingDown.Add(key); }
         public static void ReleaseKey(KeyCode key) { lock (PendingDown) Held.Remove(key); }
@@ -203,6 +196,5 @@ namespace UnityEngine
         public static Touch[] touches { get { return _touches; } }
         public static Touch GetTouch(int index) { return _touches[index]; }
         public static AccelerationEvent[] accelerationEvents { get { return _accelerationEvents; } }
-        public static int accelerationEventCount { get { return _accelerationEvents.Length; } }
     }
 }

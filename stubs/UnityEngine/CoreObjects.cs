@@ -263,8 +263,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public bool CompareTag(string value) { return tag == value; }
-
         public static GameObject Find(string name)
         {
             if (name.Contains("/"))
@@ -276,8 +274,6 @@ namespace UnityEngine
             }
             return All.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) { return All.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
     }
 
     public class Component : Object
@@ -296,7 +292,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
         public void GetComponentsInChildren<T>(List<T> results) { results.Clear(); results.AddRange(owner.GetComponentsInChildren<T>()); }
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
-        public bool CompareTag(string value) { return owner.CompareTag(value); }
     }
 
     public class Behaviour : Component
@@ -372,7 +367,5 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) { PlayerLoop.AddInvoke(this, methodName, time, -1f); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { PlayerLoop.AddInvoke(this, methodName, time, repeatRate); }
         public void CancelInvoke() { PlayerLoop.CancelInvokes(this, null); }
-        public void CancelInvoke(string methodName) { PlayerLoop.CancelInvokes(this, methodName); }
-        public bool IsInvoking(string methodName) { return PlayerLoop.IsInvoking(this, methodName); }
     }
 }

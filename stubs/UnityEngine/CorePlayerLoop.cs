@@ -263,10 +263,6 @@ namespace UnityEngine
             Timers.RemoveAll(t => t.Owner == (object)owner && (method == null || t.Method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return Timers.Any(t => t.Owner == (object)owner && t.Method == method);
-        }
     }
 
     public static class Time
@@ -288,7 +284,6 @@ namespace UnityEngine
         public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
         public static void LogWarning(object message) { Write("Warning: ", message); }
         public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
-        public static void LogWarningFormat(string format, params object[] args) { Write("Warning: ", string.Format(format, args)); }
         public static void LogError(object message) { Write("Error: ", message); }
         public static void LogError(object message, Object context) { Write("Error: ", message); }
         public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args)); }

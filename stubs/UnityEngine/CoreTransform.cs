@@ -28,8 +28,6 @@ namespace UnityEngine
             get { return _parent == null ? localRotation : _parent.rotation * localRotation; }
             set { localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
         public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
@@ -83,22 +81,17 @@ namespace UnityEngine
             _parent.Children.Remove(this);
             _parent.Children.Insert(Mathf.Clamp(index, 0, _parent.Children.Count), this);
         }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
         public void DetachChildren()
         {
             foreach (var child in Children.ToList())
                 child.SetParent(null);
         }
-        public bool IsChildOf(Transform p) { return this == p || (_parent != null && _parent.IsChildOf(p)); }
 
         public IEnumerator GetEnumerator() { return Children.ToList().GetEnumerator(); }
     }
 
     public class RectTransform : Transform
     {
-        public enum Axis { Horizontal, Vertical }
-
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition;
@@ -136,26 +129,6 @@ namespace UnityEngine
                 var size = Vector2.Scale(area, anchorMax - anchorMin) + sizeDelta;
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var p = parent as RectTransform;
-            var area = p == null ? new Vector2(Screen.width, Screen.height) : p.rect.size;
-            int i = (int)axis;
-            var d = sizeDelta;
-            d[i] = size - area[i] * (anchorMax[i] - anchorMin[i]);
-            sizeDelta = d;
-        }
-
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            var r = rect;
-            var p = position;
-            corners[0] = p + new Vector3(r.xMin, r.yMin, 0f);
-            corners[1] = p + new Vector3(r.xMin, r.yMax, 0f);
-            corners[2] = p + new Vector3(r.xMax, r.yMax, 0f);
-            corners[3] = p + new Vector3(r.xMax, r.yMin, 0f);
         }
 
         internal override void CopyFrom(Transform t)

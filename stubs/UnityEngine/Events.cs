@@ -6,7 +6,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    // Invoke calls a copy of the list, so a listener may add or remove listeners.
+    // Invoke calls a copy of the list, so a listener may add listeners.
     public class UnityEvent
     {
         private readonly List<UnityAction> _calls = new List<UnityAction>();
@@ -14,16 +14,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call)
         {
             _calls.Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            _calls.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            _calls.Clear();
         }
 
         public void Invoke()
@@ -40,16 +30,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             _calls.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            _calls.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            _calls.Clear();
         }
 
         public void Invoke(T0 arg0)

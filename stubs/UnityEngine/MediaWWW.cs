@@ -101,11 +101,6 @@ namespace UnityEngine
         private readonly string _boundary = "----WWWForm" + Guid.NewGuid().ToString("N");
         private readonly MemoryStream _body = new MemoryStream();
 
-        public void AddField(string fieldName, string value)
-        {
-            AddPart("Content-Disposition: form-data; name=\"" + fieldName + "\"\r\n", Encoding.UTF8.GetBytes(value));
-        }
-
         public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
         {
             AddPart("Content-Disposition: form-data; name=\"" + fieldName + "\"; filename=\"" + fileName + "\"\r\nContent-Type: " + mimeType + "\r\n", contents);

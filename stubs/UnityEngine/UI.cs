@@ -79,38 +79,25 @@ namespace UnityEngine.UI
     // Setting the value clamps it and tells the listeners when it changes.
     public class Slider : Selectable
     {
-        public class SliderEvent : UnityEvent<float>
-        {
-        }
-
         private float _value;
 
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
-        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
         public float value
         {
             get { return _value; }
             set
             {
-                float clamped = Mathf.Clamp(value, minValue, maxValue);
-                if (clamped == _value)
-                    return;
-                _value = clamped;
-                onValueChanged.Invoke(_value);
+                _value = Mathf.Clamp(value, minValue, maxValue);
             }
         }
     }
 
-    // Setting the text tells onValueChanged; onEndEdit is raised by whoever ends the edit.
+    // onEndEdit is raised by whoever ends the edit.
     public class InputField : Selectable
     {
         public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
-        public class OnChangeEvent : UnityEvent<string>
         {
         }
 
@@ -125,19 +112,11 @@ namespace UnityEngine.UI
         public void DeactivateInputField() { isFocused = false; }
 
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 
         public string text
         {
             get { return _text; }
-            set
-            {
-                string newText = value ?? string.Empty;
-                if (newText == _text)
-                    return;
-                _text = newText;
-                onValueChanged.Invoke(_text);
-            }
+            set { _text = value ?? string.Empty; }
         }
     }
 

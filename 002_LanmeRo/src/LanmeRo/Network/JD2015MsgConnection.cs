@@ -8,7 +8,7 @@ using WebSocketSharp;
 namespace LanmeRo.Network
 {
 	/// <summary>
-	/// Chooses the wire format by console: ClientJSON for PS3, ClientBinary for PS4.
+	/// Chooses the wire format by console: ClientJSON for Xbox One, ClientBinary for PS4.
 	/// </summary>
 	public class JD2015MsgConnection : MsgConnection
 	{

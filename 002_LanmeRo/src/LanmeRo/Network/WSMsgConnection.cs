@@ -26,7 +26,8 @@ namespace LanmeRo.Network
 		}
 
 		// The served package's ConnectAsync, CloseAsync and SendAsync call delegate BeginInvoke, which .NET does not
-		// support: connecting and closing block on a pool thread instead, and sending is done in the call.
+		// support: connecting and closing block on a pool thread instead, and sending is done in the call. It also
+		// keeps its Pong frame internal, so the heartbeat below is a Ping.
 		public override void ConnectAsync ()
 		{
 			ThreadPool.QueueUserWorkItem (state => this._ws.Connect ());

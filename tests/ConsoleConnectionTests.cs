@@ -139,6 +139,8 @@ public class ConsoleConnectionTests : IDisposable
 
         Assert.Equal(WSManagerScript.ConnectionState.Connected, Socket.connectionState);
         Assert.Equal((2017, "CUSA04716", 1, "PS4", "Console stand-in"), _connected[0]);
+        // The phone's last handshake message may still be on its way to the stand-in.
+        Assert.True(PlayerLoop.Run(() => Received("WS ").Length >= 3, 5));
         Assert.Equal(new[] { "JD_PhoneDataCmdHandshakeHello", "JD_PhoneDataCmdSync", "JD_PhoneDataCmdSyncEnd" },
             Received("WS ").Select(line => JSON.Parse(line.Substring(3)).GetField("root").GetFieldAsString("__class", "")));
     }

@@ -1,6 +1,6 @@
 // The start's scene: does the engine's part of loading the app's one scene (its file is not written). It builds the
-// scene's root objects with the project's components that the code reaches on them, and one placeholder per prefab
-// they reference.
+// scene's root objects with the project's components that the code reaches on them, and the prefabs they reference
+// (Prefabs.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,37 +22,12 @@ using LanmeRo.Photo;
 
 internal static class Scene
 {
-    // By the field that references the prefab: the components the code takes from the root of its clone (their
-    // RequireComponent partners come with them); BootSequence runs the boot screen from its root. Other prefabs are empty.
-    private static readonly Dictionary<string, Type[]> Prefabs = new Dictionary<string, Type[]>
-    {
-        { "_resourceLoadWorkerPrefab", new[] { typeof(LanmeRo.Resources.LoadWorker) } },
-        { "FullScreenPrefab", new[] { typeof(FullScreenController) } },
-        { "bootSequencePrefab", new[] { typeof(BootSequence), typeof(RawImage) } },
-        { "pressAContentPrefab", new[] { typeof(PressAContent) } },
-        { "manualIPContentPrefab", new[] { typeof(ManualIPContent) } },
-        { "imageButtonPrefab", new[] { typeof(Button) } },
-        { "gameButtonPrefab", new[] { typeof(Button) } },
-        { "consoleButtonPrefab", new[] { typeof(Button) } },
-        { "consoleNoGameButtonPrefab", new[] { typeof(Button) } },
-        { "saveAndContinueButtonPrefab", new[] { typeof(Button) } },
-        { "carouselContainerPrefab", new[] { typeof(LanmeRo.Carousel.Carousel) } },
-        { "verticalContainerPrefab", new[] { typeof(CarouselScroller) } },
-        { "actionsCarouselPrefab", new[] { typeof(CarouselScroller) } },
-        { "lobbyPrefab", new[] { typeof(CoachScreenController) } },
-        { "pauseSliderPrefab", new[] { typeof(PauseSliderScript) } },
-        { "textInfoPrefab", new[] { typeof(Text) } },
-        { "scorePrefab", new[] { typeof(Text) } },
-        { "wvcRecapPrefab", new[] { typeof(LocalizedText) } },
-        { "errorPopupPrefab", new[] { typeof(ErrorPopupController) } },
-        { "searchFieldPopupPrefab", new[] { typeof(SearchPopup) } },
-        { "waitingPanelPrefab", new[] { typeof(WaitingScreenController) } },
-        { "dancerCardPrefab", new[] { typeof(DancerProfileDataSetter) } },
-        { "changeNameScreenPrefab", new[] { typeof(ChangeNameScreen) } },
-    };
-
-    // A GameObject[] prefab field (the coop recap's jewelPrefabs, one per diamond) gets this many placeholders.
+    // A GameObject[] prefab field (the coop recap's jewelPrefabs, one per diamond) gets this many prefabs.
     private const int ArrayLength = 5;
+
+    // The sounds the code plays: the star counts and the gold move that the JD2015 console's messages give as
+    // soundIndex, the photo booth's shutter and the lobby's coach tap.
+    private static readonly int[] SoundIds = { 1, 2, 3, 4, 5, 6, 7, 99, 1000 };
 
     public static void Build()
     {
@@ -67,6 +42,12 @@ internal static class Scene
         Wake(Create("DancerProfileManager", null, typeof(DancerProfileManager)));
         var audio = Create("AudioManager", null, typeof(AudioManagerScript));
         audio.GetComponent<AudioManagerScript>().JdAudioMixer = new AudioMixer { name = "JdAudioMixer" };
+        foreach (var id in SoundIds)
+        {
+            var sound = Create("Sound " + id, audio, typeof(AudioClipScript)).GetComponent<AudioClipScript>();
+            sound.soundID = id;
+            sound.audioClipList = new List<AudioClip> { new AudioClip { name = "sound " + id } };
+        }
         Wake(audio);
 
         var canvas = Create("Canvas", null, typeof(Canvas), typeof(UIManagerScript), typeof(UIBuilderScript));
@@ -77,6 +58,7 @@ internal static class Scene
         transition.transitionAnimator = ui.uiLayer.GetComponent<Animator>();
         transition.contentContainer = Create("contentContainer", ui.uiLayer, typeof(AdaptContent));
         var toolbar = Create("activityToolBarPrefab", canvas, typeof(ActivityToolBarScreen));
+        Prefabs.Click(toolbar, "PhotoButton", toolbar.GetComponent<ActivityToolBarScreen>().OpenPhoto);
         toolbar.SetActive(false);
         canvas.GetComponent<UIBuilderScript>().activityToolBarPrefab = toolbar;
         ui.gamePopupLayer = Create("gamePopupLayer", canvas, typeof(Animator), typeof(PopupManager));
@@ -112,7 +94,7 @@ internal static class Scene
         return go;
     }
 
-    // Fills the prefab fields still empty with placeholders, then wakes the root and its children.
+    // Fills the prefab fields still empty with the start's prefabs, then wakes the root and its children.
     private static void Wake(GameObject root)
     {
         foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
@@ -122,18 +104,12 @@ internal static class Scene
                 if (field.GetValue(component) != null)
                     continue;
                 if (field.FieldType == typeof(GameObject))
-                    field.SetValue(component, Placeholder(field.Name));
+                    field.SetValue(component, Prefabs.Build(field.Name));
                 else if (field.FieldType == typeof(GameObject[]))
-                    field.SetValue(component, Enumerable.Range(0, ArrayLength).Select(i => Placeholder(field.Name + i)).ToArray());
+                    field.SetValue(component, Enumerable.Range(0, ArrayLength).Select(i => Prefabs.Build(field.Name + i)).ToArray());
             }
         }
         Debug.Log("Scene: " + root.name + " wakes");
         root.SetActive(true);
-    }
-
-    private static GameObject Placeholder(string name)
-    {
-        Type[] components;
-        return GameObject.Prefab(name, Prefabs.TryGetValue(name, out components) ? components : Type.EmptyTypes);
     }
 }

@@ -16,6 +16,7 @@ public static class AppScene
         var online = OnlineRun.StandIn.Url;
         File.WriteAllText(Path.Combine(Application.persistentDataPath, "online-config.json"),
             "{\"servicesUrl\":\"" + online + "\",\"registrationUrl\":\"" + online + "profile/\"}");
+        LanmeRo.Network.ConsoleDiscoveryAgentCustomJD.BroadcastAddress = System.Net.IPAddress.Loopback;
         Scene.Build();
         PlayerLoop.RunFrame();
     }

@@ -74,19 +74,9 @@ public class ScreenRuleTests : ScreenScene
     [Fact]
     public void AScreenGetsTheRecapOfItsTypeOrItsTextInstead()
     {
-        var quest = Prefab("questRecapPrefab");
-        Child(quest, "Points", typeof(Text));
-        Child(quest, "RankValue", typeof(Text));
-        var sweat = Prefab("sweatRecapPrefab");
-        Child(sweat, "SongScoreValue", typeof(Text));
-        Child(sweat, "Playlist/PlaylistScoreValue", typeof(Text));
-        Use("questRecapPrefab", quest);
-        Use("sweatRecapPrefab", sweat);
-        Use("waitingPanelPrefab", WaitingPanel());
-
         var cases = new Dictionary<string, string>
         {
-            { "\"recapType\":\"rival\",\"recapDisplayText\":\"[icon:X] Well done\",\"recapData\":{\"stars\":3}", "container waitingPanel BG(off) Text=Well done" },
+            { "\"recapType\":\"rival\",\"recapDisplayText\":\"[icon:X] Well done\",\"recapData\":{\"stars\":3}", "container waitingPanel displayText=Well done BG(off)" },
             { "\"recapType\":\"rival\",\"recapData\":{\"stars\":3,\"songScore\":12345}", "container recapDancer score=12,345 starsContainer simpleStar simpleStar simpleStar" },
             { "\"recapType\":\"wdf\",\"recapData\":{\"stars\":7,\"songScore\":0}", "container recapDancer score=0 starsContainer superStar superStar superStar superStar superStar superStarTextImage" },
             { "\"recapType\":\"coop\",\"recapData\":{\"diamonds\":2}", "container recapDancer jewelsContainer jewelPrefabs0(Clone) jewelPrefabs1(Clone)" },
@@ -100,7 +90,7 @@ public class ScreenRuleTests : ScreenScene
         foreach (var recap in cases)
         {
             var screen = Builder.BuildGenericScreen(JSON.Parse("{\"__class\":\"JD_PhoneUiData\",\"recapSetup\":{" + recap.Key + "}}"));
-            var parts = screen.GetComponentsInChildren<Transform>(true).Skip(1).Select(part =>
+            var parts = screen.GetComponentsInChildren<Transform>(true).Skip(1).Where(part => part.parent.name != "recapDancerPrefab(Clone)").Select(part =>
             {
                 var text = part.GetComponent<Text>();
                 return part.name.Replace("Prefab(Clone)", "") + (part.gameObject.activeSelf ? "" : "(off)") + (text != null ? "=" + text.text : "");

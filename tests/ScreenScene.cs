@@ -12,8 +12,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The start's scene for the screens' tests: past its boot sequence, with prefabs that hold the children a job needs
-// (the scene file's prefabs are not written: the start's placeholders hold only their root's components).
+// The start's scene for the screens' tests, past its boot sequence, with the start's prefabs: a test opens its screen
+// as a person does, from the landing screen's buttons or the console's messages.
 public class ScreenScene : IDisposable
 {
     private readonly List<(string field, GameObject prefab)> _replaced = new List<(string, GameObject)>();
@@ -73,6 +73,21 @@ public class ScreenScene : IDisposable
         foreach (var type in components)
             transform.gameObject.AddComponent(type);
         return transform.gameObject;
+    }
+
+    // The landing screen, as the app shows it.
+    public static GameObject Landing()
+    {
+        UI.DisplayLanding();
+        return CurrentScreen;
+    }
+
+    // A tap on the button at that path under the object: it must be shown and interactable.
+    public static void Tap(GameObject parent, string path)
+    {
+        var button = parent.transform.Find(path).GetComponent<Button>();
+        Assert.True(button.gameObject.activeInHierarchy && button.interactable, path);
+        button.onClick.Invoke();
     }
 
     // The screen that the UI layer shows, once its transition is over.

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Globalization;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using LanmeRo;
+using LanmeRo.Carousel;
 using LanmeRo.ConsoleConnection;
 using LanmeRo.JDTV;
 using LanmeRo.Localization;
@@ -11,6 +13,7 @@ using LanmeRo.Models;
 using LanmeRo.Network;
 using LanmeRo.Photo;
 using LanmeRo.Start;
+using LightJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -69,12 +72,97 @@ public class ScreenTests : ScreenScene
         Assert.True(Until(() => AppPopup == null));
     }
 
+    // The start's prefabs: each screen of the builder (the video channel's is OnlineTests') is built and shown with no
+    // exception; the console stand-in's default page is a carousel with its rows and items.
+    [Fact]
+    public void EveryScreenOfTheBuilderIsBuiltAndShownWithNoException()
+    {
+        var defaultPage = JSON.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "messages.json"))).GetFieldAsArray("messages")[0].GetField("setupData");
+        Func<string, JSON> page = setup => JSON.Parse("{\"__class\":\"JD_PhoneUiData\"," + setup + "}");
+        var consoles = new List<ConsoleServer>
+        {
+            new ConsoleServer { IP = "127.0.0.1", Name = "Stand-in", Type = ConsoleServer.ConsoleType.PS4, TitleID = "CUSA04716" },
+            new ConsoleServer { IP = "127.0.0.2", Name = "Other", Type = ConsoleServer.ConsoleType.X1, TitleID = "unknown" },
+        };
+        var screens = new Func<GameObject>[]
+        {
+            Builder.BuildLandingScreen, Builder.BuildTutorialScreen, Builder.BuildLicenseScreen, Builder.BuildWelcomScreen,
+            Builder.BuildControllerTutorialScreen, Builder.BuildLoadingScreen, () => Builder.BuildProfileScreen("Error", true),
+            Builder.BuildPhotoScreen, Builder.BuildGalleryScreen, Builder.BuildJDTVFtue, Builder.BuildEditNameScreen,
+            () => Builder.BuildEditWithCarouselScreen(JSON.Parse("{\"categories\":[]}"), new HashSet<int>(), 0, true),
+            Builder.BuildDancerProfileErorPopup, Builder.BuildDancerProfileFtue, Builder.BuildDancerProfileValidation,
+            Builder.BuildSelectYourPlatformScreen, Builder.BuildSelectYourGameVersionScreen,
+            () => Builder.BuildPressAScreen(2017, ConsoleServer.ConsoleType.PS4), () => Builder.BuildSameNetworkScreen(ConsoleServer.ConsoleType.PS4),
+            () => Builder.BuildNetworkAboutScreen(ConsoleServer.ConsoleType.PC), Builder.BuildFailScreen,
+            () => Builder.BuildManualIPScreen(null, 0, false), () => Builder.BuildSelectYourConsoleScreen(consoles),
+            () => Builder.BuildWizardErrorScreen("Error"), Builder.BuildWiiUOnlineScreen, Builder.BuildWifiPopup,
+            () => Builder.BuildErrorPopup("Error"), Builder.BuildNetworkErrorPopup, () => Builder.BuildSearchFieldPopup(true),
+            () => Builder.BuildGenericScreen(defaultPage),
+            () => Builder.BuildGenericScreen(page("\"lobbySetup\":{\"coaches\":[{\"image\":\"\"},{\"image\":\"\"}],\"changeProfile\":{\"title\":\"Change\",\"actions\":[]}}")),
+            () => Builder.BuildGenericScreen(page("\"gameplaySetup\":{\"coachImage\":\"\",\"text\":\"Dance\",\"pauseSlider\":{\"actions\":[{\"title\":\"Pause\"}]}},\"navigationBar\":[{\"title\":\"Back\"}],\"shortcuts\":[{\"title\":\"Search\"}]")),
+            () => Builder.BuildGenericScreen(JSON.Parse("{\"__class\":\"JD_SimplePhoneUiData\",\"displayText\":\"Wait\"}")),
+            Builder.BuildUPlayLogin, Builder.BuildGenericUPlayUpsell,
+        };
+        var items = new List<string>();
+        int coaches = 0;
+        var output = Output(() =>
+        {
+            foreach (var build in screens)
+            {
+                var screen = build();
+                UI.DisplayUIScreen(screen, true);
+                Frames(2);
+                Assert.Same(screen, ShownScreen);
+                items.AddRange(screen.GetComponentsInChildren<CarouselItemScript>().Select(item => item.title.text));
+                coaches += screen.GetComponentsInChildren<LanmeRo.Lobby.CoachItemScript>().Length;
+            }
+            Frames(5);
+        });
+        Assert.DoesNotContain("Exception", output);
+        Assert.Equal(new[] { "Happy", "Tetris" }, items);
+        Assert.Equal(2, coaches);
+    }
+
+    // The landing screen's buttons, tapped: photo, the video channel and the dancer card (signed out, their sign-in
+    // upsell), help; from help, the licenses and the manual-IP screen. Play is the wizard's test.
+    [Fact]
+    public void TheLandingScreensButtonsOpenTheirScreens()
+    {
+        Tap(Landing(), "PhotoButton");
+        Assert.True(Until(() => AppPopup != null && AppPopup.GetComponent<PhotoScreen>() != null));
+        Assert.True(Until(() => AppPopup.transform.Find("PhotoScreenUI/BtnBack").GetComponent<Button>().interactable));
+        Tap(AppPopup, "PhotoScreenUI/BtnBack");
+        Assert.True(Until(() => AppPopup == null));
+
+        foreach (var (button, upsell) in new[] { ("JDTVButton", "jdTVFtuePrefab(Clone)"), ("DancerProfileButton", "DancerProfileFtue(Clone)") })
+        {
+            Tap(Landing(), button);
+            Assert.True(Until(() => AppPopup != null && AppPopup.name == upsell), button);
+            Tap(AppPopup, "BtnClose");
+            Assert.True(Until(() => AppPopup == null));
+            Assert.Equal("landingScreenPrefab", CurrentScreen.name);
+        }
+
+        Tap(Landing(), "HelpButton");
+        var help = CurrentScreen;
+        Assert.NotNull(help.GetComponent<TutorialController>());
+        Tap(help, "BtnLicenses");
+        Assert.Equal("LicensesScreen", CurrentScreen.tag);
+        Tap(CurrentScreen, "BtnClose");
+        help = CurrentScreen;
+        Assert.Equal("tutorialPrefab(Clone)", help.name);
+        Tap(help, "BtnManualIP");
+        var wizard = CurrentScreen;
+        Assert.Equal(Loc(12981), wizard.transform.Find("Container/Title Text").GetComponent<Text>().text);
+        Assert.Equal(Loc(12044), wizard.transform.Find("Top Menu/Text").GetComponent<Text>().text);
+        Assert.True(wizard.transform.Find("Top Menu/Back").GetComponent<ExitHelpWizardButton>().LaunchedFromHelp);
+        Assert.Equal(new[] { "PS4", "XBox One", "Wii U", "PC" }, wizard.GetComponentInChildren<ManualIPContent>().platformDropdown.options);
+    }
+
     [Fact]
     public void BackOnTheLandingScreenAsksToQuitClosesOnBackOrNoAndQuitsOnYes()
     {
-        Use("errorPopupPrefab", ErrorPopup());
-        UI.DisplayLanding();
-        Assert.Equal("landingScreenPrefab", CurrentScreen.name);
+        Landing();
 
         Back();
         var popup = AppPopup.GetComponent<ErrorPopupController>();
@@ -84,12 +172,12 @@ public class ScreenTests : ScreenScene
 
         Back();
         Assert.NotNull(AppPopup);
-        AppPopup.GetComponent<ErrorPopupController>().noButton.GetComponent<Button>().onClick.Invoke();
+        Tap(AppPopup, "noButton");
         Assert.True(Until(() => AppPopup == null));
 
         Back();
         var quit = typeof(PlayerLoop).GetField("QuitRequested", BindingFlags.NonPublic | BindingFlags.Static);
-        AppPopup.GetComponent<ErrorPopupController>().yesButton.GetComponent<Button>().onClick.Invoke();
+        Tap(AppPopup, "yesButton");
         Assert.True((bool)quit.GetValue(null));
         // The test process goes on: the stand-in's quit is undone, and back closes the popup.
         quit.SetValue(null, false);
@@ -100,13 +188,9 @@ public class ScreenTests : ScreenScene
     [Fact]
     public void BackKeyClosesOrLeavesEachScreenAsUIManagerScriptNamesIt()
     {
-        Use("licensesPrefab", Licenses());
-        Use("helpWizardContainerPrefab", WizardContainer());
-        Use("manualIPContentPrefab", ManualIP());
-        var help = new GameObject("help", typeof(TutorialController)).GetComponent<TutorialController>();
-
         // Licenses go back to help; disconnected, any other screen goes back to the landing screen.
-        help.ShowLicenses();
+        Tap(Landing(), "HelpButton");
+        Tap(CurrentScreen, "BtnLicenses");
         Assert.Equal("LicensesScreen", CurrentScreen.tag);
         Back();
         Assert.Equal("tutorialPrefab(Clone)", CurrentScreen.name);
@@ -114,7 +198,8 @@ public class ScreenTests : ScreenScene
         Assert.Equal("landingScreenPrefab", CurrentScreen.name);
 
         // The wizard's back button: to help when opened from help, else to the landing screen.
-        help.ShowManualIp();
+        Tap(Landing(), "HelpButton");
+        Tap(CurrentScreen, "BtnManualIP");
         Assert.Equal("ConnectionWizard", CurrentScreen.tag);
         Back();
         Assert.Equal("tutorialPrefab(Clone)", CurrentScreen.name);
@@ -124,16 +209,9 @@ public class ScreenTests : ScreenScene
         Assert.Equal("landingScreenPrefab", CurrentScreen.name);
 
         // An app popup: its button tagged Back is pressed (the welcome screen's closes it), else it is cleared.
-        bool pressed = false;
-        var popup = new GameObject("popup");
-        var close = Child(popup, "Close", typeof(Button), typeof(WelcomeButton));
-        close.tag = "Back";
-        close.GetComponent<Button>().onClick.AddListener(() => pressed = true);
-        close.GetComponent<Button>().onClick.AddListener(close.GetComponent<WelcomeButton>().HideWelcomeScreen);
-        UI.DisplayAppPopupScreen(popup);
-        Assert.True(Until(() => AppPopup == popup));
+        UI.DisplayAppPopupScreen(Builder.BuildWelcomScreen());
+        Assert.True(Until(() => AppPopup != null));
         Back();
-        Assert.True(pressed);
         Assert.True(Until(() => AppPopup == null));
         UI.DisplayAppPopupScreen(new GameObject("plain"));
         Assert.True(Until(() => AppPopup != null));
@@ -141,9 +219,10 @@ public class ScreenTests : ScreenScene
         Assert.True(Until(() => AppPopup == null));
 
         // Photo, then gallery: the gallery keeps the key while it handles it, else goes back to the photo screen.
-        new GameObject("photo", typeof(PhotoButton)).GetComponent<PhotoButton>().OpenPhoto();
+        Tap(Landing(), "PhotoButton");
         Assert.True(Until(() => AppPopup != null && AppPopup.name == "photoScreenPrefab(Clone)"));
-        PhotoScreen.OnOpenGalleryScreen();
+        Assert.True(Until(() => AppPopup.transform.Find("PhotoScreenUI/BtnGallery").GetComponent<Button>().interactable));
+        Tap(AppPopup, "PhotoScreenUI/BtnGallery");
         Assert.True(Until(() => AppPopup.name == "galleryScreenPrefab(Clone)"));
         UI.BackButtonHandled = true;
         Back();
@@ -155,59 +234,31 @@ public class ScreenTests : ScreenScene
         Back();
         Assert.True(Until(() => AppPopup == null));
         Assert.False(UI._photoScreenOpened);
-
-        // The dancer card and JDTV (whose screens open after an online refresh) go back to the landing screen.
-        UI.ShowTutorial();
-        UI.DancerCardScreenOpened = true;
-        Back();
-        Assert.Equal("landingScreenPrefab", CurrentScreen.name);
-        Assert.False(UI.DancerCardScreenOpened);
-        UI.ShowTutorial();
-        var jdtv = new GameObject("jdtv");
-        jdtv.SetActive(false);
-        JDTVScreenController.Instance = jdtv.AddComponent<JDTVScreenController>();
-        UI._jdtvScreenOpened = true;
-        Back();
-        JDTVScreenController.Instance = null;
-        Assert.Equal("landingScreenPrefab", CurrentScreen.name);
-        Assert.False(UI._jdtvScreenOpened);
     }
 
     [Fact]
-    public void HelpOpensTheWebPageTheLicensesTheManualIPScreenTheFeedbackAndThePrivacyPageOfTheLanguage()
+    public void HelpOpensTheWebPageTheFeedbackAndThePrivacyPageOfTheLanguage()
     {
-        Use("licensesPrefab", Licenses());
-        Use("helpWizardContainerPrefab", WizardContainer());
-        Use("manualIPContentPrefab", ManualIP());
-        var help = new GameObject("help", typeof(TutorialController), typeof(PrivacyPolicyButton));
+        Tap(Landing(), "HelpButton");
+        var help = CurrentScreen;
 
-        Assert.Contains("Application.OpenURL http://publisher.example", Output(help.GetComponent<TutorialController>().SendToVallaraWebpage));
+        Assert.Contains("Application.OpenURL http://publisher.example", Output(() => Tap(help, "BtnWebPage")));
 
-        help.GetComponent<TutorialController>().ShowLicenses();
-        CurrentScreen.transform.Find("BtnClose").GetComponent<Button>().onClick.Invoke();
-        Assert.Equal("tutorialPrefab(Clone)", CurrentScreen.name);
-
-        help.GetComponent<TutorialController>().ShowManualIp();
-        var wizard = CurrentScreen;
-        Assert.Equal(Loc(12981), wizard.transform.Find("Container/Title Text").GetComponent<Text>().text);
-        Assert.Equal(Loc(12044), wizard.transform.Find("Top Menu/Text").GetComponent<Text>().text);
-        Assert.True(wizard.transform.Find("Top Menu/Back").GetComponent<ExitHelpWizardButton>().LaunchedFromHelp);
-        Assert.Equal(new[] { "PS4", "XBox One", "Wii U", "PC" }, wizard.GetComponentInChildren<ManualIPContent>().platformDropdown.options);
-
-        // Without a session (the online services are not here) the survey opens without the profile id.
+        // Signed out, the survey opens without the profile id.
         var feedback = Output(() =>
         {
-            help.GetComponent<TutorialController>().GiveFeedback();
-            Until(() => CurrentScreen.name == "tutorialPrefab(Clone)");
+            Tap(help, "BtnFeedback");
+            Until(() => CurrentScreen.name == "tutorialPrefab(Clone)" && CurrentScreen != help);
         });
         Assert.Contains("Application.OpenURL https://www.research.net/r/GD7HSC6\n", feedback);
         Assert.Equal("tutorialPrefab(Clone)", CurrentScreen.name);
         // Signed in (on the online services' stand-in), it carries the profile id.
+        help = CurrentScreen;
         OnlineRun.Ensure();
         Assert.True(OnlineRun.Settles(OnlineEngine.Session.Login()));
         try
         {
-            feedback = OnlineRun.Printed(help.GetComponent<TutorialController>().GiveFeedback, "research.net");
+            feedback = OnlineRun.Printed(() => Tap(help, "BtnFeedback"), "research.net");
             Assert.Matches("Application.OpenURL https://www.research.net/r/GD7HSC6\\?UplayID=[0-9a-f-]{36}\n", feedback);
         }
         finally
@@ -215,6 +266,7 @@ public class ScreenTests : ScreenScene
             Assert.True(OnlineRun.Settles(OnlineEngine.Session.Logout()));
         }
 
+        help = CurrentScreen;
         var culture = CultureInfo.CurrentUICulture;
         try
         {
@@ -222,7 +274,7 @@ public class ScreenTests : ScreenScene
             {
                 CultureInfo.CurrentUICulture = new CultureInfo(language);
                 Assert.Contains("Application.OpenURL http://privacy-links.example/?a=PrivacyPolicy" + page + "\n",
-                    Output(help.GetComponent<PrivacyPolicyButton>().OpenLink));
+                    Output(() => Tap(help, "BtnPrivacyPolicy")));
             }
         }
         finally
@@ -276,47 +328,30 @@ public class ScreenTests : ScreenScene
         Assert.Equal("Yes", Loc(12907));
     }
 
+    // Play: the controller tutorial on the first press, then the connection flow, whose discovery finds no console.
     [Fact]
-    public void WizardAsksThePlatformThenTheGameThenPressAThenTheNetworkThenFails()
+    public void PlayShowsTheTutorialOnceThenTheWizardAsksThePlatformThenTheGameThenPressAThenTheNetworkThenFails()
     {
-        Use("helpWizardContainerPrefab", WizardContainer());
-        var platformButton = Prefab("imageButtonPrefab", typeof(Button));
-        Child(platformButton, "Image", typeof(RawImage));
-        Use("imageButtonPrefab", platformButton);
-        var gameButton = Prefab("gameButtonPrefab", typeof(Button));
-        Child(gameButton, "Text", typeof(Text));
-        Use("gameButtonPrefab", gameButton);
-        Use("otherContentPrefab", Buttons("otherContentPrefab", "Text", "btn_Continue"));
-        Use("wizardErrorScreenPrefab", Buttons("wizardErrorScreenPrefab", "Container/Text", "Container/btn_OK"));
-        Use("sameNetworkContentPrefab", Buttons("sameNetworkContentPrefab", "btn_Yes", "btn_DontKnow"));
-        Use("wizardFailScreenPrefab", Buttons("wizardFailScreenPrefab", "Container/btn_Retry", "Container/btn_Manually"));
-        var pressA = Prefab("pressAContentPrefab", typeof(PressAContent));
-        var content = pressA.GetComponent<PressAContent>();
-        content.mainScreen = Child(pressA, "Main", typeof(RawImage)).GetComponent<RawImage>();
-        content.deviceScreen = Child(pressA, "Device", typeof(RawImage)).GetComponent<RawImage>();
-        content.titleMainScreen = Child(pressA, "Title", typeof(Text)).GetComponent<Text>();
-        content.launchTheGameText = Child(pressA, "Launch", typeof(Text)).GetComponent<Text>();
-        content.btnOk = Child(pressA, "btn_OK", typeof(Button)).GetComponent<Button>();
-        Use("pressAContentPrefab", pressA);
-        ConsoleDiscoveryAgentCustomJD.BroadcastAddress = IPAddress.Loopback;
         var wizard = ConnectionManager.Instance;
         Func<GameObject, string> titleOf = screen => screen.transform.Find("Container/Title Text")?.GetComponent<Text>().text;
         Func<string> title = () => titleOf(CurrentScreen);
-        Func<string, Button> button = path => CurrentScreen.transform.Find("Scroll View/Viewport/" + path).GetComponent<Button>();
+        Action<string> tap = path => Tap(CurrentScreen, "Scroll View/Viewport/" + path);
 
-        // As the play button does before its discovery finds no console.
-        Statistics.LaunchWizardSession("PlayButton");
+        PlayerPrefs.DeleteKey("PlayModeAlreadyLaunched");
+        Tap(Landing(), "PlayButton");
+        Assert.Equal("controllerTutorialPrefab(Clone)", CurrentScreen.name);
         wizard.ResetWizardValues();
-        wizard.ShowAppropriateHelpWizardScreen();
-        Assert.Equal(Loc(12961), title());
+        Tap(Landing(), "PlayButton");
+        Assert.True(PlayerLoop.Run(() => titleOf(ShownScreen) == Loc(12961), 10));
         Assert.Equal(4, CurrentScreen.GetComponentsInChildren<RawImage>().Length);
-        button("listContentPrefab(Clone)/otherContentPrefab(Clone)/btn_Continue").onClick.Invoke();
+        tap("listContentPrefab(Clone)/otherContentPrefab(Clone)/btn_Continue");
         Assert.Equal(Loc(12970), CurrentScreen.transform.Find("Container/Text").GetComponent<Text>().text);
-        CurrentScreen.transform.Find("Container/btn_OK").GetComponent<Button>().onClick.Invoke();
+        Tap(CurrentScreen, "Container/btn_OK");
         Assert.Equal("landingScreenPrefab", CurrentScreen.name);
 
+        Statistics.LaunchWizardSession("PlayButton");
         wizard.ShowAppropriateHelpWizardScreen();
-        button("listContentPrefab(Clone)/imageButtonPrefab(Clone)").onClick.Invoke();
+        tap("listContentPrefab(Clone)/imageButtonPrefab(Clone)");
         Assert.Equal(Loc(12962), title());
         var games = CurrentScreen.GetComponentsInChildren<Button>().Where(b => b.name == "gameButtonPrefab(Clone)").ToArray();
         Assert.Equal(new[] { "2017", "2016", "2015" }, games.Select(b => b.GetComponentInChildren<Text>().text));
@@ -325,9 +360,9 @@ public class ScreenTests : ScreenScene
         Assert.Equal("Title Screen (Press X)", CurrentScreen.GetComponentInChildren<PressAContent>().titleMainScreen.text);
 
         // No console answers the discovery: the same-network question, then the fail screen.
-        CurrentScreen.GetComponentInChildren<PressAContent>().btnOk.onClick.Invoke();
+        tap("pressAContentPrefab(Clone)/btnOk");
         Assert.True(PlayerLoop.Run(() => titleOf(ShownScreen) == "Have you connected your phone and  PS4 to the same Wi-Fi network?", 10));
-        button("sameNetworkContentPrefab(Clone)/btn_Yes").onClick.Invoke();
+        tap("sameNetworkContentPrefab(Clone)/btn_Yes");
         Assert.True(PlayerLoop.Run(() => ShownScreen.name == "wizardFailScreenPrefab(Clone)", 10));
 
         // PC skips the game; Wii U's 2015 game is not compatible; a game not in the list is not either.

@@ -63,6 +63,8 @@ namespace UnityEngine
         {
             if (value is Object o)
                 return map.TryGetValue(o, out var mapped) ? mapped : value;
+            if (value is Events.UnityEventBase e)
+                return e.Clone(target => (Object)Remap(target, map));
             if (value is Array array)
             {
                 var copy = (Array)array.Clone();

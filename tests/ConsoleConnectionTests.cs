@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Reflection;
 using LanmeRo;
 using LanmeRo.Audio;
 using LanmeRo.ConsoleConnection;
@@ -16,13 +14,12 @@ using UnityEngine.UI;
 using Xunit;
 
 // The console connection jobs, run from the app's entry points on the start's scene against the console stand-in.
-public class ConsoleConnectionTests : IDisposable
+public class ConsoleConnectionTests : ScreenScene
 {
     private const string Enable = "{\"__class\":\"JD_EnableAccelValuesSending_ConsoleCommandData\"}";
     private const string Disable = "{\"__class\":\"JD_DisableAccelValuesSending_ConsoleCommandData\"}";
 
     private ConsoleStandIn _console;
-    private readonly List<(FieldInfo field, object prefab)> _prefabs = new List<(FieldInfo, object)>();
     private readonly List<(int version, string titleId, int protocol, string platform, string name)> _connected = new List<(int, string, int, string, string)>();
     private readonly List<(string message, bool hadConnection)> _disconnected = new List<(string, bool)>();
 
@@ -30,19 +27,14 @@ public class ConsoleConnectionTests : IDisposable
 
     public ConsoleConnectionTests()
     {
-        AppScene.Ensure();
-        ConsoleDiscoveryAgentCustomJD.BroadcastAddress = IPAddress.Loopback;
         ConnectionManager.Instance.ResetWizardValues();
         // As the Play button does before the connection flow, and so before the manual-IP screen.
         Statistics.LaunchWizardSession("PlayButton");
-        // A lost connection shows its message in the error popup.
-        var error = Use("errorPopupPrefab", typeof(ErrorPopupController));
-        error.GetComponent<ErrorPopupController>().errorText = Child<Text>(error, "Text");
         Socket.OnConsoleConnected += OnConnected;
         Socket.OnConsoleDisconnected += OnDisconnected;
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         try
         {
@@ -55,31 +47,8 @@ public class ConsoleConnectionTests : IDisposable
             Socket.OnConsoleConnected -= OnConnected;
             Socket.OnConsoleDisconnected -= OnDisconnected;
             _console?.Dispose();
-            _prefabs.ForEach(p => p.field.SetValue(UIBuilderScript.Instance, p.prefab));
+            base.Dispose();
         }
-    }
-
-    // The builder's prefab of that field for this test, as the scene file holds it: the start's placeholders hold only
-    // their root's components, and the screens these jobs reach need some of their children.
-    private GameObject Use(string field, params Type[] components)
-    {
-        var info = typeof(UIBuilderScript).GetField(field);
-        _prefabs.Add((info, info.GetValue(UIBuilderScript.Instance)));
-        var prefab = GameObject.Prefab(field, components);
-        info.SetValue(UIBuilderScript.Instance, prefab);
-        return prefab;
-    }
-
-    private static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        var child = new GameObject(name, components);
-        child.transform.SetParent(parent.transform, false);
-        return child;
-    }
-
-    private static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        return Child(parent, name, typeof(T)).GetComponent<T>();
     }
 
     private void OnConnected(int version, string titleId, int protocol, string platform, string name)
@@ -121,7 +90,9 @@ public class ConsoleConnectionTests : IDisposable
     {
         StartConsole();
 
-        ConnectionManager.Instance.LaunchConnectionFlow();
+        // The Play button, once its first press has shown the controller tutorial.
+        PlayerPrefs.SetInt("PlayModeAlreadyLaunched", 1);
+        Tap(Landing(), "PlayButton");
 
         Assert.True(PlayerLoop.Run(() => _connected.Count > 0, 15));
         Assert.Equal(WSManagerScript.ConnectionState.Connected, Socket.connectionState);
@@ -148,27 +119,23 @@ public class ConsoleConnectionTests : IDisposable
     [Fact]
     public void ConsoleMessagesReachTheScreenThePlayerPrefsAndTheSound()
     {
-        var sound = new GameObject("sound", typeof(AudioClipScript));
-        sound.GetComponent<AudioClipScript>().soundID = 42;
-        sound.GetComponent<AudioClipScript>().audioClipList = new List<AudioClip> { new AudioClip { name = "star" } };
-        PlayerLoop.RunFrame();
-        sound.GetComponent<AudioSource>().clip = null;
+        var sound = AudioManagerScript.Instance.transform.Find("Sound 3").GetComponent<AudioSource>();
+        sound.clip = null;
         StartConsole(
             "{\"__class\":\"JD_PhoneUiSetupData\",\"setupData\":{\"__class\":\"JD_PhoneUiData\",\"mainCarousel\":{\"rows\":[]}}," +
             "\"inputSetup\":{\"isEnabled\":1,\"carouselPosSetup\":{\"rowIndex\":0,\"itemIndex\":7}}}," +
             "{\"__class\":\"JD_ProfilePhoneUiData\",\"name\":\"Dancer\",\"color\":[0.25,0.5,0.75,1],\"image\":\"local://avatar_3\"}," +
-            "{\"__class\":\"JD_PlaySound_ConsoleCommandData\",\"soundIndex\":42}");
+            "{\"__class\":\"JD_PlaySound_ConsoleCommandData\",\"soundIndex\":3}");
 
         ConnectManually(2017);
 
-        Assert.True(PlayerLoop.Run(() => sound.GetComponent<AudioSource>().clip != null, 5));
+        Assert.True(PlayerLoop.Run(() => sound.clip != null, 5));
         // The carousel screen shown, focused where the message's input setup says (its rows are the screens' tests').
         var content = UIManagerScript.Instance.uiLayer.GetComponent<TransitionManager>().contentContainer;
         Assert.True(PlayerLoop.Run(() => content.GetComponentInChildren<LanmeRo.Carousel.Carousel>()?.focusedItem == 7, 5));
         Assert.Equal("Dancer", PlayerPrefs.GetString("name"));
         Assert.Equal(0.5f, PlayerPrefs.GetFloat("green"));
         Assert.Equal("local://avatar_3", PlayerPrefs.GetString("avatarUrl"));
-        UnityEngine.Object.Destroy(sound);
     }
 
     [Fact]
@@ -202,22 +169,13 @@ public class ConsoleConnectionTests : IDisposable
     public void CancelAndConsoleClosesEndInTheirDisconnectionMessages()
     {
         var strings = LocalizationManager.Instance;
-        // A connection that fails before the handshake shows the wizard's press-A screen.
-        var wizard = Use("helpWizardContainerPrefab");
-        Child(Child(wizard, "Scroll View", typeof(ScrollRect)), "Viewport");
-        Child(Child(wizard, "Container"), "Title Text", typeof(Text));
-        Child(Child(wizard, "Top Menu"), "Back");
-        var pressA = Use("pressAContentPrefab", typeof(PressAContent)).GetComponent<PressAContent>();
-        pressA.mainScreen = Child<RawImage>(pressA.gameObject, "mainScreen");
-        pressA.deviceScreen = Child<RawImage>(pressA.gameObject, "deviceScreen");
-        pressA.titleMainScreen = Child<Text>(pressA.gameObject, "titleMainScreen");
-        pressA.launchTheGameText = Child<Text>(pressA.gameObject, "launchTheGameText");
-        pressA.btnOk = Child<Button>(pressA.gameObject, "btnOk");
-
+        var popups = UIManagerScript.Instance.appPopupLayer;
         StartConsole();
         ConnectionManager.Instance.ConnectManually(ConsoleServer.ConsoleType.PS4, 2017, "127.0.0.1");
         Assert.True(PlayerLoop.Run(() => Socket.connectionState == WSManagerScript.ConnectionState.Connecting, 5));
-        new GameObject("loading", typeof(LoadingPanelController)).GetComponent<LoadingPanelController>().CancelButtonTapped();
+        // The cancel button of the loading popup that the connection opens; the failed connection goes back to the
+        // wizard, on its press-A screen.
+        Tap(UnityEngine.Object.FindObjectOfType<LoadingPanelController>().gameObject);
         Assert.True(PlayerLoop.Run(() => _disconnected.Count > 0, 5));
         Assert.Equal((strings.GetLocalizedString(12635), false), _disconnected[0]);
         Assert.Empty(_connected);
@@ -226,6 +184,9 @@ public class ConsoleConnectionTests : IDisposable
         ConnectManually(2017);
         Assert.True(PlayerLoop.Run(() => _disconnected.Count > 0, 5));
         Assert.Equal((strings.GetLocalizedString(12745), true), _disconnected[0]);
+        // The popup says so, and the connection is over.
+        Assert.True(PlayerLoop.Run(() => Shown(popups)?.GetComponent<ErrorPopupController>()?.title == strings.GetLocalizedString(12745), 5));
+        Assert.Equal(WSManagerScript.ConnectionState.Disconnected, Socket.connectionState);
 
         StartConsole(protocolVersion: 4);
         ConnectionManager.Instance.ConnectManually(ConsoleServer.ConsoleType.PS4, 2017, "127.0.0.1");
@@ -239,12 +200,6 @@ public class ConsoleConnectionTests : IDisposable
     {
         const string player = "\"PlayerNo\":0,\"MapName\":\"Happy\",\"MaxCoaches\":2,\"PlayerData\":[{\"Name\":\"P1\"}]";
         StartConsole(titleId: "CUSA00676", gameStates: "{\"State\":1," + player + "},{\"wait\":1},{\"State\":2," + player + "}");
-        var lobby = Use("lobbyPrefab", typeof(CoachScreenController)).GetComponent<CoachScreenController>();
-        lobby.activityPrefab = Child(lobby.gameObject, "activity");
-        lobby.coachLanePrefab = GameObject.Prefab("coachLanePrefab");
-        lobby.coachItemPrefab = GameObject.Prefab("coachItemPrefab", typeof(CoachItemScript));
-        lobby.startButtonPrefab = GameObject.Prefab("startButtonPrefab", typeof(Button)).GetComponent<Button>();
-
         var content = UIManagerScript.Instance.uiLayer.GetComponent<TransitionManager>().contentContainer;
 
         ConnectManually(2015);

@@ -50,14 +50,11 @@ public class ScreenConsoleTests : ScreenScene
     private void Connect(params string[] messages)
     {
         _console = ConsoleStandIn.Start(new ConsoleStandIn.Options { Data = "{\"messages\":[" + string.Join(",", messages) + "]}" });
-        Use("helpWizardContainerPrefab", WizardContainer());
-        Use("manualIPContentPrefab", ManualIP());
-        // The disconnection at the end shows the console's message in the error popup.
-        Use("errorPopupPrefab", ErrorPopup());
-        new GameObject("help", typeof(TutorialController)).GetComponent<TutorialController>().ShowManualIp();
+        Tap(Landing(), "HelpButton");
+        Tap(CurrentScreen, "BtnManualIP");
         var manual = CurrentScreen.GetComponentInChildren<ManualIPContent>();
         manual.ipInputField.text = "127.0.0.1";
-        manual.btnOk.onClick.Invoke();
+        Tap(manual.gameObject, "btnOk");
         Assert.True(PlayerLoop.Run(() => WSManagerScript.Instance.connectionState == WSManagerScript.ConnectionState.Connected, 10));
     }
 
@@ -84,7 +81,6 @@ public class ScreenConsoleTests : ScreenScene
     [Fact]
     public void ACarouselPageBuildsTheCarouselFocusesItAndItsTapsSendTheirCommands()
     {
-        UseCarousel();
         var songs = "{\"__class\":\"Phone_Row\",\"title\":\"Songs\",\"items\":[" +
             "{\"title\":\"Happy\",\"image\":\"\",\"isEnabled\":1,\"actions\":[" + Action("Dance", "JD_Dance_PhoneCommandData") + "," + Action("[icon:X] Preview", "JD_Preview_PhoneCommandData") + "]}," +
             "{\"title\":\"Locked\",\"image\":\"\",\"isEnabled\":0,\"isLocked\":1,\"actions\":[" + Action("Dance", "JD_Dance_PhoneCommandData") + "]}," +
@@ -115,15 +111,16 @@ public class ScreenConsoleTests : ScreenScene
 
         // Taps: the focused item confirms the selected action; an action moves the focus, then confirms; another
         // row's item moves the row and the item; another item of the row moves the item. Focusing sends nothing.
-        items[0].OnClick();
-        actions()[0].OnClick();
-        actions()[0].OnClick();
-        items[3].OnClick();
+        Action<int> tapItem = index => items[index].button.OnPointerClick(null);
+        tapItem(0);
+        Tap(actions()[0].gameObject, "button");
+        Tap(actions()[0].gameObject, "button");
+        tapItem(3);
         Frames(1);
         Assert.Equal(new[] { "Start" }, actions().Select(action => action.button.GetComponentInChildren<Text>().text));
         Assert.Equal("Modes", carousel.focusedCategoryNameLabel.GetComponent<Text>().text);
-        items[0].OnClick();
-        items[2].OnClick();
+        tapItem(0);
+        tapItem(2);
         Assert.Equal(new[]
         {
             Position("JD_Preview_PhoneCommandData", 0, 0, 1),
@@ -155,19 +152,6 @@ public class ScreenConsoleTests : ScreenScene
     [Fact]
     public void NavigationButtonsAndThePauseSliderSendTheirCommandsTheButtonsOnlyWhileTheConsoleAllowsShortcuts()
     {
-        var navigation = Prefab("navigationItemPrefab", typeof(SimpleButtonScript));
-        Child(navigation, "Text", typeof(Text));
-        var shortcut = Prefab("shortcutItemPrefab", typeof(SimpleButtonScript));
-        Child(shortcut, "Text", typeof(Text));
-        var slider = Prefab("pauseSliderPrefab", typeof(PauseSliderScript));
-        Child(slider, "Slider", typeof(Slider));
-        Child(slider, "Label", typeof(Text));
-        var coach = Prefab("coachImagePrefab");
-        Child(coach, "Image", typeof(LanmeRo.Graphics.ImageLoaderComponent));
-        Use("navigationItemPrefab", navigation);
-        Use("shortcutItemPrefab", shortcut);
-        Use("pauseSliderPrefab", slider);
-        Use("coachImagePrefab", coach);
         Connect("{\"__class\":\"ShortcutSetup_ConsoleCommandData\",\"isEnabled\":1}",
             Page("\"gameplaySetup\":{\"__class\":\"JD_PhoneUiGameplay\",\"coachImage\":\"\",\"text\":\"Keep dancing!\",\"pauseSlider\":{\"__class\":\"Phone_ItemSlider\",\"actions\":[" +
                 Action("Slide to pause", "JD_Pause_PhoneCommandData") + "]}},\"navigationBar\":[" + Action("[icon:BACK] Back", "JD_Back_PhoneCommandData") + "," +
@@ -184,8 +168,8 @@ public class ScreenConsoleTests : ScreenScene
         Assert.Equal("Keep dancing!", screen.transform.Find("textInfoPrefab(Clone)").GetComponent<Text>().text);
         Assert.True(Until(() => ShortcutModel.enabled));
 
-        buttons[1].Press();
-        buttons[2].Press();
+        Tap(buttons[1].gameObject);
+        Tap(buttons[2].gameObject);
         Input.PressKey(KeyCode.Escape);
         Frames(2);
         var handle = pause.GetComponentInChildren<Slider>();
@@ -195,7 +179,7 @@ public class ScreenConsoleTests : ScreenScene
         pause.OnEndDrag(null);
         Assert.Equal(handle.minValue, handle.value);
         Assert.True(Until(() => !ShortcutModel.enabled));
-        buttons[1].Press();
+        Tap(buttons[1].gameObject);
         handle.value = handle.maxValue;
         pause.OnEndDrag(null);
         Assert.Equal(new[] { "Options", "Search", "Back", "Pause", "Pause" }.Select(name => "{\"root\":{\"__class\":\"JD_" + name + "_PhoneCommandData\"}}"), Sent(5));
@@ -204,14 +188,6 @@ public class ScreenConsoleTests : ScreenScene
     [Fact]
     public void ALobbyPageShowsTheCoachesATapSendsItsCoachAndPlaysItsSoundAndTheStartButtonFollowsTheConsole()
     {
-        var lobby = Prefab("lobbyPrefab", typeof(CoachScreenController));
-        var controller = lobby.GetComponent<CoachScreenController>();
-        controller.activityPrefab = Child(lobby, "Activity");
-        controller.coachLanePrefab = Prefab("coachLanePrefab");
-        controller.coachItemPrefab = Prefab("coachItemPrefab", typeof(CoachItemScript));
-        controller.startButtonPrefab = Prefab("startButtonPrefab", typeof(Button)).GetComponent<Button>();
-        Use("lobbyPrefab", lobby);
-        Sound(1000, AudioManagerScript.PlayMode.First, false, "coach");
         Func<int, string> coach = id => "{\"__class\":\"JD_PhoneUiCoachItem\",\"image\":\"\",\"selectedOnEnter\":" + (id == 0 ? 1 : 0) + ",\"actions\":[" +
             Action("Select coach", "JD_ChangeCoach_PhoneCommandData", ",\"coachId\":" + id) + "]}";
         Connect(Page("\"lobbySetup\":{\"__class\":\"JD_PhoneUiLobby\",\"coaches\":[" + string.Join(",", Enumerable.Range(0, 5).Select(coach)) +
@@ -220,36 +196,32 @@ public class ScreenConsoleTests : ScreenScene
 
         Assert.True(Until(() => ShownScreen != null && ShownScreen.GetComponentInChildren<CoachScreenController>() != null));
         var coaches = CurrentScreen.GetComponentInChildren<CoachScreenController>();
-        var lanes = coaches.transform.Find("Activity");
+        var lanes = coaches.transform.Find("activityPrefab");
         Assert.Equal(new[] { 2, 2, 1 }, Enumerable.Range(0, lanes.childCount).Select(i => lanes.GetChild(i).childCount));
         var items = coaches.GetComponentsInChildren<CoachItemScript>();
         Assert.Equal(new[] { true, false, false, false, false }, items.Select(item => item.isHighlighted));
         var start = coaches.transform.Find("startButtonPrefab(Clone)").GetComponent<Button>();
         Assert.False(start.interactable);
 
-        Assert.Contains("[AudioSource] play coach", Output(items[3].OnClick));
+        Assert.Contains("[AudioSource] play sound 1000", Output(() => Tap(items[3].gameObject)));
         Assert.Equal(new[] { false, false, false, true, false }, items.Select(item => item.isHighlighted));
         Assert.True(Until(() => start.interactable));
-        start.onClick.Invoke();
+        Tap(start.gameObject);
         Assert.Equal(new[] { "{\"root\":{\"__class\":\"JD_ChangeCoach_PhoneCommandData\",\"coachId\":3}}", "{\"root\":{\"__class\":\"JD_StartGame_PhoneCommandData\"}}" }, Sent(2));
     }
 
     [Fact]
     public void TheConsoleOpensTheKeyboardPlaysASoundAndShowsTheActivityToolbarWhosePhotoButtonTellsIt()
     {
-        var keyboard = Prefab("searchFieldPopupPrefab", typeof(SearchPopup));
-        keyboard.tag = "SearchFieldPopup";
-        keyboard.GetComponent<SearchPopup>().inputField = Child(keyboard, "Field", typeof(InputField)).GetComponent<InputField>();
-        Use("searchFieldPopupPrefab", keyboard);
-        var sound = Sound(9006, AudioManagerScript.PlayMode.First, false, "star");
+        var sound = AudioManagerScript.Instance.transform.Find("Sound 7").GetComponent<AudioSource>();
         sound.clip = null;
         Connect("{\"__class\":\"JD_OpenPhoneKeyboard_ConsoleCommandData\",\"isPassword\":1}",
-            "{\"__class\":\"JD_PlaySound_ConsoleCommandData\",\"soundIndex\":9006}",
+            "{\"__class\":\"JD_PlaySound_ConsoleCommandData\",\"soundIndex\":7}",
             "{\"__class\":\"EnablePhoto_ConsoleCommandData\",\"isEnabled\":1}");
 
         var toolbar = Builder.activityToolBarPrefab;
         Assert.True(Until(() => toolbar.activeSelf && Shown(UI.gamePopupLayer) != null));
-        Assert.Equal("star", sound.clip.name);
+        Assert.Equal("sound 7", sound.clip.name);
         var field = Shown(UI.gamePopupLayer).GetComponent<SearchPopup>().inputField;
         Assert.Equal(InputField.ContentType.Password, field.contentType);
         Assert.True(field.isFocused);
@@ -257,7 +229,7 @@ public class ScreenConsoleTests : ScreenScene
         UI.DisplayWaitingScreen(null);
         Assert.False(field.isFocused);
 
-        toolbar.GetComponent<ActivityToolBarScreen>().OpenPhoto();
+        Tap(toolbar, "PhotoButton");
         Assert.True(Until(() => Shown(UI.appPopupLayer) != null && Shown(UI.appPopupLayer).name == "photoScreenPrefab(Clone)"));
         Input.PressKey(KeyCode.Escape);
         Assert.True(Until(() => Shown(UI.appPopupLayer) == null));

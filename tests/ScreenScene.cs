@@ -82,10 +82,10 @@ public class ScreenScene : IDisposable
         return CurrentScreen;
     }
 
-    // A tap on the button at that path under the object: it must be shown and interactable.
-    public static void Tap(GameObject parent, string path)
+    // A tap on the button at that path under the object (the object itself for null): it must be shown and interactable.
+    public static void Tap(GameObject parent, string path = null)
     {
-        var button = parent.transform.Find(path).GetComponent<Button>();
+        var button = (path == null ? parent.transform : parent.transform.Find(path)).GetComponent<Button>();
         Assert.True(button.gameObject.activeInHierarchy && button.interactable, path);
         button.onClick.Invoke();
     }

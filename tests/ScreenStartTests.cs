@@ -34,6 +34,8 @@ public class ScreenStartTests
             };
             start.BeginOutputReadLine();
             bool ok = landed.Wait(TimeSpan.FromSeconds(30));
+            // The landing screen's first second: its dancer card starts.
+            Thread.Sleep(TimeSpan.FromSeconds(1));
             start.Kill();
             start.WaitForExit();
             Assert.True(ok, string.Join("\n", lines));
@@ -45,6 +47,7 @@ public class ScreenStartTests
         var screens = log.Select(line => Regex.Match(line, "\\[Analytics\\] screen.name .*\"screen\":\"(\\w+)\",\"screenNb\":(\\d+)"))
             .Where(m => m.Success).Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).ToArray();
         Assert.Equal(new[] { "bootSequencePrefab 1", "landingScreenPrefab 2" }, screens);
+        Assert.DoesNotContain(log, line => line.Contains("Exception"));
         Assert.True(Array.FindIndex(log, l => l.Contains("VideoPlayer: playback finished")) < Array.FindIndex(log, l => l.Contains("landingScreenPrefab")));
         // The welcome popup's branch marks the launch, right after showing it.
         Assert.Contains("\"NotAFirstLaunch\":1", File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));

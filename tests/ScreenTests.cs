@@ -123,12 +123,14 @@ public class ScreenTests : ScreenScene
         Assert.Equal(2, coaches);
     }
 
-    // The landing screen's buttons, tapped: photo, the video channel and the dancer card (signed out, their sign-in
-    // upsell), help; from help, the licenses and the manual-IP screen. Play is the wizard's test.
+    // The landing screen, with the dancer card, and its buttons, tapped: photo, the video channel and the dancer card
+    // (signed out, their sign-in upsell), help; from help, the licenses and the manual-IP screen. Play is the wizard's.
     [Fact]
     public void TheLandingScreensButtonsOpenTheirScreens()
     {
-        Tap(Landing(), "PhotoButton");
+        var landing = Landing();
+        Assert.NotNull(landing.transform.Find("DancerProfileButton/dancerCardPrefab(Clone)").GetComponent<LanmeRo.DancerProfile.DancerProfileDataSetter>());
+        Tap(landing, "PhotoButton");
         Assert.True(Until(() => AppPopup != null && AppPopup.GetComponent<PhotoScreen>() != null));
         Assert.True(Until(() => AppPopup.transform.Find("PhotoScreenUI/BtnBack").GetComponent<Button>().interactable));
         Tap(AppPopup, "PhotoScreenUI/BtnBack");

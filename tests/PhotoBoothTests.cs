@@ -1,15 +1,13 @@
 using System;
 using System.IO;
-using System.Reflection;
 using LanmeRo;
-using LanmeRo.Graphics;
 using LanmeRo.Photo;
-using LanmeRo.Start;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The photo booth's save path in the start's scene: PhotoScreen, then PhotoManager's thread and events.
+// The photo booth's save path in the start's scene, through its buttons: PhotoScreen, then PhotoManager's thread and
+// events.
 public class PhotoBoothTests
 {
     // The start's scene once its boot sequence is over, with no popup shown (the first launch's welcome popup would
@@ -22,41 +20,35 @@ public class PhotoBoothTests
         Assert.True(PlayerLoop.Run(UIManagerScript.Instance.appPopupLayer.GetComponent<PopupManager>().isEmpty, 5));
     }
 
-    // Opens the booth as the landing screen's photo button does, on a prefab with the parts its code reaches.
+    // The photo screen that the app popup layer shows.
+    internal static PhotoScreen Booth()
+    {
+        var layer = UIManagerScript.Instance.appPopupLayer;
+        Assert.True(PlayerLoop.Run(() => ScreenScene.Shown(layer) != null && ScreenScene.Shown(layer).GetComponent<PhotoScreen>() != null, 5));
+        return ScreenScene.Shown(layer).GetComponent<PhotoScreen>();
+    }
+
+    // Opens the booth as a person does, with the landing screen's photo button.
     internal static PhotoScreen OpenBooth()
     {
-        var root = GameObject.Prefab("photoScreenPrefab", typeof(PhotoScreen));
-        Func<string, Type[], GameObject> child = (name, types) =>
-        {
-            var go = new GameObject(name, types);
-            go.transform.SetParent(root.transform, false);
-            return go;
-        };
-        var screen = root.GetComponent<PhotoScreen>();
-        screen.CamContainer = child("Cam", new[] { typeof(RawImage), typeof(AspectRatioFitter) }).GetComponent<RawImage>();
-        screen.PropsContainer = child("Props", new[] { typeof(RawImage) }).GetComponent<RawImage>();
-        foreach (var field in new[] { "ValidationUI", "PhotoScreenUI", "WatermarkLogo", "PropsScalerShadow", "SwitchCamBtn", "SendDebugBtn", "BlackSolid", "FlashSolid" })
-            typeof(PhotoScreen).GetField(field).SetValue(screen, child(field, Type.EmptyTypes));
-        screen.CarouselProps = child("CarouselProps", new[] { typeof(CanvasGroup) });
-        screen.ValidationText = child("ValidationText", new[] { typeof(Text) }).GetComponent<Text>();
-        typeof(PhotoScreen).GetField("BlackSolidAnimator", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, screen.BlackSolid.AddComponent<Animator>());
+        ScreenScene.Tap(ScreenScene.Landing(), "PhotoButton");
+        return Booth();
+    }
 
-        var vignette = GameObject.Prefab("Vignette", typeof(Button), typeof(ImageLoaderComponent), typeof(VignetteFeedback));
-        var feedback = vignette.GetComponent<VignetteFeedback>();
-        feedback.PhotoMiniature = vignette.GetComponent<RawImage>();
-        feedback.FeedbackSelection = new GameObject("Selection");
-        feedback.FeedbackSelection.transform.SetParent(vignette.transform, false);
-        screen.VignetteContainer = child("Vignettes", new[] { typeof(PropsCarousel) });
-        screen.VignetteContainer.GetComponent<PropsCarousel>().VignettePrefab = vignette;
+    // A tap on the button at that path once it is shown and interactable: the booth's buttons wait for its camera
+    // (PhotoScreen.WaitInitCam), and its shutter's come back once the shot is saved.
+    internal static void Tap(Component screen, string path)
+    {
+        var button = screen.transform.Find(path).GetComponent<Button>();
+        Assert.True(PlayerLoop.Run(() => button.gameObject.activeInHierarchy && button.interactable, 5), path);
+        ScreenScene.Tap(screen.gameObject, path);
+    }
 
-        var placeholder = UIBuilderScript.Instance.photoScreenPrefab;
-        UIBuilderScript.Instance.photoScreenPrefab = root;
-        var button = new GameObject("PhotoButton", typeof(PhotoButton));
-        button.GetComponent<PhotoButton>().OpenPhoto();
-        UnityEngine.Object.Destroy(button);
-        UIBuilderScript.Instance.photoScreenPrefab = placeholder;
-        PlayerLoop.RunFrame();
-        return UIManagerScript.Instance.appPopupLayer.GetComponentInChildren<PhotoScreen>();
+    // The booth's back button: the app popup layer is empty again.
+    internal static void CloseBooth(PhotoScreen screen)
+    {
+        Tap(screen, "PhotoScreenUI/BtnBack");
+        Assert.True(PlayerLoop.Run(UIManagerScript.Instance.appPopupLayer.GetComponent<PopupManager>().isEmpty, 5));
     }
 
     internal static (int, int) PngSize(string path)
@@ -66,7 +58,7 @@ public class PhotoBoothTests
         return (texture.width, texture.height);
     }
 
-    // Shutter, then confirm; gives the saved photo's path once its thumbnail is written.
+    // The shutter's button, then the confirmation's; gives the saved photo's path once its thumbnail is written.
     internal static string TakePhoto(PhotoScreen screen, DeviceOrientation orientation)
     {
         string thumbnail = null;
@@ -75,8 +67,8 @@ public class PhotoBoothTests
         try
         {
             Input.deviceOrientation = orientation;
-            screen.TakePhoto();
-            screen.ValidPhoto();
+            Tap(screen, "PhotoScreenUI/BtnTakePhoto");
+            Tap(screen, "ValidationUI/BtnValid");
             Assert.True(PlayerLoop.Run(() => thumbnail != null, 10));
         }
         finally
@@ -113,7 +105,7 @@ public class PhotoBoothTests
             }
             finally
             {
-                screen.Cancel();
+                CloseBooth(screen);
             }
         }
     }

@@ -5,7 +5,6 @@ using LanmeRo.ConsoleConnection;
 using LanmeRo.Models;
 using LanmeRo.Network;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 // The console stand-in for the photo tests, connected as the manual-IP screen connects; disposing disconnects and stops it.
@@ -14,21 +13,14 @@ public sealed class PhotoConsole : IDisposable
     public readonly ConsoleStandIn StandIn;
     private readonly StringWriter _log = new StringWriter();
     private readonly TextWriter _out = Console.Out;
-    private readonly GameObject _errorPopup;
 
     public PhotoConsole(string messages = "", bool connect = true)
     {
         PhotoBoothTests.SceneAfterBoot();
-        _errorPopup = UIBuilderScript.Instance.errorPopupPrefab;
         StandIn = ConsoleStandIn.Start(new ConsoleStandIn.Options { Data = "{\"messages\":[" + messages + "]}" });
         Console.SetOut(TextWriter.Synchronized(_log));
         if (!connect)
             return;
-        // The disconnection's popup, with the text its controller sets.
-        var popup = GameObject.Prefab("errorPopupPrefab", typeof(ErrorPopupController));
-        popup.GetComponent<ErrorPopupController>().errorText = new GameObject("Text", typeof(Text)).GetComponent<Text>();
-        popup.GetComponent<ErrorPopupController>().errorText.transform.SetParent(popup.transform, false);
-        UIBuilderScript.Instance.errorPopupPrefab = popup;
         try
         {
             // What the help screen's manual-IP button records, then the manual-IP screen's connect.
@@ -56,7 +48,6 @@ public sealed class PhotoConsole : IDisposable
         }
         finally
         {
-            UIBuilderScript.Instance.errorPopupPrefab = _errorPopup;
             StandIn.Dispose();
             Console.SetOut(_out);
             _out.Write(Log);

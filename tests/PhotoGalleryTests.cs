@@ -1,60 +1,16 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using LanmeRo;
 using LanmeRo.Graphics;
 using LanmeRo.Photo;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
-// The gallery in the start's scene, opened from the booth as its gallery button does.
+// The gallery in the start's scene, opened and used with its buttons: the landing screen's photo button, then the
+// booth's gallery button.
 public class PhotoGalleryTests
 {
-    private static GameObject Child(GameObject parent, string name, params Type[] types)
-    {
-        var go = new GameObject(name, types);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    private static void SetPrivate(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-    }
-
-    // A prefab with the parts Gallery, GalleryCarousel and SwipeHandler reach.
-    private static GameObject GalleryPrefab()
-    {
-        var root = GameObject.Prefab("galleryScreenPrefab", typeof(Gallery));
-        var gallery = root.GetComponent<Gallery>();
-        gallery.PhotoImagePrefab = GameObject.Prefab("PhotoImage", typeof(ImageLoaderComponent));
-        foreach (var field in new[] { "EmptyState", "RightBtns", "TopMenu", "BottomMenu", "ValidationHUD" })
-            typeof(Gallery).GetField(field).SetValue(gallery, Child(root, field));
-
-        var swipe = Child(root, "Swipe", typeof(SwipeHandler)).GetComponent<SwipeHandler>();
-        swipe.BottomContainer = Child(swipe.gameObject, "Bottom");
-        swipe.TopContainer = Child(swipe.gameObject, "Top", typeof(RawImage));
-        SetPrivate(gallery, "swipeHandler", swipe);
-
-        var carousel = Child(root, "Carousel", typeof(GalleryCarousel)).GetComponent<GalleryCarousel>();
-        carousel.TitleBackground = Child(root, "Title", typeof(RawImage)).GetComponent<RawImage>();
-        carousel.Materials = new List<Material> { new Material() };
-        carousel.Thumbnail = GameObject.Prefab("Thumbnail", typeof(Button), typeof(VignetteFeedback));
-        var feedback = carousel.Thumbnail.GetComponent<VignetteFeedback>();
-        feedback.PhotoMiniature = Child(carousel.Thumbnail, "Miniature", typeof(ImageLoaderComponent)).GetComponent<RawImage>();
-        feedback.FeedbackSelection = Child(carousel.Thumbnail, "Selection");
-        carousel.GalleryDateBlock = GameObject.Prefab("DateBlock", typeof(GalleryDateBlock));
-        var block = carousel.GalleryDateBlock.GetComponent<GalleryDateBlock>();
-        block.ColorBar = Child(carousel.GalleryDateBlock, "ColorBar", typeof(RawImage)).GetComponent<RawImage>();
-        block.Date = Child(carousel.GalleryDateBlock, "Date", typeof(Text)).GetComponent<Text>();
-        Child(carousel.GalleryDateBlock, "Thumbnails");
-        SetPrivate(gallery, "galleryCarousel", carousel);
-        return root;
-    }
-
     private static string[] Thumbnails(Gallery gallery)
     {
         return gallery.GetComponentsInChildren<VignetteFeedback>().Select(v => Path.GetFileName(v.PhotoMiniature.GetComponent<ImageLoaderComponent>().ImageUrl)).ToArray();
@@ -76,18 +32,20 @@ public class PhotoGalleryTests
             File.SetLastWriteTime(Path.Combine(photos.PathSave, name), DateTime.Now.AddHours(-age));
         }
 
-        var placeholder = UIBuilderScript.Instance.galleryScreenPrefab;
-        UIBuilderScript.Instance.galleryScreenPrefab = GalleryPrefab();
-        PhotoScreen.OnOpenGalleryScreen();
-        UIBuilderScript.Instance.galleryScreenPrefab = placeholder;
-        PlayerLoop.RunFrame();
-        var gallery = UIManagerScript.Instance.appPopupLayer.GetComponentInChildren<Gallery>();
+        var booth = PhotoBoothTests.OpenBooth();
+        PhotoBoothTests.Tap(booth, "PhotoScreenUI/BtnGallery");
+        var layer = UIManagerScript.Instance.appPopupLayer;
+        Assert.True(PlayerLoop.Run(() => ScreenScene.Shown(layer) != null && ScreenScene.Shown(layer).GetComponent<Gallery>() != null, 5));
+        var gallery = ScreenScene.Shown(layer).GetComponent<Gallery>();
         try
         {
             Assert.Equal(new[] { "b.png", "c.png", "a.png" }, Thumbnails(gallery));
             Assert.EndsWith("b.png", gallery.GetComponentInChildren<SwipeHandler>().BottomContainer.GetComponentInChildren<ImageLoaderComponent>().ImageUrl);
 
-            gallery.DeletePhoto();
+            // Delete asks first; yes deletes the photo shown.
+            PhotoBoothTests.Tap(gallery, "RightBtns/BtnDelete");
+            Assert.True(gallery.ValidationHUD.activeInHierarchy);
+            PhotoBoothTests.Tap(gallery, "ValidationHUD/BtnYes");
             Assert.True(PlayerLoop.Run(() => Thumbnails(gallery).Length == 2, 5));
             Assert.Equal(new[] { "c.png", "a.png" }, Thumbnails(gallery));
             Assert.False(File.Exists(Path.Combine(photos.PathSave, "b.png")));
@@ -96,9 +54,9 @@ public class PhotoGalleryTests
         }
         finally
         {
-            gallery.ExitGallery();
-            PhotoScreen.OnClosePhotoScreen();
-            PlayerLoop.RunFrame();
+            // The gallery's back button goes back to the booth, then the booth's closes it.
+            PhotoBoothTests.Tap(gallery, "TopMenu/BtnBack");
+            PhotoBoothTests.CloseBooth(PhotoBoothTests.Booth());
         }
     }
 }

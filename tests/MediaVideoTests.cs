@@ -1,13 +1,10 @@
-using System;
 using LanmeRo;
 using LanmeRo.JDTV;
-using LanmeRo.MediaPlayer;
-using LightJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The boot video and the JDTV player, on the VideoPlayer stand-in, in the start's scene.
+// The boot video and the video channel's player, on the VideoPlayer stand-in, in the start's scene.
 public class MediaVideoTests
 {
     // Plays one boot screen as UIManagerScript shows it; says whether the welcome popup came up.
@@ -46,68 +43,29 @@ public class MediaVideoTests
         Assert.False(Boot());
     }
 
-    // A JDTV item as its prefab holds it: ItemUI's controls and the Player on the VideoPlayer stand-in.
-    private static ItemUI Item(JDTVModel model)
-    {
-        var root = new GameObject("item");
-        root.SetActive(false);
-        Func<string, Type[], GameObject> child = (name, types) =>
-        {
-            var go = new GameObject(name, types);
-            go.transform.SetParent(root.transform, false);
-            return go;
-        };
-        root.AddComponent<LayoutElement>();
-        var item = root.AddComponent<ItemUI>();
-        var player = root.AddComponent<VideoPlayer>().gameObject.AddComponent<Player>();
-        item.LoadingGameObject = child("Loading", new[] { typeof(FadeGameObject) });
-        item.BottomBarGameObject = child("BottomBar", new[] { typeof(FadeGameObject) });
-        item.PlayPauseGameObject = child("PlayPause", new[] { typeof(UIPlayPause), typeof(FadeGameObject) });
-        new GameObject("Play").transform.SetParent(item.PlayPauseGameObject.transform, false);
-        new GameObject("Pause").transform.SetParent(item.PlayPauseGameObject.transform, false);
-        item.FullScreenButton = child("FullScreen", new[] { typeof(UIFullScreenButton) }).GetComponent<UIFullScreenButton>();
-        item.InteractionStopper = child("Stopper", Type.EmptyTypes);
-        item.Progress = child("Progress", new[] { typeof(Slider) }).GetComponent<Slider>();
-        item.Position = child("Position", new[] { typeof(Text) }).GetComponent<Text>();
-        item.Duration = child("Duration", new[] { typeof(Text) }).GetComponent<Text>();
-        item.Player = player;
-        item.DetailsContainer = child("Details", Type.EmptyTypes);
-        item.DetailsContainerOfficial = child("DetailsOfficial", Type.EmptyTypes);
-        item.UserUi = child("User", new[] { typeof(UserUI) }).GetComponent<UserUI>();
-        item.OfficialInfoUi = child("Official", new[] { typeof(OfficialInfoUI) }).GetComponent<OfficialInfoUI>();
-        item.ExtraLayerFade = child("Extra", new[] { typeof(FadeGameObject) }).GetComponent<FadeGameObject>();
-        item.DetailsButton = child("DetailsButton", new[] { typeof(ItemDetailsButton) }).GetComponent<ItemDetailsButton>();
-        item.Views = child("Views", Type.EmptyTypes);
-        new GameObject("ViewsNumber", typeof(Text)).transform.SetParent(item.Views.transform, false);
-        item.Model = item.JdtvModel = model;
-        player.OutputSurface = child("Surface", new[] { typeof(RawImage) }).GetComponent<RawImage>();
-        player.ItemUI = item;
-        player.VideoUri = model.VideoUrl;
-        player.PreviewImageUri = model.PreviewImageUrl;
-        root.SetActive(true);
-        return item;
-    }
-
+    // The video channel's first item, opened signed in on the online stand-in: its Play, surface and Pause buttons; the
+    // slider has no button, its handlers are called as its events call them.
     [Fact]
     public void PlayPauseAndSeekUpdateTheItemsControlsAndPast40PercentAViewIsPosted()
     {
-        AppScene.Ensure();
-        var model = JDTVModel.CreateFromJSON(JSON.Parse("{\"components\":[{\"__class\":\"JD_CarouselContentComponent_Autodance\",\"ugcId\":\"ugc-7\",\"views\":5,"
-            + "\"content\":{\"autodance.mp4\":{\"url\":\"http://127.0.0.1/ugc-7.mp4\"},\"autodance_t0_m1.jpg\":{\"url\":\"\"}}}]}"), 0);
-        var screen = JDTVScreenController.Instance;
-        JDTVScreenController.Instance = GameObject.Prefab("JDTVScreen", typeof(JDTVScreenController)).GetComponent<JDTVScreenController>();
-        var item = Item(model);
+        PhotoBoothTests.SceneAfterBoot();
+        OnlineRun.Ensure();
+        Assert.True(OnlineRun.Settles(OnlineEngine.Session.Login()));
+        var channel = OnlineRun.OpenVideoChannel(OnlineRun.Landing());
+        var item = channel.GetComponentsInChildren<ItemUI>()[0];
+        var model = item.JdtvModel;
         var playPause = item.PlayPauseGameObject.transform;
         try
         {
-            PlayerLoop.RunFrame();
-            item.OnPlayButtonClicked();
+            ScreenScene.Tap(item.gameObject, "Content/PlayPause/Play");
             Assert.True(PlayerLoop.Run(() => item.Progress.value >= 200, 5));
             Assert.Equal("00:02", item.Duration.text);
-            Assert.Same(item.GetComponent<VideoPlayer>().texture, item.Player.OutputSurface.texture);
+            Assert.Same(item.Player.GetComponent<VideoPlayer>().texture, item.Player.OutputSurface.texture);
 
-            item.OnSurfaceClicked();
-            item.OnPauseButtonClicked();
+            ScreenScene.Tap(item.gameObject, "Content/Player");
+            // The surface's tap fades the play/pause layer in, but not its Pause: the loading hid the layer's items
+            // (UISwap.Show(false)) and nothing shows them again. The button's click, as the prefab wires it:
+            item.transform.Find("Content/PlayPause/Pause").GetComponent<Button>().onClick.Invoke();
             Assert.True(playPause.GetChild(0).gameObject.activeSelf);
             var paused = item.Progress.value;
             PlayerLoop.Run(null, 0.2f);
@@ -128,9 +86,8 @@ public class MediaVideoTests
         finally
         {
             item.Player.Pause();
-            UnityEngine.Object.Destroy(item.gameObject);
-            PlayerLoop.RunFrame();
-            JDTVScreenController.Instance = screen;
+            ScreenScene.Tap(channel, "BtnQuit");
+            Assert.True(OnlineRun.Settles(OnlineEngine.Session.Logout()));
         }
     }
 }

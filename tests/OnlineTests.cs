@@ -10,7 +10,6 @@ using LanmeRo.JDTV;
 using LanmeRo.Localization;
 using LanmeRo.Models;
 using LanmeRo.Network;
-using LanmeRo.Start;
 using LightJSON;
 using Playground;
 using UnityEngine;
@@ -45,6 +44,26 @@ public static class OnlineRun
     public static OnlineStandIn.Request[] Requests(string method, string path)
     {
         return StandIn.Requests.Where(request => request.Method == method && request.Path.StartsWith(path)).ToArray();
+    }
+
+    // The landing screen, signed in, once its dancer card (which refreshes the profile when it starts) has asked for
+    // the profile.
+    public static GameObject Landing()
+    {
+        int reads = Requests("GET", "/profile/v2/profiles").Length;
+        var landing = ScreenScene.Landing();
+        Assert.True(PlayerLoop.Run(() => Requests("GET", "/profile/v2/profiles").Length > reads, 10));
+        return landing;
+    }
+
+    // The video channel from the landing screen's button, signed in: its screen once the first category's items show.
+    // Its quit button or the back key leaves it.
+    public static GameObject OpenVideoChannel(GameObject landing)
+    {
+        ScreenScene.Tap(landing, "JDTVButton");
+        Func<GameObject> screen = () => ScreenScene.ShownScreen;
+        Assert.True(PlayerLoop.Run(() => screen() != null && screen().GetComponentsInChildren<ItemUI>().Length > 0, 10));
+        return ScreenScene.CurrentScreen;
     }
 
     // What the app prints while the action runs and then until the text shows (or 10 s pass).
@@ -111,20 +130,18 @@ public class OnlineTests : ScreenScene
         var sdk = GameObject.Find("OnlineEngine").GetComponent<PlaygroundInitializer>().PlaygroundFacade.GetEventsClient();
         var events = new SdkEvents();
         sdk.RegisterEventCallback(events);
-        Use("errorPopupPrefab", ErrorPopup());
-        int profileReads = OnlineRun.Requests("GET", "/profile/v2/profiles").Length;
-        var help = new GameObject("help", typeof(TutorialController));
         try
         {
-            help.GetComponent<TutorialController>().SwitchAccount();
+            Tap(OnlineRun.Landing(), "HelpButton");
+            int profileReads = OnlineRun.Requests("GET", "/profile/v2/profiles").Length;
+            Tap(CurrentScreen, "BtnSwitchAccount");
             Assert.True(PlayerLoop.Run(() => Shown(UI.appPopupLayer) != null, 5));
-            Shown(UI.appPopupLayer).GetComponent<ErrorPopupController>().yesButton.GetComponent<Button>().onClick.Invoke();
+            Tap(Shown(UI.appPopupLayer), "yesButton");
             Assert.True(PlayerLoop.Run(() => OnlineRun.Requests("GET", "/profile/v2/profiles").Length > profileReads, 10));
         }
         finally
         {
             sdk.UnregisterEventCallback(events);
-            UnityEngine.Object.Destroy(help);
         }
         Assert.Equal(1, events.Logouts);
         Assert.Equal(1, events.SignIns);
@@ -134,7 +151,6 @@ public class OnlineTests : ScreenScene
     public void TheAccountsTokenIsTheJmcsTokenOfTheHelloWhenConnectingToTheConsole()
     {
         SignIn();
-        Use("errorPopupPrefab", ErrorPopup());
         // As the Play button does before the connection flow.
         Statistics.LaunchWizardSession("PlayButton");
         var socket = WSManagerScript.Instance;
@@ -156,13 +172,28 @@ public class OnlineTests : ScreenScene
         }
     }
 
+    // The phone's back key, as UIManagerScript.Update sees it in the next frame.
+    private static void Back()
+    {
+        Input.PressKey(KeyCode.Escape);
+        Frames(3);
+    }
+
     // Taps an item of the step's carousel: the first tap focuses it, the second validates it.
     private static void Pick(DancerProfileManager.EditionState step, string image)
     {
         Assert.True(PlayerLoop.Run(() => DancerProfileManager.Instance.CurrentEditionState == step, 5));
         var item = CurrentScreen.GetComponentsInChildren<CarouselItemScript>().Single(i => i.image.ImageUrl.EndsWith(image));
-        item.OnClick();
-        item.OnClick();
+        item.button.OnPointerClick(null);
+        item.button.OnPointerClick(null);
+    }
+
+    // The landing's dancer card button: it refreshes the profile, then shows the edit name screen.
+    private static ChangeNameScreen EditName()
+    {
+        Tap(Landing(), "DancerProfileButton");
+        Assert.True(PlayerLoop.Run(() => DancerProfileManager.Instance.CurrentEditionState == DancerProfileManager.EditionState.Name, 10));
+        return CurrentScreen.GetComponentInChildren<ChangeNameScreen>();
     }
 
     [Fact]
@@ -170,7 +201,7 @@ public class OnlineTests : ScreenScene
     {
         var credentials = SignIn();
         var manager = DancerProfileManager.Instance;
-        Assert.True(OnlineRun.Settles(manager.DancerInfo.Refresh(DancerProfileInfo.GateType.None)));
+        Assert.NotNull(EditName());
 
         // The run's first refresh found no profile on the stand-in: it posted the default, then used it.
         var created = JSON.Parse(OnlineRun.Requests("POST", "/profile/v2/profiles").First().Body);
@@ -178,28 +209,22 @@ public class OnlineTests : ScreenScene
         Assert.Equal(credentials.Name, manager.DancerInfo.UserNickname);
         Assert.Equal(507, manager.DancerInfo.AvatarId);
         Assert.Equal(54, manager.DancerInfo.SkinId);
+        // The back key leaves the edit name screen for the landing screen.
+        Back();
+        Assert.Equal("landingScreenPrefab", CurrentScreen.name);
 
-        // The dancer card's edit flow: name, avatar and skin steps, the last one saves.
-        var changeName = Prefab("changeNameScreenPrefab", typeof(ChangeNameScreen));
-        var nameScreen = changeName.GetComponent<ChangeNameScreen>();
-        nameScreen.InputPlayerName = Child(changeName, "Input", typeof(InputField)).GetComponent<InputField>();
-        nameScreen.InputErrorText = Child(changeName, "ErrorText", typeof(Text)).GetComponent<Text>();
-        nameScreen.ContinueButton = Child(changeName, "Continue", typeof(Button)).GetComponent<Button>();
-        Use("changeNameScreenPrefab", changeName);
-        var editScreen = Prefab("dancerProfileScreenPrefab");
-        Child(editScreen, "Container");
-        Use("dancerProfileScreenPrefab", editScreen);
-        Use("bigDancerCardPrefab", Buttons("bigDancerCardPrefab", "NameText"));
-        Use("dancerProfileValidation", Buttons("dancerProfileValidation", "BtnOk"));
-        UseCarousel();
-        manager.DisplayEditNameScreen();
-        nameScreen = CurrentScreen.GetComponentInChildren<ChangeNameScreen>();
+        // The edit flow: name, avatar and skin steps; the last one saves, then its popup's OK closes it.
+        var nameScreen = EditName();
         nameScreen.InputPlayerName.text = "Stand-in Dancer";
         nameScreen.InputPlayerName.onEndEdit.Invoke(nameScreen.InputPlayerName.text);
-        nameScreen.ContinueButton.onClick.Invoke();
+        Tap(nameScreen.gameObject, "ContinueButton");
         Pick(DancerProfileManager.EditionState.Avatar, "/avatars/508.png");
         Pick(DancerProfileManager.EditionState.Skin, "/skins/55.png");
-        Assert.True(PlayerLoop.Run(() => manager.CurrentEditionState == DancerProfileManager.EditionState.None, 5));
+        Assert.True(PlayerLoop.Run(() => Shown(UI.appPopupLayer) != null, 5));
+        Tap(Shown(UI.appPopupLayer), "BtnOk");
+        Assert.True(PlayerLoop.Run(() => Shown(UI.appPopupLayer) == null, 5));
+        Assert.Equal(DancerProfileManager.EditionState.None, manager.CurrentEditionState);
+        Assert.Equal("landingScreenPrefab", CurrentScreen.name);
 
         Assert.True(OnlineRun.Settles(manager.DancerInfo.Refresh(DancerProfileInfo.GateType.None)));
         Assert.Equal("Stand-in Dancer", manager.DancerInfo.UserNickname);
@@ -208,23 +233,27 @@ public class OnlineTests : ScreenScene
     }
 
     [Fact]
-    public void TheJdtvButtonLoadsProfileAndSongsAndTheNetworkGivesModelsOfTheCarousel()
+    public void TheJdtvButtonLoadsProfileAndSongsThenShowsTheCategoriesAndItemsOfTheNetworksModels()
     {
         SignIn();
+        var landing = OnlineRun.Landing();
         int profileReads = OnlineRun.Requests("GET", "/profile/v2/profiles").Length;
-        var button = new GameObject("jdtv", typeof(JDTVButton));
-        try
-        {
-            button.GetComponent<JDTVButton>().OpenJDTV();
-            Assert.True(PlayerLoop.Run(() => UI._jdtvScreenOpened, 10));
-        }
-        finally
-        {
-            UI._jdtvScreenOpened = false;
-            UnityEngine.Object.Destroy(button);
-        }
+        GameObject channel = null;
+        Assert.DoesNotContain("Exception", Output(() => channel = OnlineRun.OpenVideoChannel(landing)));
         Assert.True(OnlineRun.Requests("GET", "/profile/v2/profiles").Length > profileReads);
         Assert.NotEmpty(OnlineRun.Requests("GET", "/songdb/v1/songs"));
+
+        // A tab per category, and the first category's items with their song, dancer, views and likes.
+        Assert.Equal(new[] { "Community", "Official" }, channel.GetComponentsInChildren<CategoryUI>().Select(c => c.TextboxLabel.text));
+        var items = channel.GetComponentsInChildren<ItemUI>();
+        Assert.Equal(new[] { "Sunny Step", "Night Drive" }, items.Select(i => i.transform.Find("Content/DetailsContainer/Details/TrackName").GetComponent<Text>().text));
+        Assert.Equal("Mila", items[0].UserUi.Name.text);
+        Assert.Equal("41", items[0].Views.transform.Find("ViewsNumber").GetComponent<Text>().text);
+        Assert.Equal(new[] { "7", "1" }, items.Select(i => i.LikeNumber.text));
+        // The back key leaves the channel for the landing screen.
+        Back();
+        Assert.Equal("landingScreenPrefab", CurrentScreen.name);
+        Assert.False(UI._jdtvScreenOpened);
 
         List<CategoryModel> categories = null;
         List<JDTVModel> community = null, official = null;
@@ -253,38 +282,30 @@ public class OnlineTests : ScreenScene
     public void AnItemsLikeAndReportAndAnUnlikeAndAViewReachTheStandInWithTheUgcId()
     {
         SignIn();
-        var model = JDTVModel.CreateFromJSON(JSON.Parse("{\"components\":[{\"__class\":\"JD_CarouselContentComponent_Autodance\",\"ugcId\":\"ugc-1001\",\"likes\":7}]}"), 0);
-        var screen = JDTVScreenController.Instance;
-        JDTVScreenController.Instance = Prefab("jdTVScreenPrefab", typeof(JDTVScreenController)).GetComponent<JDTVScreenController>();
-        Use("errorPopupPrefab", ErrorPopup());
-        var itemObject = new GameObject("item");
-        itemObject.SetActive(false);
-        var item = itemObject.AddComponent<ItemUI>();
-        item.JdtvModel = item.Model = model;
-        item.LikeNumber = Child(itemObject, "Likes", typeof(Text)).GetComponent<Text>();
-        item.LikeImage = Child(itemObject, "LikeImage", typeof(RawImage)).GetComponent<RawImage>();
+        // The item's like, report, unlike and view requests so far (MediaVideoTests' player posts a view of it too).
+        Func<int[]> sent = () => new[] { ("PUT", "like"), ("POST", "reports"), ("DELETE", "like"), ("POST", "views") }
+            .Select(request => OnlineRun.Requests(request.Item1, "/ugc/v2/ugcs/ugc-1001/" + request.Item2).Length).ToArray();
+        var before = sent();
+        var channel = OnlineRun.OpenVideoChannel(OnlineRun.Landing());
+        var item = channel.GetComponentsInChildren<ItemUI>()[0];
         try
         {
-            item.OnLikeClicked();
-            Assert.True(PlayerLoop.Run(() => model.Liked, 5));
-            item.OnLikeClicked();
-            item.OnReportClicked();
+            Tap(item.gameObject, "Content/ExtraLayer/LikeButton");
+            Assert.True(PlayerLoop.Run(() => item.JdtvModel.Liked, 5));
+            Assert.Equal("8", item.LikeNumber.text);
+            Tap(item.gameObject, "Content/ExtraLayer/LikeButton");
+            Tap(item.gameObject, "Content/ExtraLayer/ReportButton");
             Assert.True(PlayerLoop.Run(() => Shown(UI.appPopupLayer) != null, 5));
-            Shown(UI.appPopupLayer).GetComponent<ErrorPopupController>().yesButton.GetComponent<Button>().onClick.Invoke();
+            Tap(Shown(UI.appPopupLayer), "yesButton");
             // No screen unlikes; the player's view at 40 % is MediaVideoTests' job.
             Assert.True(OnlineRun.Settles(OnlineEngine.Ugc.Unlike("ugc-1001")));
             Assert.True(OnlineRun.Settles(OnlineEngine.Ugc.View("ugc-1001")));
         }
         finally
         {
-            JDTVScreenController.Instance = screen;
-            UnityEngine.Object.Destroy(itemObject);
+            Tap(channel, "BtnQuit");
         }
-        Assert.Equal("8", item.LikeNumber.text);
-        Assert.Single(OnlineRun.Requests("PUT", "/ugc/v2/ugcs/ugc-1001/like"));
-        Assert.Single(OnlineRun.Requests("POST", "/ugc/v2/ugcs/ugc-1001/reports"));
-        Assert.Single(OnlineRun.Requests("DELETE", "/ugc/v2/ugcs/ugc-1001/like"));
-        Assert.Single(OnlineRun.Requests("POST", "/ugc/v2/ugcs/ugc-1001/views"));
+        Assert.Equal(before.Select(count => count + 1), sent());
     }
 
     [Fact]

@@ -63,9 +63,7 @@ public class MediaVideoTests
             Assert.Same(item.Player.GetComponent<VideoPlayer>().texture, item.Player.OutputSurface.texture);
 
             ScreenScene.Tap(item.gameObject, "Content/Player");
-            // The surface's tap fades the play/pause layer in, but not its Pause: the loading hid the layer's items
-            // (UISwap.Show(false)) and nothing shows them again. The button's click, as the prefab wires it:
-            item.transform.Find("Content/PlayPause/Pause").GetComponent<Button>().onClick.Invoke();
+            ScreenScene.Tap(item.gameObject, "Content/PlayPause/Pause");
             Assert.True(playPause.GetChild(0).gameObject.activeSelf);
             var paused = item.Progress.value;
             PlayerLoop.Run(null, 0.2f);

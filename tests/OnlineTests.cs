@@ -172,13 +172,6 @@ public class OnlineTests : ScreenScene
         }
     }
 
-    // The phone's back key, as UIManagerScript.Update sees it in the next frame.
-    private static void Back()
-    {
-        Input.PressKey(KeyCode.Escape);
-        Frames(3);
-    }
-
     // Taps an item of the step's carousel: the first tap focuses it, the second validates it.
     private static void Pick(DancerProfileManager.EditionState step, string image)
     {

@@ -100,6 +100,29 @@ public class ScreenRuleTests : ScreenScene
         }
     }
 
+    private static readonly Dictionary<int, AudioSource> Sounds = new Dictionary<int, AudioSource>();
+
+    // A sound as the scene file holds one, with several clips in a play mode (the start's have one clip each): an
+    // AudioClipScript under the audio manager, which registers it when it starts.
+    private static AudioSource Sound(int id, AudioManagerScript.PlayMode mode, bool vibrate, params string[] clips)
+    {
+        if (!Sounds.ContainsKey(id))
+        {
+            var sound = new GameObject("sound " + id);
+            sound.SetActive(false);
+            var script = sound.AddComponent<AudioClipScript>();
+            script.soundID = id;
+            script.playMode = mode;
+            script.vibrate = vibrate;
+            script.audioClipList = clips.Select(clip => new AudioClip { name = clip }).ToList();
+            sound.transform.SetParent(AudioManagerScript.Instance.transform, false);
+            sound.SetActive(true);
+            PlayerLoop.RunFrame();
+            Sounds[id] = sound.GetComponent<AudioSource>();
+        }
+        return Sounds[id];
+    }
+
     [Fact]
     public void AudioManagerPlaysTheFirstARandomAShuffledOrTheNextClipAndVibratesIfAsked()
     {

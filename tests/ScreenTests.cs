@@ -31,13 +31,6 @@ public class ScreenTests : ScreenScene
         get { return Shown(UI.appPopupLayer); }
     }
 
-    // The phone's back key, as UIManagerScript.Update sees it in the next frame.
-    private static void Back()
-    {
-        Input.PressKey(KeyCode.Escape);
-        Frames(3);
-    }
-
     private static bool Until(Func<bool> condition)
     {
         return PlayerLoop.Run(condition, 5);

@@ -9,30 +9,21 @@ namespace MediaPlayer
 	/// </summary>
 	public class UISwap : MonoBehaviour
 	{
-		private int _shownItem;
-		private bool _shown = true;
-
 		public void ShowItem(int index)
-		{
-			_shownItem = index;
-			Refresh();
-		}
-
-		/// <summary>
-		/// Hiding hides every item; showing again brings back the item last chosen.
-		/// </summary>
-		public void Show(bool show)
-		{
-			_shown = show;
-			Refresh();
-		}
-
-		private void Refresh()
 		{
 			for (int i = 0; i < transform.childCount; i++)
 			{
-				transform.GetChild(i).gameObject.SetActive(_shown && i == _shownItem);
+				transform.GetChild(i).gameObject.SetActive(i == index);
 			}
+		}
+
+		/// <summary>
+		/// Hides or shows the swap itself, so the item last chosen comes back with it, also when a
+		/// fade shows the swap's object again.
+		/// </summary>
+		public void Show(bool show)
+		{
+			gameObject.SetActive(show);
 		}
 	}
 }

@@ -7,7 +7,7 @@ using Xunit;
 // ImageLoaderComponent through Resources.Manager, its LoadWorkers and ImageLoadingCoroutine_JPGPNG, in the start's scene.
 public class MediaImageLoadingTests
 {
-    private const string Url = "http://127.0.0.1:8080/photos/loaded.png?v=1";
+    private const string Url = "http://127.0.0.1:8091/images/avatars/507.png?v=1";
 
     // Sets the URL on a new image and gives the texture that reaches its RawImage.
     private static Texture Load(string url, out GameObject image)
@@ -25,17 +25,17 @@ public class MediaImageLoadingTests
         AppScene.Ensure();
         GameObject image;
         Texture texture;
-        using (new PhotoConsole("{\"__class\":\"JD_NewPhoto_ConsoleCommandData\",\"locations\":{\"loaded\":\"/photos/loaded.png\"}}", false))
+        using (new OnlineStandIn(8091))
             texture = Load(Url, out image);
-        Assert.Equal((1280, 720), (texture.width, texture.height));
-        Assert.True(File.Exists(Path.Combine(Application.temporaryCachePath, "resources", "http___127.0.0.1_8080_photos_loaded.png_v=1")));
+        Assert.Equal((1, 1), (texture.width, texture.height));
+        Assert.True(File.Exists(Path.Combine(Application.temporaryCachePath, "resources", "http___127.0.0.1_8091_images_avatars_507.png_v=1")));
 
         Object.Destroy(image);
         Assert.True(PlayerLoop.Run(() => texture == null, 5));
 
-        // The console is gone: the second load comes from the disk cache.
+        // The online services are gone: the second load comes from the disk cache.
         var cached = Load(Url, out image);
-        Assert.Equal((1280, 720), (cached.width, cached.height));
+        Assert.Equal((1, 1), (cached.width, cached.height));
         Object.Destroy(image);
 
         Assert.Equal("black_bg", Load("local://black_bg", out image).name);

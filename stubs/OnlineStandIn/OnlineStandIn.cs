@@ -1,7 +1,8 @@
 // Stand-in for the game's online services: the public services' bootstrap (redirection, entities), the game server's
 // routes (account, carousel pages, customizable item database, profiles, song database, ugc likes, reports and views)
 // and the push registration server, as plain HTTP on 127.0.0.1. Its answers are the JSON files in data/ beside it
-// ("{self}" in them stands for its own address); posted profiles are kept while it runs. It prints each request.
+// ("{self}" in them stands for its own address), and each "{self}/images/..." address that they name answers one blank
+// 1x1 PNG, whatever its extension; posted profiles are kept while it runs. It prints each request.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -39,6 +40,9 @@ public sealed class OnlineStandIn : IDisposable
     };
 
     private static readonly string DataFolder = Path.Combine(Path.GetDirectoryName(typeof(OnlineStandIn).Assembly.Location), "data");
+
+    // The placeholder of every image: one white pixel.
+    private static readonly byte[] Placeholder = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAAAAAA6fptVAAAACklEQVR4nGP4DwABAQEAsTj2FAAAAABJRU5ErkJggg==");
 
     private readonly HttpListener _listener = new HttpListener();
     private readonly List<Request> _requests = new List<Request>();
@@ -131,14 +135,15 @@ public sealed class OnlineStandIn : IDisposable
         {
             answer = (400, "{\"error\":\"" + exception.GetType().Name + "\"}");
         }
-        var bytes = Encoding.UTF8.GetBytes(answer.Item2.Replace("{self}", Url.TrimEnd('/')));
+        var bytes = answer.Item2 == null ? Placeholder : Encoding.UTF8.GetBytes(answer.Item2.Replace("{self}", Url.TrimEnd('/')));
         context.Response.StatusCode = answer.Item1;
-        context.Response.ContentType = "application/json; charset=utf-8";
+        context.Response.ContentType = answer.Item2 == null ? "image/png" : "application/json; charset=utf-8";
         context.Response.ContentLength64 = bytes.Length;
         context.Response.OutputStream.Write(bytes, 0, bytes.Length);
         context.Response.Close();
     }
 
+    // Null answers the placeholder image.
     private (int, string) Answer(Request request, string path, string profileIds)
     {
         lock (_errors)
@@ -153,6 +158,8 @@ public sealed class OnlineStandIn : IDisposable
             _profiles[(posted.TryGetProperty("profileId", out var id) ? id : posted.GetProperty("platformId")).GetString()] = request.Body;
             return (200, "{}");
         }
+        if (request.Method == "GET" && path.StartsWith("/images/") && Directory.GetFiles(DataFolder, "*.json").Any(file => File.ReadAllText(file).Contains("\"{self}" + path + "\"")))
+            return (200, null);
         foreach (var route in Routes.Where(route => Regex.IsMatch(request.Method, "^(" + route.Method + ")$") && Regex.IsMatch(path, route.Path)))
             return (200, route.File == null ? "{}" : File.ReadAllText(Path.Combine(DataFolder, Regex.Replace(path, route.Path, route.File))));
         return (404, "{\"error\":\"no such route\"}");

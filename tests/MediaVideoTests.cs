@@ -57,6 +57,8 @@ public class MediaVideoTests
         var playPause = item.PlayPauseGameObject.transform;
         try
         {
+            // The item's thumbnail from the online stand-in shows first.
+            Assert.True(PlayerLoop.Run(() => item.Player.OutputSurface.texture != null, 5));
             ScreenScene.Tap(item.gameObject, "Content/PlayPause/Play");
             Assert.True(PlayerLoop.Run(() => item.Progress.value >= 200, 5));
             Assert.Equal("00:02", item.Duration.text);

@@ -31,7 +31,7 @@ internal static class Scene
         Wake(Create("WSManager", null, typeof(WSManagerScript)));
         Wake(Create("LocalizationManager", null, typeof(LocalizationManager)));
         // Before the Canvas: the sign-in SDK's Start makes OnlineEngine's services, and UIManagerScript.Start already
-        // sends a tracking event. OnlineEngine subscribes to the SDK's events when it is made.
+        // sends a tracking event. OnlineEngine subscribes to the SDK's events when it wakes.
         Wake(Create("OnlineEngine", null, typeof(OnlineEngine), typeof(PlaygroundInitializer)));
         Wake(Create("SmartGlass", null, typeof(LanmeRo.Network.SmartGlass.ApplicationContext)));
         Wake(Create("ResourcesManager", null, typeof(LanmeRo.Resources.Manager)));

@@ -214,5 +214,10 @@ public class ConsoleConnectionTests : ScreenScene
         Assert.Equal(2015, _connected[0].version);
         Assert.Contains("JD2015 Sensor 0.5 -1 0.25", _console.Received);
         Assert.Contains("JD2015 game state ack", _console.Received);
+
+        // The console goes away and closes the connection: the phone is told.
+        _console.Dispose();
+        _console = null;
+        Assert.True(PlayerLoop.Run(() => _disconnected.Count > 0, 5));
     }
 }

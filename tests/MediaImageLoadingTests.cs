@@ -40,5 +40,29 @@ public class MediaImageLoadingTests
 
         Assert.Equal("black_bg", Load("local://black_bg", out image).name);
         Object.Destroy(image);
+
+        // An address too long for a cache file name still gives its image, uncached.
+        using (new OnlineStandIn(8091))
+            texture = Load(Url + "&token=" + new string('t', 300), out image);
+        Assert.Equal((1, 1), (texture.width, texture.height));
+        Object.Destroy(image);
+
+        // A loaded callback may ask for another image: both load, with no error.
+        var manager = LanmeRo.Resources.Manager.Get();
+        LanmeRo.Resources.Resource avatar = manager.NewResource("local://DancerProfile/avatar_loading", LanmeRo.Resources.Resource.EType.Texture), flag = null;
+        Assert.DoesNotContain("Exception", ScreenScene.Output(() =>
+        {
+            manager.LoadResource(avatar, loaded =>
+            {
+                flag = manager.NewResource("local://Flags/FR", LanmeRo.Resources.Resource.EType.Texture);
+                manager.LoadResource(flag, null);
+            });
+            Assert.True(PlayerLoop.Run(() => flag?.UnityResource != null, 5));
+        }));
+        foreach (var resource in new[] { avatar, flag })
+        {
+            manager.UnloadResource(resource, null);
+            manager.ReleaseResource(resource);
+        }
     }
 }

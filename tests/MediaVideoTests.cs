@@ -71,6 +71,11 @@ public class MediaVideoTests
             PlayerLoop.Run(null, 0.2f);
             Assert.Equal(paused, item.Progress.value);
             Assert.False(model.Viewed);
+            // The controls hide, as their auto-hide does, and a tap on the surface while they fade out brings them back.
+            item.Show(false);
+            ScreenScene.Tap(item.gameObject, "Content/Player");
+            PlayerLoop.Run(null, 0.3f);
+            Assert.True(item.BottomBarGameObject.activeSelf);
 
             // Dragging the slider to the middle seeks there and plays on, past 40 %: the view is sent (its answer comes
             // in a later frame).
@@ -82,6 +87,15 @@ public class MediaVideoTests
             Assert.True(playPause.GetChild(1).gameObject.activeSelf);
             Assert.True(PlayerLoop.Run(() => model.Viewed, 5));
             Assert.True(item.Progress.value >= 1000);
+
+            // A video that fails to load loads again at the next Play.
+            Assert.True(PlayerLoop.Run(() => item.Progress.value == 0, 5));
+            var uri = item.Player.VideoUri;
+            item.Player.SetVideoURI(string.Empty);
+            ScreenScene.Tap(item.gameObject, "Content/PlayPause/Play");
+            Assert.True(playPause.GetChild(0).gameObject.activeSelf);
+            item.Player.SetVideoURI(uri);
+            Assert.Contains("VideoPlayer: " + uri, ScreenScene.Output(() => ScreenScene.Tap(item.gameObject, "Content/PlayPause/Play")));
         }
         finally
         {

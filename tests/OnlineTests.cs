@@ -237,7 +237,7 @@ public class OnlineTests : ScreenScene
         Assert.NotEmpty(OnlineRun.Requests("GET", "/songdb/v1/songs"));
 
         // A tab per category, and the first category's items with their song, dancer, views and likes.
-        Assert.Equal(new[] { "Community", "Official" }, channel.GetComponentsInChildren<CategoryUI>().Select(c => c.TextboxLabel.text));
+        Assert.Equal(new[] { "Community", "Official", "Trending" }, channel.GetComponentsInChildren<CategoryUI>().Select(c => c.TextboxLabel.text));
         var items = channel.GetComponentsInChildren<ItemUI>();
         Assert.Equal(new[] { "Sunny Step", "Night Drive" }, items.Select(i => i.transform.Find("Content/DetailsContainer/Details/TrackName").GetComponent<Text>().text));
         Assert.Equal("Mila", items[0].UserUi.Name.text);
@@ -255,7 +255,7 @@ public class OnlineTests : ScreenScene
         Assert.True(PlayerLoop.Run(() => categories != null && community != null, 10));
         LanmeRo.JDTV.Network.Instance.GetJDTVModelsList(0, "1", m => official = m, null, false);
 
-        Assert.Equal(new[] { "Community", "Official" }, categories.Select(c => c.Label));
+        Assert.Equal(new[] { "Community", "Official", "Trending" }, categories.Select(c => c.Label));
         Assert.Equal(_online.Url + "images/jdtv/community.png", categories[0].LogoUrl);
         Assert.Equal("No videos yet", categories[0].EmptyText);
         // The third item's song is not in the song database: it is left out.
@@ -269,6 +269,63 @@ public class OnlineTests : ScreenScene
         Assert.True(community[1].Liked);
         Assert.Equal(JDTVModel.VALDEMEX_VIDEOS, official.Single().VideoType);
         Assert.Equal("Behind the moves", official.Single().OfficialInfo.Title);
+    }
+
+    // The list of the tab shown, once its items stand still; a category's tab takes clicks a second apart.
+    private static ItemListController ShowTab(GameObject channel, int tab, int items)
+    {
+        PlayerLoop.Run(null, 1.1f);
+        Tap(channel.GetComponentsInChildren<CategoryUI>()[tab].gameObject);
+        Func<ItemListController[]> lists = () => channel.GetComponentsInChildren<ItemListController>();
+        Assert.True(PlayerLoop.Run(() => lists().Length == 1 && lists()[0].GetComponentsInChildren<ItemUI>().Length == items, 5));
+        return lists()[0];
+    }
+
+    [Fact]
+    public void ALongCategoryPagesByPositionItsRowsFollowAFlingAPullRefreshesItAndADragDuringATabSlideKeepsTheTab()
+    {
+        SignIn();
+        var channel = OnlineRun.OpenVideoChannel(OnlineRun.Landing());
+        try
+        {
+            var list = ShowTab(channel, 2, 9);
+            List<JDTVModel> page = null;
+            LanmeRo.JDTV.Network.Instance.GetJDTVModelsList(1, "2", m => page = m, null, false);
+            Assert.Equal(Enumerable.Range(2, 7), page.Select(m => m.Id));
+
+            // Rows two above to four below the first shown one keep their content: a fling of three rows at once
+            // shows rows 2 to 7. The scroll view's event gives the list its position.
+            list.OnScrollValueChanged(new Vector2(0, 0.9f));
+            var row = list.transform.GetChild(0).GetComponent<RectTransform>().rect.height + list.GetComponent<JDTVLayoutGroup>().padding.bottom;
+            list.transform.localPosition = new Vector3(0, 3.5f * row, 0);
+            list.OnScrollValueChanged(new Vector2(0, 0.5f));
+            Assert.Equal(Enumerable.Range(0, 9).Select(i => i >= 2 && i <= 7), Enumerable.Range(0, 9).Select(i => list.transform.GetChild(i).GetChild(0).gameObject.activeSelf));
+
+            // Back to the first tab: a drag that starts and ends while its page slides in leaves the page.
+            var swipe = channel.GetComponentInChildren<SwipeHandler>();
+            PlayerLoop.Run(null, 1.1f);
+            Tap(channel.GetComponentsInChildren<CategoryUI>()[0].gameObject);
+            Frames(2);
+            var drag = new UnityEngine.EventSystems.PointerEventData { pressPosition = new Vector2(100, 0), position = new Vector2(50, 0) };
+            swipe.OnBeginDrag(drag);
+            swipe.OnEndDrag(drag);
+            PlayerLoop.Run(null, 0.5f);
+            Assert.Equal(new[] { "Sunny Step", "Night Drive" }, channel.GetComponentsInChildren<ItemUI>().Select(i => i.JdtvModel.TrackName));
+
+            // A pull past the top while the list is still adding its items refreshes it: the old list's items stop.
+            PlayerLoop.Run(null, 1.1f);
+            Tap(channel.GetComponentsInChildren<CategoryUI>()[2].gameObject);
+            Assert.True(PlayerLoop.Run(() => channel.GetComponentsInChildren<ItemUI>().Length >= 3, 5));
+            list = channel.GetComponentInChildren<ItemListController>();
+            list.OnScrollValueChanged(new Vector2(0, 3f));
+            list.OnScrollValueChanged(new Vector2(0, 1.2f));
+            PlayerLoop.Run(null, 1.5f);
+            Assert.Equal(Enumerable.Range(1, 9).Select(i => "ugc-300" + i), list.GetComponentsInChildren<ItemUI>().Select(i => i.JdtvModel.UgcId).OrderBy(id => id));
+        }
+        finally
+        {
+            Tap(channel, "BtnQuit");
+        }
     }
 
     [Fact]
@@ -293,28 +350,33 @@ public class OnlineTests : ScreenScene
             // No screen unlikes; the player's view at 40 % is MediaVideoTests' job.
             Assert.True(OnlineRun.Settles(OnlineEngine.Ugc.Unlike("ugc-1001")));
             Assert.True(OnlineRun.Settles(OnlineEngine.Ugc.View("ugc-1001")));
+            // The HttpWebRequest engine sends the request's method too.
+            var webRequest = new HttpEngine_WebRequest();
+            Assert.True(OnlineRun.Settles(new UgcService(webRequest, new ServiceLocator(webRequest, "app", "space", "1.0", "default")).Unlike("ugc-1001")));
         }
         finally
         {
             Tap(channel, "BtnQuit");
         }
-        Assert.Equal(before.Select(count => count + 1), sent());
+        Assert.Equal(new[] { before[0] + 1, before[1] + 1, before[2] + 2, before[3] + 1 }, sent());
     }
 
     [Fact]
     public void StatisticsEventsReachTheAnalyticsStandInWithTheCommonHeaders()
     {
+        int jdtvVisits = PlayerPrefs.GetInt("JdtvVisitsTotal", 0), photoboothVisits = PlayerPrefs.GetInt("PhotoboothVisitsTotal", 0);
         var printed = OnlineRun.Printed(() =>
         {
             Statistics.NewCurrentScreen("jdTVScreenPrefab(Clone)");
             Statistics.LaunchJdtvSession();
+            Statistics.LaunchPhotoboothSession("LandingScreenButton");
             Statistics.JdtvInteraction("Like", "ugc-1001");
         }, "jdtv.action");
 
         var events = printed.Split('\n').Where(line => line.Contains("[Analytics] "))
             .Select(line => line.Substring(line.IndexOf("[Analytics] ") + 12).Split(new[] { ' ' }, 2))
             .ToDictionary(e => e[0], e => JSON.Parse(e[1]));
-        Assert.Equal(new[] { "screen.name", "jdtv.start", "jdtv.action" }, events.Keys);
+        Assert.Equal(new[] { "screen.name", "jdtv.start", "photobooth.start", "jdtv.action" }, events.Keys);
         foreach (var sent in events.Values)
         {
             Assert.Equal(PlayerPrefs.GetInt("SessionNumber"), (int)sent.GetFieldAsNumber("sessionNb"));
@@ -326,6 +388,9 @@ public class OnlineTests : ScreenScene
             Assert.Equal(LocalizationManager.Instance.GetSystemCountry(), sent.GetFieldAsString("country"));
         }
         Assert.Equal("ugc-1001", events["jdtv.action"].GetFieldAsString("videoUgcId"));
+        // Each mode counts its own visits.
+        Assert.Equal(jdtvVisits + 1, (int)events["jdtv.action"].GetFieldAsNumber("totalVisitNb"));
+        Assert.Equal(photoboothVisits + 1, (int)events["photobooth.start"].GetFieldAsNumber("totalVisitNb"));
     }
 
     [Fact]

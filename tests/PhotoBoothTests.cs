@@ -80,6 +80,41 @@ public class PhotoBoothTests
     }
 
     [Fact]
+    public void ThePropStartsAtTheCamerasZoomAMouseDragMovesItAndEachCameraKeepsItsFeedsShape()
+    {
+        SceneAfterBoot();
+        var screen = OpenBooth();
+        try
+        {
+            var prop = screen.PropsContainer.transform;
+            var feed = screen.CamContainer.GetComponent<RectTransform>();
+            Assert.True(PlayerLoop.Run(() => screen.SwitchCamBtn.GetComponent<Button>().interactable, 5));
+            Assert.Equal(PhotoManager.Instance.GetBaseZoom(false), prop.localScale.x);
+
+            // A mouse drag above the props' carousel moves the prop by the pointer's move.
+            var drag = new UnityEngine.EventSystems.PointerEventData { pointerId = -1, pressPosition = new Vector2(0, 990), position = new Vector2(0, 1000), delta = new Vector2(10, 5) };
+            var start = prop.position;
+            screen.GetComponent<PhotoInput>().OnBeginDrag(drag);
+            ScreenScene.Frames(1);
+            screen.GetComponent<PhotoInput>().OnEndDrag(drag);
+            Assert.Equal(start + new Vector3(10, 5, 0), prop.position);
+
+            // The rear camera's feed is the front one's turned a quarter, whichever camera came first.
+            feed.sizeDelta = new Vector2(200, 100);
+            Tap(screen, "PhotoScreenUI/SwitchCamBtn");
+            Assert.Equal(new Vector2(100, 200), feed.sizeDelta);
+            Assert.Equal(PhotoManager.Instance.GetBaseZoom(true), prop.localScale.x);
+            Tap(screen, "PhotoScreenUI/SwitchCamBtn");
+            Assert.Equal(new Vector2(200, 100), feed.sizeDelta);
+            Assert.Equal(PhotoManager.Instance.GetBaseZoom(false), prop.localScale.x);
+        }
+        finally
+        {
+            CloseBooth(screen);
+        }
+    }
+
+    [Fact]
     public void SavingAPhotoWritesItAndItsThumbnailAndUploadsItToTheConsole()
     {
         using (var console = new PhotoConsole())

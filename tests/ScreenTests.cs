@@ -368,6 +368,13 @@ public class ScreenTests : ScreenScene
         wizard.OnPlatformSelected(ConsoleServer.ConsoleType.WIIU);
         wizard.OnGameSelected(2015);
         Assert.Equal("This App is not compatible with the Wii U version of Just Dance 2015.", CurrentScreen.transform.Find("Container/Text").GetComponent<Text>().text);
+        // The manual IP screen's PC and 2016 game, which PC does not have: the game question, whose 2016 is not
+        // compatible either.
+        wizard.ResetWizardValues();
+        wizard.ConnectManually(ConsoleServer.ConsoleType.PC, 2016, "127.0.0.1");
+        Assert.Equal(Loc(12962), title());
+        wizard.OnGameSelected(2016);
+        Assert.Equal("This App is not compatible with the PC version of Just Dance 2016.", CurrentScreen.transform.Find("Container/Text").GetComponent<Text>().text);
         wizard.ResetWizardValues();
         wizard.ShowAppropriateHelpWizardScreen();
         wizard.OnGameSelected(0);

@@ -49,7 +49,7 @@ public class AdaptContent : MonoBehaviour
     }
 
 	// Use this for initialization
-	void Start ()
+	void Awake ()
 	{
         _rectTransform = GetComponent<RectTransform>();
         _state = State.state_none;

@@ -37,10 +37,9 @@ public class HttpEngine_WebRequest : IHttpEngine
 			httpWebRequest.Headers.Add(header.Key + ": " + header.Value);
 		}
 
+		httpWebRequest.Method = request.Method.ToString().ToUpper();
+
 		if (request.PostData != null) {
-			// Any body forces POST regardless of request.Method; without a body the request stays
-			// a GET.
-			httpWebRequest.Method = "POST";
 			httpWebRequest.ContentLength = postData.Length;
 			httpWebRequest.ContentType = "application/json";
 			// Writing the body blocks the calling thread until the stream accepts it.

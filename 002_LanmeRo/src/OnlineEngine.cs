@@ -23,12 +23,18 @@ public class OnlineEngine : MonoBehaviour {
 	private IHttpEngine _httpEngine;
 	private ServiceLocator _serviceLocator;
 
-	private OnlineEngine()
+	private void Awake()
 	{
-		// Subscribed in the constructor, so handlers hook up as soon as Unity creates the
-		// component.
+		// Subscribed in Awake, so handlers hook up before the initializer starts, and removed
+		// in OnDestroy.
 		PlaygroundInitializer.OnPrePlaygroundStart += OnPrePlaygroundStart;
 		PlaygroundInitializer.OnPostPlaygroundStart += OnPostPlaygroundStart;
+	}
+
+	private void OnDestroy()
+	{
+		PlaygroundInitializer.OnPrePlaygroundStart -= OnPrePlaygroundStart;
+		PlaygroundInitializer.OnPostPlaygroundStart -= OnPostPlaygroundStart;
 	}
 
 	private void OnPrePlaygroundStart(PlaygroundInitializer playgroundinitializer)

@@ -52,6 +52,8 @@ public class PlaygroundMenu : MonoBehaviour
 
         public override void OnFlowOpened(Playground.Flows flow)
         {
+            FlowClosed = false;
+
             // Pausing time also stops UpdateOutput from counting down messages while a flow is
             // open.
             Time.timeScale = 0f;

@@ -133,6 +133,8 @@ public class SessionService : EventHandlerInterface
             return _refreshDeferred.Promise;
 
         _refreshDeferred = new Deferred<PlayerCredentials>();
+        // Kept aside, since Finally clears the field, at once if the chain settles at once.
+        var promise = _refreshDeferred.Promise;
 
         WaitForPlaygroundLogin()
             .Then(sessionInfo => RefreshJmcsSession(sessionInfo))
@@ -148,7 +150,7 @@ public class SessionService : EventHandlerInterface
                 _refreshDeferred = null;
             });
 
-        return _refreshDeferred.Promise;
+        return promise;
     }
 
     private Promise<SessionInfo> WaitForPlaygroundLogin()

@@ -229,18 +229,14 @@ public static class Statistics {
 
 	#region Just Dance TV
 
-	/// <summary>
-	/// This adds to the same "PhotoboothVisitsTotal" key as the photobooth, so both modes count
-	/// toward one shared total.
-	/// </summary>
 	public static void LaunchJdtvSession() {
 		interactionNumber = 0;
 		jdtvLaunchTime = System.DateTime.Now;
 		jdtvTimeSpent = 0;
 		jdtvVisitNumber++;
 
-		int totalVisits = UnityEngine.PlayerPrefs.GetInt("PhotoboothVisitsTotal", 0) + 1;
-		UnityEngine.PlayerPrefs.SetInt("PhotoboothVisitsTotal", totalVisits);
+		int totalVisits = UnityEngine.PlayerPrefs.GetInt("JdtvVisitsTotal", 0) + 1;
+		UnityEngine.PlayerPrefs.SetInt("JdtvVisitsTotal", totalVisits);
 
 		var eventToSend = new LightJSON.JSON(new System.Collections.Generic.Dictionary<string, LightJSON.JSON>(){
 			{"visitNb",      jdtvVisitNumber},
@@ -259,7 +255,7 @@ public static class Statistics {
 			{"interaction",     interactionType},
 			{"videoUgcId",      videoUgcId},
 			{"visitNb",         jdtvVisitNumber},
-			{"totalVisitNb",    UnityEngine.PlayerPrefs.GetInt("PhotoboothVisitsTotal", 0)},
+			{"totalVisitNb",    UnityEngine.PlayerPrefs.GetInt("JdtvVisitsTotal", 0)},
 			{"interactionNb",   interactionNumber},
 			{"totalInteractionNb", interactions}
 		});

@@ -129,17 +129,17 @@ public class SwipeHandler : MonoBehaviour,  IDragHandler, IBeginDragHandler, IEn
     public void OnEndDrag(PointerEventData eventData)
     {
         // An invalid drag that happens during a running swipe only clears its flag; a new scroll
-        // starts only when isSwiping is still set.
+        // starts only when isSwiping is still set and no scroll is running yet.
         if(isSwiping == false || isInvalidInput == true )
         {
-            if(isSwiping)
+            if(isSwiping && !IsContentScrolling)
         
             StartCoroutine(ScrollContent());
             isInvalidInput = false;
             return;
         }
 
-        if (swipeOrientation != SwipeType.SwipeNone)
+        if (swipeOrientation != SwipeType.SwipeNone && !IsContentScrolling)
         {
             StartCoroutine(ScrollContent());
         }

@@ -16,6 +16,8 @@ namespace MediaPlayer
 		public delegate void OnFinished(bool show);
 		public event OnFinished OnFinishedEvent;
 
+		private Coroutine _endAnim;
+
 		void Awake()
 		{
 			IsDisplayed = gameObject.activeSelf;
@@ -34,7 +36,8 @@ namespace MediaPlayer
 		{
 			// Show is an immediate switch, so it cancels a pending fade end that would otherwise
 			// deactivate the object later.
-			StopCoroutine("ScheduleEndAnim");
+			if (_endAnim != null)
+				StopCoroutine(_endAnim);
 			IsDisplayed = show;
 			gameObject.SetActive(show);
 
@@ -72,7 +75,7 @@ namespace MediaPlayer
 
 			// Runs even when the object was inactive and no fade-out happened, so OnFinishedEvent
 			// still fires after the duration.
-			StartCoroutine(ScheduleEndAnim(show, duration));
+			_endAnim = StartCoroutine(ScheduleEndAnim(show, duration));
 		}
 
 		private IEnumerator ScheduleEndAnim(bool show, float duration)

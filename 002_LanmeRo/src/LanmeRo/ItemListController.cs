@@ -359,6 +359,8 @@ public class ItemListController : MonoBehaviour {
 
 						if (scrollValue.y >= 1 && !_isRefreshing)
 						{
+							// Items of the old list still being added stop with it.
+							StopAllCoroutines();
 							RemoveAllItems();
 							RequestModels(ScrollDirection.Up, true);
 							_isRefreshing = true;
@@ -490,26 +492,28 @@ public class ItemListController : MonoBehaviour {
 
 		// Row index of the content's top: an offset of 700 with 200-unit rows gives row 3.
 		int firstIndexInContentRange = (int)(_contentTransform.localPosition.y / _jdtvItemHeight);
-		if (firstIndexInContentRange != _firstVisibleItem)
+		// A scroll of several rows is taken one row at a time.
+		while (firstIndexInContentRange != _firstVisibleItem)
 		{
 			bool downScroll = (firstIndexInContentRange > _firstVisibleItem);
 			int downIndex = (downScroll ? 0 : 1);
+			int rowIndex = _firstVisibleItem + (downScroll ? 1 : -1);
 
 			// On a down scroll the row just entering the window below is shown; on an up scroll
 			// the row just past it is hidden.
-			if(firstIndexInContentRange + LAST_ITEM_CACHE_INDEX + downIndex <  transform.childCount)
+			if(rowIndex + LAST_ITEM_CACHE_INDEX + downIndex <  transform.childCount)
 			{
-				transform.GetChild(firstIndexInContentRange + LAST_ITEM_CACHE_INDEX + downIndex).GetChild(0).gameObject.SetActive(downScroll);
+				transform.GetChild(rowIndex + LAST_ITEM_CACHE_INDEX + downIndex).GetChild(0).gameObject.SetActive(downScroll);
 			}
 
 			// The matching row at the top edge is hidden on a down scroll and shown on an up
 			// scroll.
-			if (firstIndexInContentRange + FIRST_ITEM_CACHE_INDEX + downIndex >= 0)
+			if (rowIndex + FIRST_ITEM_CACHE_INDEX + downIndex >= 0)
 			{
-				transform.GetChild(firstIndexInContentRange + FIRST_ITEM_CACHE_INDEX + downIndex).GetChild(0).gameObject.SetActive(!downScroll);
+				transform.GetChild(rowIndex + FIRST_ITEM_CACHE_INDEX + downIndex).GetChild(0).gameObject.SetActive(!downScroll);
 			}
 
-			_firstVisibleItem = firstIndexInContentRange;
+			_firstVisibleItem = rowIndex;
 
 		}
 	}

@@ -133,6 +133,9 @@ namespace MediaPlayer
 
 		private void OnError()
 		{
+			// Cleared so the next Play initialises the engine again.
+			isVideoLoadStarted = false;
+			isPlaying = false;
 			ItemUI.SwitchToPlay();
 			ItemUI.ShowLoading(false);
 			ItemUI.SetLoadingErrorState(true);

@@ -138,7 +138,7 @@ namespace LanmeRo.Audio {
 			audioSources.Add(soundId, audioModel);
 		}
 
-		void OnDisable() {
+		void OnDestroy() {
 			//Remove EventListener
 			LanmeRo.Network.WSManagerScript.Instance.OnPhoneShouldPlaySound -= this.Play;
 

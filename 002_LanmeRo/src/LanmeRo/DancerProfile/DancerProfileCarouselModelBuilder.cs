@@ -115,11 +115,10 @@ namespace LanmeRo.DancerProfile
 				}
 
 
-				// j restarts at 0 for each request, so when a row has several requests,
-				// InitialItemIndex counts within a request and not within the row.
+				// The item index counts within the row, across its requests.
 				for(int j = 0; j < items.Count; j++)
 				{
-					ItemModel newModel = BuildItemModel(items[j], currentRowIndex, j);
+					ItemModel newModel = BuildItemModel(items[j], currentRowIndex, model.Items.Count);
 					model.Items.Add(newModel);
 				}
 			}

@@ -103,7 +103,7 @@ namespace LanmeRo.JDTV
 
             var itemArray = categoryJson.GetFieldAsArray("items");
             var filteredItems = itemArray.GetRange(firstIdToRetrieve, itemArray.Count - firstIdToRetrieve)
-                .Select(itemJson => JDTVModel.CreateFromJSON(itemJson, itemIndex++))
+                .Select(itemJson => JDTVModel.CreateFromJSON(itemJson, firstIdToRetrieve + itemIndex++))
                 .Where((item) => item.TrackName != null).ToList();
 
             return filteredItems;

@@ -101,7 +101,10 @@ namespace LanmeRo.Network
 			#endif
 
 			TitleID extractedTitleID = GetFirstTitleIDFromConsoleAndVersion (consoleType, version);
-			WSManagerScript.Assert( extractedTitleID != null ); // Can be null if version is 0 || version is not a knowned version.
+			// Null if version is 0 or not a known version of the console: no phone works with it.
+			if (extractedTitleID == null) {
+				return Compatibility.IncompatibleGame;
+			}
             
 			Phones phonesFromCurrentGame = extractedTitleID._phones;
 			if (phonesFromCurrentGame == Phones.None) {
@@ -179,7 +182,8 @@ namespace LanmeRo.Network
 
         public static string GetTitleIDStringFromConsoleAndVersion(ConsoleServer.ConsoleType console, int version)
         {
-            return GetFirstTitleIDFromConsoleAndVersion( console, version )._titleID;
+            TitleID titleID = GetFirstTitleIDFromConsoleAndVersion( console, version );
+            return titleID != null ? titleID._titleID : null;
         }
 
 

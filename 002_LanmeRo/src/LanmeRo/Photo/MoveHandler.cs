@@ -47,11 +47,10 @@ namespace LanmeRo.Photo
                 delta += entry.Value.delta;
             }
 
-            // Dividing by touchCount averages a multi-finger drag. With no touches, as with mouse
-            // input, no move is applied.
-            if (delta != Vector2.zero && Input.touchCount != 0)
+            // Dividing by the number of dragging pointers averages a multi-finger drag.
+            if (delta != Vector2.zero)
             {
-                delta /= Input.touchCount;
+                delta /= _pointerList.Count;
                 ScreenParent.ApplyDragSpecificBehaviour(delta);
             }            
         }

@@ -70,6 +70,7 @@ namespace LanmeRo.Photo
         }
 
         CameraHandler _cameraHandler;
+        private bool _camContainerSwapped;
         private DeviceOrientation currentPhotoOrientation;
         ScalableRawImage _container;
         Dictionary<int, Texture> propsLoaded = new Dictionary<int, Texture>();
@@ -187,9 +188,10 @@ namespace LanmeRo.Photo
                 StartCoroutine(WaitInitCam());
 
                 // Only for the rear camera, the container's width and height are swapped.
-                if (!_cameraHandler.IsFrontFacing ())
+                if (_camContainerSwapped == _cameraHandler.IsFrontFacing ())
                 {
                     CamContainer.GetComponent<RectTransform>().sizeDelta = new Vector2(CamContainer.GetComponent<RectTransform>().sizeDelta.y, CamContainer.GetComponent<RectTransform>().sizeDelta.x);
+                    _camContainerSwapped = !_camContainerSwapped;
                 }
             }
             else
@@ -535,9 +537,9 @@ namespace LanmeRo.Photo
         public void ResetProps()
         {
             PropsContainer.transform.localPosition = Vector3.zero;
-            // The scale returns to 1, while the zoom snapshot in _container.BaseScale stays
-            // unchanged.
-            PropsContainer.transform.localScale = new Vector3(1, 1, 1);
+            // The scale returns to the camera's base zoom, while the zoom snapshot in
+            // _container.BaseScale stays unchanged.
+            PropsContainer.transform.localScale = new Vector3(1, 1, 1) * PhotoManager.Instance.GetBaseZoom(_cameraHandler.IsFrontFacing());
             PropsContainer.transform.localRotation = Quaternion.identity;
         }   
 

@@ -79,13 +79,21 @@ namespace LanmeRo.Resources
 						byte[] bytes = downloader.Bytes;
 
 						// The file write runs on a pool thread; the coroutine polls _isDone so the
-						// load is reported finished only after the bytes are on disk.
+						// load is reported finished only after the write ends. A failed write
+						// leaves the image loaded but not cached.
 						ThreadPool.QueueUserWorkItem((state) =>
 						{
 							ImageLoadingCoroutine_JPGPNG loader = state as ImageLoadingCoroutine_JPGPNG;
 
-							Directory.CreateDirectory(Path.GetDirectoryName(localPath));
-							File.WriteAllBytes(localPath, bytes);
+							try
+							{
+								Directory.CreateDirectory(Path.GetDirectoryName(localPath));
+								File.WriteAllBytes(localPath, bytes);
+							}
+							catch (System.Exception e)
+							{
+								Debug.Log("Failed to cache image. Error: " + e.Message + ", URI: '" + uri + "'");
+							}
 
 							loader._isDone = true;
 						}, this);

@@ -138,7 +138,8 @@ namespace LanmeRo.Resources
 		{
 			// Loading and Unloading states are skipped, so their op stays queued until the
 			// resource returns to Idle or Error.
-			foreach (PendingOpData opData in _pendingOps)
+			// A copy is walked, since a loaded callback may queue ops for other resources.
+			foreach (PendingOpData opData in _pendingOps.ToArray())
 			{
 				Resource resource = opData._resource;
 
@@ -196,8 +197,7 @@ namespace LanmeRo.Resources
 				}
 			}
 
-			// Finished ops were marked by clearing _resource inside the loop, since the list
-			// cannot change while it is iterated.
+			// Finished ops were marked by clearing _resource inside the loop.
 			_pendingOps.RemoveAll((item) => item._resource == null);
 		}
 

@@ -143,6 +143,13 @@ namespace LanmeRo.Network.JD2015
                 return;
             }
 
+            // Zero bytes means the remote side closed the connection.
+            if (numBytesRead == 0)
+            {
+                DropConnection();
+                return;
+            }
+
             byte[] receiveBuf = ar.AsyncState as byte[];
             _incomingData.Append(receiveBuf.Take(numBytesRead).ToArray());
 

@@ -112,8 +112,8 @@ namespace LanmeRo.Network.SmartGlass
         }
 
         /// <summary>
-        /// Drops one user and removes the client from the pool when the count reaches zero; an
-        /// unknown host or a zero count throws.
+        /// Drops one user and removes the client from the pool, closed, when the count reaches
+        /// zero; an unknown host or a zero count throws.
         /// </summary>
         public void disposeClient(string host)
         {
@@ -125,6 +125,10 @@ namespace LanmeRo.Network.SmartGlass
                     client.UsageCount--;
                     if (client.UsageCount == 0)
                     {
+                        // The pool no longer updates the client, so an open one is closed now;
+                        // code 1001 is processed at once.
+                        if (client.IsOpen)
+                            client.closeAsync(1001, "CLOSE_GOING_AWAY");
                         _clients.Remove(host);
                     }
                 }

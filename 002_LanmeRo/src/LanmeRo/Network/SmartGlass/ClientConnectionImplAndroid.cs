@@ -25,11 +25,16 @@ namespace LanmeRo.Network.SmartGlass
             ApplicationContextImplAndroid contextImpl = (ApplicationContextImplAndroid)ApplicationContext.Instance.Impl;
             bool result = _connection.Call<bool>("open", contextImpl.AppContextAndroid);
             Debug.Log("Smartglass.ClientConnectionImplAndroid: Connection to host: " + hostIp + " returned: " + result);
+            // A failed open is closed at once, so isClosed reports it.
+            if (!result)
+                close();
             return result;
         }
 
         public void close()
         {
+            if (isClosed())
+                return;
             Debug.Log("Smartglass.ClientConnectionImplAndroid: Calling close on " + _hostIp);
             _connection.Call("close");
             _connection.Dispose();
@@ -92,9 +97,8 @@ namespace LanmeRo.Network.SmartGlass
                 AndroidJavaObject args = _connection.Call<AndroidJavaObject>("getControlMessages");
                 if (args != null)
                 {
-                    // A zero raw reference means the Java side returned null; ToInt32 reads only
-                    // the low 32 bits of the pointer.
-                    if (args.GetRawObject().ToInt32() != 0)
+                    // A zero raw reference means the Java side returned null.
+                    if (args.GetRawObject() != System.IntPtr.Zero)
                     {
                         string[] arr = AndroidJNIHelper.ConvertFromJNIArray<string[]>(args.GetRawObject());
                         return arr;
@@ -111,7 +115,7 @@ namespace LanmeRo.Network.SmartGlass
                 AndroidJavaObject args = _connection.Call<AndroidJavaObject>("getAuxStringMessages");
                 if (args != null)
                 {
-                    if (args.GetRawObject().ToInt32() != 0)
+                    if (args.GetRawObject() != System.IntPtr.Zero)
                     {
                         string[] arr = AndroidJNIHelper.ConvertFromJNIArray<string[]>(args.GetRawObject());
                         return arr;
@@ -128,7 +132,7 @@ namespace LanmeRo.Network.SmartGlass
                 AndroidJavaObject args = _connection.Call<AndroidJavaObject>("getAuxBinaryMessage");
                 if (args != null)
                 {
-                    if (args.GetRawObject().ToInt32() != 0)
+                    if (args.GetRawObject() != System.IntPtr.Zero)
                     {
                         byte[] arr = AndroidJNIHelper.ConvertFromJNIArray<byte[]>(args.GetRawObject());
                         // An empty array counts as no message, which ends the drain loop in

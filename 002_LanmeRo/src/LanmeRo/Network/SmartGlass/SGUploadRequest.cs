@@ -43,8 +43,8 @@ namespace LanmeRo.Network.SmartGlass
             {
                 StringBuilder outStringBuilder = new StringBuilder();
                 // Headers come only from the form. The body is the raw form data written right
-                // after the blank line.
-                outStringBuilder.Append("POST /smartglass" + _uri + " HTTP/1.1\r\n");
+                // after the blank line. As for a GET, only the path and query reach the console.
+                outStringBuilder.Append("POST " + new Uri(_uri).PathAndQuery + " HTTP/1.1\r\n");
                 foreach( var pair in _formData.headers )
                 {
                     outStringBuilder.Append(pair.Key + ": " + pair.Value + "\r\n");

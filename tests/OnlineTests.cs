@@ -108,8 +108,12 @@ public class OnlineTests : ScreenScene
 
     private class SdkEvents : EventHandlerInterface
     {
-        public int SignIns, Logouts;
-        public override void OnAuthenticationSucceeded(Credentials credentials) { SignIns++; }
+        public int SignIns, Logouts, ProfileReadsAtSignIn;
+        public override void OnAuthenticationSucceeded(Credentials credentials)
+        {
+            SignIns++;
+            ProfileReadsAtSignIn = OnlineRun.Requests("GET", "/profile/v2/profiles").Length;
+        }
         public override void OnLogoutSucceeded() { Logouts++; }
     }
 
@@ -133,11 +137,11 @@ public class OnlineTests : ScreenScene
         try
         {
             Tap(OnlineRun.Landing(), "HelpButton");
-            int profileReads = OnlineRun.Requests("GET", "/profile/v2/profiles").Length;
             Tap(CurrentScreen, "BtnSwitchAccount");
             Assert.True(PlayerLoop.Run(() => Shown(UI.appPopupLayer) != null, 5));
             Tap(Shown(UI.appPopupLayer), "yesButton");
-            Assert.True(PlayerLoop.Run(() => OnlineRun.Requests("GET", "/profile/v2/profiles").Length > profileReads, 10));
+            // The profile is read again once the new account has signed in.
+            Assert.True(PlayerLoop.Run(() => events.SignIns > 0 && OnlineRun.Requests("GET", "/profile/v2/profiles").Length > events.ProfileReadsAtSignIn, 10));
         }
         finally
         {
@@ -341,8 +345,8 @@ public class OnlineTests : ScreenScene
         try
         {
             Tap(item.gameObject, "Content/ExtraLayer/LikeButton");
-            Assert.True(PlayerLoop.Run(() => item.JdtvModel.Liked, 5));
-            Assert.Equal("8", item.LikeNumber.text);
+            Assert.True(PlayerLoop.Run(() => item.LikeNumber.text == "8", 5));
+            Assert.True(item.JdtvModel.Liked);
             Tap(item.gameObject, "Content/ExtraLayer/LikeButton");
             Tap(item.gameObject, "Content/ExtraLayer/ReportButton");
             Assert.True(PlayerLoop.Run(() => Shown(UI.appPopupLayer) != null, 5));

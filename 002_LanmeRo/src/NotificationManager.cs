@@ -86,6 +86,7 @@ internal class NotificationManager : MonoBehaviour {
         } else {
             Debug.Log("Device registered for PN!!!");
         }
+        www.Dispose();
     }
 
     private void OnNotificationClicked(ReceivedNotification notification) {

@@ -342,8 +342,8 @@ public class PlaygroundMenu : MonoBehaviour
 
             if (firstPartyName != string.Empty)
             {
-                // Substring(1) drops the first character of the enum name.
-                helloMsg += " from " + firstPartyAccountType.ToString().Substring(1) + "(" + firstPartyName + ")";
+                // The account type's name, without the enum's "AccountType_" prefix.
+                helloMsg += " from " + firstPartyAccountType.ToString().Substring("AccountType_".Length) + "(" + firstPartyName + ")";
             }
         }
         else

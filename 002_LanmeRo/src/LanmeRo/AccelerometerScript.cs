@@ -100,6 +100,7 @@ namespace LanmeRo
             {
                 _shouldStartAccelerometer = true;
                 _numberOfAccelsSent = 0;
+                _accelsDataList.Clear();
                 UIManagerScript.Instance.SetTargetFramerate(true);
             }
 

@@ -95,14 +95,13 @@ public class ItemListController : MonoBehaviour {
 
 					if (direction == ScrollDirection.Down)
 					{
-						// Down takes at most 5 cached models starting at the last shown one, so
-						// that model is shown again.
+						// Down takes at most 5 cached models just after the last shown one.
 						int range = Mathf.Min(5, _cacheModels.Count - i - 1);
 
 						if (range > 0)
 						{
 							requestFromServer = false;
-							List<JDTVModel> subModels = _cacheModels.GetRange(i, range);
+							List<JDTVModel> subModels = _cacheModels.GetRange(i + 1, range);
 							StartCoroutine(RefreshItemList(subModels));
 						}
 					}

@@ -117,6 +117,7 @@ public class ItemUI : UIControls {
 		{
 			UserUi.User = JdtvModel.User;
 			UserUi.Refresh();
+			Views.gameObject.SetActive(true);
 			Views.transform.Find("ViewsNumber").GetComponent<Text>().text = JdtvModel.ViewsNumber.ToString();
 		}
 
@@ -278,20 +279,21 @@ public class ItemUI : UIControls {
 
 	public void OnLikeClicked()
 	{
-		// A like cannot be undone and is sent only once.
+		// A like cannot be undone and is sent only once: it counts as liked while it is sent.
 		if (JdtvModel.Liked)
 		{
 			return;
 		}
 
+		JdtvModel.Liked = true;
 		OnlineEngine.Ugc.Like(JdtvModel.UgcId).Then(() =>
 		{
 			IncrementLikeCounter();
-			JdtvModel.Liked = true;
 			JDTVScreenController.Instance.CategoryNeedsRefresh();
 			Statistics.JdtvInteraction("Like", JdtvModel.UgcId);
 		}).Fail(() =>
 		{
+			JdtvModel.Liked = false;
 			Debug.Log("Failed to like UGC");
 		});
 	}

@@ -140,7 +140,7 @@ public class UIManagerScript : MonoBehaviour {
 
 	/// <summary>
 	/// Mirrors every subscription from Start so static events do not keep calling a destroyed
-	/// manager; ActivityToolBarScreen.OnOpenPhoto is not removed here.
+	/// manager.
 	/// </summary>
 	private void OnDestroy() {
 		WSManagerScript.Instance.OnUIMessageReceived -= this.UIMessageReceived;
@@ -156,6 +156,7 @@ public class UIManagerScript : MonoBehaviour {
 		HomeButtonBack.OnHomeBack -= BackHome;
 		BootSequence.OnOpenTutorial -= ShowTutorial;
 		BootSequence.OnCloseBootSequence -= DisplayLanding;
+		ActivityToolBarScreen.OnOpenPhoto -= DisplayPhotoScreen;
 		PhotoButton.OnOpenPhoto -= DisplayPhotoScreen;
 		PhotoScreen.OnClosePhotoScreen -= HidePhoto;
 		PhotoScreen.OnOpenGalleryScreen -= OpenGallery;

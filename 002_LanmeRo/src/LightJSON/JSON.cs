@@ -435,11 +435,14 @@ namespace LightJSON {
 
             JSON result = new JSON(JSON.ValueType.ARRAY);
 
-            // Assumes SkipWhitespace has positioned index on a non-space character; a trailing
-            // comma before "]" adds a null element.
+            // Assumes SkipWhitespace has positioned index on a non-space character.
             while (str[index] != ']') {
-                // A failed element parse adds null instead of aborting.
-                result.elements.Add(JSON.ParseValue(str, ref index));
+                // A failed element parse fails the whole array.
+                JSON element = JSON.ParseValue(str, ref index);
+                if (element == null) {
+                    return null;
+                }
+                result.elements.Add(element);
                 if (JSON.SkipWhitespace(str, ref index)) {
                     return null;
                 }
@@ -485,9 +488,12 @@ namespace LightJSON {
                     ++index;
                 }
 
-                // Add throws ArgumentException on a duplicate key, so duplicate keys are not
-                // last-wins.
-                result.children.Add(key, JSON.ParseValue(str, ref index));
+                // A failed value parse fails the whole object; a repeated key takes the last value.
+                JSON value = JSON.ParseValue(str, ref index);
+                if (value == null) {
+                    return null;
+                }
+                result.children[key] = value;
                 if (JSON.SkipWhitespace(str, ref index)) {
                     return null;
                 }

@@ -217,11 +217,12 @@ namespace LanmeRo.DancerProfile
 		//copy the list of unlocked Customizable items from a JSON object into the unlockedCustomizableItem dictionary
 		private void copyJsonUnlockedCustomizableItem(List<LightJSON.JSON> unlockedItems, CustomizableItem.CustomizableItemType itemType)
 		{
-			// IDs are added to the existing set, so earlier unlocks are kept across refreshes.
+			// The set holds the server's list alone, so unlocks of an earlier profile go.
 			if (!UnlockedCustomizableItem.ContainsKey(itemType))
 			{
 				UnlockedCustomizableItem.Add(itemType, new System.Collections.Generic.HashSet<int>());
 			}
+			UnlockedCustomizableItem[itemType].Clear();
 
 			foreach (LightJSON.JSON obj in unlockedItems)
 			{

@@ -23,8 +23,8 @@ namespace LanmeRo.JDTV
             // An empty skin URL switches to the simple avatar layout with only avatar and flag.
             if (!string.IsNullOrEmpty(User.SkinUrl))
             {
-                // Each branch hides only the other layout and never re-enables its own, so a later
-                // refresh with the other kind of user stays hidden.
+                // Each branch shows its own layout and hides the other.
+                AvatarSkinGameObject.SetActive(true);
                 SimpleAvatarGameObject.SetActive(false);
                 Avatar.GetComponent<ImageLoaderComponent>().ImageUrl = User.AvatarUrl;
                 Skin.GetComponent<ImageLoaderComponent>().ImageUrl = User.SkinUrl;
@@ -32,6 +32,7 @@ namespace LanmeRo.JDTV
             }
             else
             {
+                SimpleAvatarGameObject.SetActive(true);
                 AvatarSkinGameObject.SetActive(false);
                 SimpleAvatar.GetComponent<ImageLoaderComponent>().ImageUrl = User.AvatarUrl;
                 SimpleFlag.GetComponent<ImageLoaderComponent>().ImageUrl = User.FlagUrl;

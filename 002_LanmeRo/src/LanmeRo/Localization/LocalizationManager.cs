@@ -120,7 +120,7 @@ namespace LanmeRo.Localization
                 return localeInfo.CallStatic<string>("getCountry");
             }
 #else
-            return Application.systemLanguage.ToString();
+            return System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName;
 #endif
         }
     }

@@ -66,6 +66,10 @@ namespace LanmeRo.Network
             {
                 lock (_udpClientLock)
                 {
+                    // The completed timer and the main thread may both have passed the check above.
+                    if (_udpClient == null)
+                        return;
+
                     UnityEngine.Debug.Log("ConsoleDiscoveryAgentCustomJD: Stop searching for consoles.");
 
                     _broadcastTimer.Enabled = false;

@@ -189,6 +189,9 @@ namespace LanmeRo.Network
                             break;
 
 						case "JD_PhoneDataCmdSyncEnd":
+							// A close already asked for stays pending.
+							if (connectionState == ConnectionState.Disconnecting)
+								break;
 							SendEndSync ();
 							// The state becomes Connected and _hadConnection is set before
 							// listeners are notified, so their handlers already see a connected

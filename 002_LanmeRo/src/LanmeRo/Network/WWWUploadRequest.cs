@@ -36,6 +36,7 @@ namespace LanmeRo.Network{
 				upload.responseHeaders.TryGetValue("LOCATION", out postLocation);
 				this.callback(success,errorMessage,postLocation);
 			}
+			upload.Dispose();
 		}
 	}
 }

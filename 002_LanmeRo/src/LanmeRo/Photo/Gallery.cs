@@ -517,7 +517,7 @@ namespace LanmeRo.Photo
 							{
 								intentObject.Call<AndroidJavaObject>("setAction", intentObj.GetStatic<string>("ACTION_SEND"));
 								intentObject.Call<AndroidJavaObject>("putExtra", intentObj.GetStatic<string>("EXTRA_STREAM"), uriClass.CallStatic<AndroidJavaObject>("parse", "file:///" + Path.Combine(PhotoManager.Instance.PathSave, photosNames[currentId])));
-								intentObject.Call<AndroidJavaObject>("setType", "image/jpeg");
+								intentObject.Call<AndroidJavaObject>("setType", "image/png");
 								intentClass.GetStatic<AndroidJavaObject>("currentActivity").Call("startActivity", intentObj.CallStatic<AndroidJavaObject>("createChooser", intentObject, ""));
 							}
 						}

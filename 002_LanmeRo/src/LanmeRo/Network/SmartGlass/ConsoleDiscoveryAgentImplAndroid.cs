@@ -48,9 +48,10 @@ namespace LanmeRo.Network.SmartGlass
             // logged and skipped, so the result may hold fewer consoles than the native list.
             AndroidJavaObject discoveredConsoles = _nativeClass.Call<AndroidJavaObject>("getDiscoveredConsoles");
             if (discoveredConsoles != null &&
-                discoveredConsoles.GetRawObject().ToInt32() != 0)
+                discoveredConsoles.GetRawObject() != System.IntPtr.Zero)
             {
                 string[] discoveredConsolesArr = AndroidJNIHelper.ConvertFromJNIArray<string[]>(discoveredConsoles.GetRawObject());
+                discoveredConsoles.Dispose();
                 if (discoveredConsolesArr.Length > 0)
                 {
                     var consolesArr = new System.Collections.Generic.List<ConsoleServer>();

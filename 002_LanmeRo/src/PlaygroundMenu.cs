@@ -362,18 +362,17 @@ public class PlaygroundMenu : MonoBehaviour
 
     void OnGUIGetApplicationUsed()
     {
-        if (GUI.Button(getApplicationUsedRect, (getApplicationUsedFuture == null) ? "<size=20>Get Application Used</size>" : "<size=20>Requesting...</size>"))
+        // Pressing again while a request is pending starts no other one.
+        if (GUI.Button(getApplicationUsedRect, (getApplicationUsedFuture == null) ? "<size=20>Get Application Used</size>" : "<size=20>Requesting...</size>") && getApplicationUsedFuture == null)
         {
             Facade facade = playgroundInitializer.PlaygroundFacade;
-            // Pressing again while a request is pending replaces the earlier future without
-            // disposing it.
             getApplicationUsedFuture = facade.GetApplicationClient().GetApplicationUsed();
         }
     }
 
     void OnGUIGetApplicationMetadata()
     {
-        if (GUI.Button(getApplicationMetadataRect, (getApplicationMetadataResult == null) ? "<size=20>US: Get Application MetaData</size>" : "<size=20>Requesting...</size>"))
+        if (GUI.Button(getApplicationMetadataRect, (getApplicationMetadataResult == null) ? "<size=20>US: Get Application MetaData</size>" : "<size=20>Requesting...</size>") && getApplicationMetadataResult == null)
         {
             UbiServices.ApplicationClient.ApplicationsFilter appsFilter = new UbiServices.ApplicationClient.ApplicationsFilter();
 

@@ -190,7 +190,7 @@ public class ItemListController : MonoBehaviour {
 				if (newCount > 500)
 				{
 					int range = newCount - 500;
-					_cacheModels.RemoveRange(_cacheModels.Count - 1 - range, range);
+					_cacheModels.RemoveRange(_cacheModels.Count - range, range);
 				}
 				_cacheModels.InsertRange(0, models);
 				break;

@@ -170,9 +170,8 @@ namespace LightJSON {
         public string AsString() {
             switch (this.Type) {
             case ValueType.NUMBER:
-                // Uses the current culture, unlike Stringify, so a decimal separator may differ by
-                // device.
-                return this.numberValue.ToString();
+                // Invariant culture, as Stringify writes and AsNumber reads numbers.
+                return this.numberValue.ToString(CultureInfo.InvariantCulture);
             case ValueType.STRING:
                 return this.stringValue;
             case ValueType.BOOL:
@@ -399,7 +398,13 @@ namespace LightJSON {
                             break;
 
                         case 'u':
-                            Debug.LogWarning("\\u escape is unsupported in LightJSON");
+                            // Four hex digits give the character's UTF-16 code.
+                            int code;
+                            if (index + 4 >= str.Length || !int.TryParse(str.Substring(index + 1, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out code)) {
+                                return null;
+                            }
+                            stringBuilder.Append((char)code);
+                            index += 4;
                             break;
 
                         default:

@@ -312,9 +312,18 @@ namespace LanmeRo.Network.JD2015
                 _closeCmd.Reason = "CLOSE_ABNORMAL";
             }
 
-            _incomingQueue.Clear();
-            _scoringQueue.Clear();
-            _stateChangeRequests.Clear();
+            lock (_incomingQueue)
+            {
+                _incomingQueue.Clear();
+            }
+            lock (_scoringQueue)
+            {
+                _scoringQueue.Clear();
+            }
+            lock (_stateChangeRequests)
+            {
+                _stateChangeRequests.Clear();
+            }
             TriggerOnClose(new CloseEventArgs(_closeCmd.Code, _closeCmd.Reason));
         }
         #endregion

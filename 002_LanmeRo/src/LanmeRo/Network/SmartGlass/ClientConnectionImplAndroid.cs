@@ -101,6 +101,7 @@ namespace LanmeRo.Network.SmartGlass
                     if (args.GetRawObject() != System.IntPtr.Zero)
                     {
                         string[] arr = AndroidJNIHelper.ConvertFromJNIArray<string[]>(args.GetRawObject());
+                        args.Dispose();
                         return arr;
                     }
                 }
@@ -118,6 +119,7 @@ namespace LanmeRo.Network.SmartGlass
                     if (args.GetRawObject() != System.IntPtr.Zero)
                     {
                         string[] arr = AndroidJNIHelper.ConvertFromJNIArray<string[]>(args.GetRawObject());
+                        args.Dispose();
                         return arr;
                     }
                 }
@@ -135,6 +137,7 @@ namespace LanmeRo.Network.SmartGlass
                     if (args.GetRawObject() != System.IntPtr.Zero)
                     {
                         byte[] arr = AndroidJNIHelper.ConvertFromJNIArray<byte[]>(args.GetRawObject());
+                        args.Dispose();
                         // An empty array counts as no message, which ends the drain loop in
                         // ClientConnection.
                         if (arr != null && arr.Length > 0)

@@ -275,16 +275,6 @@ public class OnlineTests : ScreenScene
         Assert.Equal("Behind the moves", official.Single().OfficialInfo.Title);
     }
 
-    // The list of the tab shown, once its items stand still; a category's tab takes clicks a second apart.
-    private static ItemListController ShowTab(GameObject channel, int tab, int items)
-    {
-        PlayerLoop.Run(null, 1.1f);
-        Tap(channel.GetComponentsInChildren<CategoryUI>()[tab].gameObject);
-        Func<ItemListController[]> lists = () => channel.GetComponentsInChildren<ItemListController>();
-        Assert.True(PlayerLoop.Run(() => lists().Length == 1 && lists()[0].GetComponentsInChildren<ItemUI>().Length == items, 5));
-        return lists()[0];
-    }
-
     [Fact]
     public void ALongCategoryPagesByPositionItsRowsFollowAFlingAPullRefreshesItAndADragDuringATabSlideKeepsTheTab()
     {
@@ -292,7 +282,12 @@ public class OnlineTests : ScreenScene
         var channel = OnlineRun.OpenVideoChannel(OnlineRun.Landing());
         try
         {
-            var list = ShowTab(channel, 2, 9);
+            // The third tab, once all its items are in (a category's tab takes clicks a second apart).
+            PlayerLoop.Run(null, 1.1f);
+            Tap(channel.GetComponentsInChildren<CategoryUI>()[2].gameObject);
+            Func<ItemListController[]> lists = () => channel.GetComponentsInChildren<ItemListController>();
+            Assert.True(PlayerLoop.Run(() => lists().Length == 1 && lists()[0].GetComponentsInChildren<ItemUI>().Length == 9, 5));
+            var list = lists()[0];
             List<JDTVModel> page = null;
             LanmeRo.JDTV.Network.Instance.GetJDTVModelsList(1, "2", m => page = m, null, false);
             Assert.Equal(Enumerable.Range(2, 7), page.Select(m => m.Id));

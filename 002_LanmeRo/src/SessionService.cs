@@ -133,7 +133,7 @@ public class SessionService : EventHandlerInterface
             return _refreshDeferred.Promise;
 
         _refreshDeferred = new Deferred<PlayerCredentials>();
-        // Kept aside, since Finally clears the field, at once if the chain settles at once.
+        // Read now: the chain's Finally clears the field, at once if every step settles at once.
         var promise = _refreshDeferred.Promise;
 
         WaitForPlaygroundLogin()

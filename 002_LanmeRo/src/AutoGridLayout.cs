@@ -52,11 +52,10 @@ public class AutoGridLayout : GridLayoutGroup
             columnCount = Mathf.CeilToInt(transform.childCount / rowCount);
         }
 
-        // Space left after spacing and padding is split evenly between cells. The names are
-        // swapped: this value feeds the cell height.
-        float cellSizeWidth = (rectTransform.rect.height - (rowCount - 1) * spacing.y - (padding.top + padding.bottom)); 
-        float cellSizeHeight = (rectTransform.rect.width - (columnCount - 1) * spacing.x - (padding.right + padding.left));
-        Vector2 newCellSize = new Vector2(cellSizeHeight / columnCount, cellSizeWidth / rowCount);
+        // Space left after spacing and padding is split evenly between cells.
+        float cellSizeHeight = (rectTransform.rect.height - (rowCount - 1) * spacing.y - (padding.top + padding.bottom)); 
+        float cellSizeWidth = (rectTransform.rect.width - (columnCount - 1) * spacing.x - (padding.right + padding.left));
+        Vector2 newCellSize = new Vector2(cellSizeWidth / columnCount, cellSizeHeight / rowCount);
         cellSize = newCellSize;
     }
 }

@@ -293,17 +293,17 @@ public class ItemListController : MonoBehaviour {
 
 	int GetLastSpawnedItemId(ScrollDirection _direction)
 	{
-		List<ItemUI> models = new List<ItemUI>();
-		GetComponentsInChildren<ItemUI>(models);
+		List<ItemUI> items = new List<ItemUI>();
+		GetComponentsInChildren<ItemUI>(items);
 
-		if (models.Count > 0)
+		if (items.Count > 0)
 		{
 			switch (_direction)
 			{
 				case ScrollDirection.Up:
-					return models[0].Model.Id;
+					return items[0].Model.Id;
 				case ScrollDirection.Down:
-					return models[models.Count - 1].Model.Id;
+					return items[items.Count - 1].Model.Id;
 				default:
 					Debug.LogError("This direction is not handled");
 					break;

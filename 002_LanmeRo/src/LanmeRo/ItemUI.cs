@@ -308,8 +308,8 @@ public class ItemUI : UIControls {
 
 	public void OnReportClicked()
 	{
-		GameObject prefab = UIBuilderScript.Instance.BuildErrorPopup(LocalizationManager.Instance.GetLocalizedString(12569));
-		ErrorPopupController errorCtrl = prefab.GetComponent<ErrorPopupController>();
+		GameObject popup = UIBuilderScript.Instance.BuildErrorPopup(LocalizationManager.Instance.GetLocalizedString(12569));
+		ErrorPopupController errorCtrl = popup.GetComponent<ErrorPopupController>();
 		errorCtrl.setConfirmationHandler((bool validation) =>
 		{
 			if (validation)
@@ -326,7 +326,7 @@ public class ItemUI : UIControls {
 			// The popup closes on both confirm and cancel.
 			UIManagerScript.Instance.DisplayAppPopupScreen(null);
 		});
-		UIManagerScript.Instance.DisplayAppPopupScreen(prefab);
+		UIManagerScript.Instance.DisplayAppPopupScreen(popup);
 	}
 
 	void SetLikedStatus()

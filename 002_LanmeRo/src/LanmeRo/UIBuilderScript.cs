@@ -733,10 +733,10 @@ namespace LanmeRo
             container.transform.Find("Container/Text").gameObject.GetComponent<Text>().text = errorMessage;
 
             //  add behaviors
-            Button BtnWevaOkValidated = container.transform.Find("Container/btn_OK").GetComponent<Button>();
+            Button BtnOk = container.transform.Find("Container/btn_OK").GetComponent<Button>();
             // The error screen's OK button hands control back first and then closes the wizard
             // statistics session as a failure labelled "ErrorScreen".
-            BtnWevaOkValidated.onClick.AddListener(() => { ConnectionManager.Instance.OnErrorScreenOkValidated();
+            BtnOk.onClick.AddListener(() => { ConnectionManager.Instance.OnErrorScreenOkValidated();
                 Statistics.CloseWizardSession("ErrorScreen", false);
             });
 
@@ -1230,10 +1230,10 @@ namespace LanmeRo
         // #### CAROUSEL & ACTIONS ####
         private GameObject BuildCarouselScreen(CarouselModel _carouselModel)
         {
-            GameObject _carouselContainerPrefab = Instantiate(carouselContainerPrefab);
+            GameObject carouselContainer = Instantiate(carouselContainerPrefab);
 
             GameObject actionsCarousel = Instantiate(actionsCarouselPrefab);
-            actionsCarousel.transform.SetParent(_carouselContainerPrefab.transform, false);
+            actionsCarousel.transform.SetParent(carouselContainer.transform, false);
             CarouselScroller actionsCarouselScroller = null;
             // The actions scroller is passed as null when the model has no visible actions. Link
             // then receives no actions scroller even though the actions object is still
@@ -1243,10 +1243,10 @@ namespace LanmeRo
             }
 
             GameObject verticalContainer = Instantiate(verticalContainerPrefab);
-            verticalContainer.transform.SetParent(_carouselContainerPrefab.transform, false);
+            verticalContainer.transform.SetParent(carouselContainer.transform, false);
             CarouselScroller verticalContainerScroller = verticalContainer.GetComponent<CarouselScroller>();
 
-            Carousel.Carousel _carousel = _carouselContainerPrefab.GetComponent<Carousel.Carousel>();
+            Carousel.Carousel _carousel = carouselContainer.GetComponent<Carousel.Carousel>();
             // Link must run before SetEnabled so the enabled state applies to a carousel that
             // already has its model and scrollers.
             _carousel.Link(_carouselModel, verticalContainerScroller, actionsCarouselScroller);
@@ -1254,7 +1254,7 @@ namespace LanmeRo
             // disable carousel
             _carousel.SetEnabled(_carouselModel.IsEnabled);
 
-            return _carouselContainerPrefab;
+            return carouselContainer;
         }
 
         // #### LOBBY ####
@@ -1333,10 +1333,10 @@ namespace LanmeRo
             {
                 currentStarRecapPrefab = superStarPrefab;
                 starsToBeInstantiate = 5;
-                var starTextName = Instantiate(superStarTextImagePrefab);
+                var superStarText = Instantiate(superStarTextImagePrefab);
                 // The caption goes under the recap dancer's parent, which is the recap container,
                 // so it sits beside the stars rather than inside the star row.
-                starTextName.transform.SetParent(recapDancer.transform.parent, false);
+                superStarText.transform.SetParent(recapDancer.transform.parent, false);
 
             }
             for (int k = 0; k < starsToBeInstantiate; k++)

@@ -322,8 +322,8 @@ public class UIManagerScript : MonoBehaviour {
 
 	private void OpenGallery() {
 		this._galleryScreenOpened = true;
-		GameObject photoScreen = this._uiBuilder.BuildGalleryScreen();
-		this.DisplayAppPopupScreen(photoScreen, 0, true);
+		GameObject galleryScreen = this._uiBuilder.BuildGalleryScreen();
+		this.DisplayAppPopupScreen(galleryScreen, 0, true);
 		// Gallery replaces the photo screen in the same layer, so the photo flag is cleared.
 		this._photoScreenOpened = false;
 	}

@@ -735,19 +735,19 @@ namespace LanmeRo.DancerProfile
 		/// Takes a country id, not a two-letter code, and returns a local flag path or an empty
 		/// string.
 		/// </summary>
-		public static string GetFlagUri(int code)
+		public static string GetFlagUri(int countryId)
 		{
 			// Id 8516 has no entry of its own and is shown with entry 9627's flag instead; any
 			// other unknown id gets an empty path.
-			if (code == 8516)
-				code = 9627;
+			if (countryId == 8516)
+				countryId = 9627;
 			// Unknown ids return an empty string rather than throwing, so callers must treat an
 			// empty result as "no flag".
-			if (!Countries.ContainsKey(code))
+			if (!Countries.ContainsKey(countryId))
 			{
 				return string.Empty;
 			}
-			CountryEntry countryEntry = Countries[code];
+			CountryEntry countryEntry = Countries[countryId];
 			return "local://Flags/" + countryEntry.Code;
 		}
 

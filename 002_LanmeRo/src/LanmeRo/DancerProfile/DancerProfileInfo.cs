@@ -140,7 +140,7 @@ namespace LanmeRo.DancerProfile
 		/// <summary>
 		/// Number of songs unlocked by the user
 		/// </summary>
-		public int NumSonsgUnlocked
+		public int NumSongsUnlocked
 		{
 			get 
 			{
@@ -202,11 +202,11 @@ namespace LanmeRo.DancerProfile
 				// object that Upload sends.
 				_profileInfo = serverInfo;
 				
-				List<LightJSON.JSON> unlockedAvatars = serverInfo.GetFieldAsArray("unlockedAvatars");
-				copyJsonUnlockedCustomizableItem(unlockedAvatars, CustomizableItem.CustomizableItemType.Avatar);
+				List<LightJSON.JSON> unlockedItems = serverInfo.GetFieldAsArray("unlockedAvatars");
+				copyJsonUnlockedCustomizableItem(unlockedItems, CustomizableItem.CustomizableItemType.Avatar);
 
-				unlockedAvatars = serverInfo.GetFieldAsArray("unlockedSkins");
-				copyJsonUnlockedCustomizableItem(unlockedAvatars, CustomizableItem.CustomizableItemType.Skin);
+				unlockedItems = serverInfo.GetFieldAsArray("unlockedSkins");
+				copyJsonUnlockedCustomizableItem(unlockedItems, CustomizableItem.CustomizableItemType.Skin);
 
 				DancerProfileManager.Instance.EditionInfo.PlayerName = UserNickname;
 				DancerProfileManager.Instance.EditionInfo.AvatarId = AvatarId;
@@ -224,9 +224,9 @@ namespace LanmeRo.DancerProfile
 			}
 			UnlockedCustomizableItem[itemType].Clear();
 
-			foreach (LightJSON.JSON obj in unlockedItems)
+			foreach (LightJSON.JSON unlockedItem in unlockedItems)
 			{
-				UnlockedCustomizableItem[itemType].Add((int)obj.AsNumber());
+				UnlockedCustomizableItem[itemType].Add((int)unlockedItem.AsNumber());
 			}
 		}
 

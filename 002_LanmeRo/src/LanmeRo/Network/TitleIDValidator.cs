@@ -205,9 +205,9 @@ namespace LanmeRo.Network
 
         static void ValidateTitleIDWiiU( string titleID )
         {
-            foreach ( var list in _wiiUTitleIDs )
+            foreach ( var knownTitleID in _wiiUTitleIDs )
             {
-                if ( list._titleID == titleID )
+                if ( knownTitleID._titleID == titleID )
                     return;
             }
             throw new Exception( "Invalid title id: " + titleID );
@@ -215,9 +215,9 @@ namespace LanmeRo.Network
 
         static void ValidateTitleIDPS4( string titleID )
         {
-            foreach ( var list in _ps4TitleIDs )
+            foreach ( var knownTitleID in _ps4TitleIDs )
             {
-                if ( list._titleID == titleID )
+                if ( knownTitleID._titleID == titleID )
                     return;
             }
             throw new Exception( "Invalid title id: " + titleID );

@@ -411,12 +411,12 @@ namespace LanmeRo.Network
 			// The close code and reason are packed into a JSON object, so Update can handle close
 			// and message events the same way.
 			_connection.OnClose += (object sender, CloseEventArgs e) => {
-				JSON newObj = new JSON(JSON.ValueType.OBJECT);
-				newObj.SetField("code", e.Code);
-				newObj.SetField("reason", e.Reason);
+				JSON closeInfo = new JSON(JSON.ValueType.OBJECT);
+				closeInfo.SetField("code", e.Code);
+				closeInfo.SetField("reason", e.Reason);
 				WSEvent wsEvent;
 				wsEvent.type = WSEvent.EventType.Close;
-				wsEvent.message = newObj;
+				wsEvent.message = closeInfo;
 				lock (_wsEvents) {
 					_wsEvents.Enqueue(wsEvent);
 				}
@@ -473,7 +473,7 @@ namespace LanmeRo.Network
 			// The same message shape is used for both steps. Only __class differs, and phoneID
 			// echoes the value the console assigned.
 			string messageClass = endSync ? "JD_PhoneDataCmdSyncEnd" : "JD_PhoneDataCmdSync";
-			var syncEnd = new JSON
+			var syncMessage = new JSON
 				(new Dictionary<string, JSON>
 					{
 						{ "root", new Dictionary<string, JSON>
@@ -484,7 +484,7 @@ namespace LanmeRo.Network
 						}
 					}
 				);
-			Send (syncEnd);
+			Send (syncMessage);
 		}
 
 		#region Events

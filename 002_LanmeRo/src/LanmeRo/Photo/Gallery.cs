@@ -87,9 +87,9 @@ namespace LanmeRo.Photo
 
 			GalleryCarousel.OnThumbnailClick -= ThumbnailClick;
 
-			foreach (var gameObject in imagesComponent)
+			foreach (var photoImage in imagesComponent)
 			{
-				Destroy(gameObject);
+				Destroy(photoImage);
 			}
 			imagesComponent.Clear();
 		}
@@ -475,18 +475,18 @@ namespace LanmeRo.Photo
         {
             // Strips the save folder from the path so it can be compared with the bare names
             // stored while the photo was processing.
-            string photoPathNoPath = photoPath.Replace(PhotoManager.Instance.PathSave, string.Empty);
+            string photoName = photoPath.Replace(PhotoManager.Instance.PathSave, string.Empty);
 
 	        for (int i = 0; i < photoPaths.Length; i++)
 	        {
-	            if (photoPathNoPath.Equals(photoPaths[i]))
+	            if (photoName.Equals(photoPaths[i]))
 	            {
 	                photoPaths[i] = "file:///" + photoPath;
 	                imagesComponent[i].GetComponent<ImageLoaderComponent>().ImageUrl = photoPaths[i];
 
 	                // Also updates the visible bottom container when the saved photo is the one
 	                // being viewed.
-	                if (photosNames[currentId] == photoPathNoPath)
+	                if (photosNames[currentId] == photoName)
 	                {
 	                    swipeHandler.BottomContainer.transform.GetComponentInChildren<ImageLoaderComponent>().ImageUrl = photoPaths[i];
 	                    break;
@@ -507,18 +507,18 @@ namespace LanmeRo.Photo
 			// statistic.
 			if (Application.isEditor == false)
 			{
-				using (AndroidJavaClass intentClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+				using (AndroidJavaClass unityPlayerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 				{
-					using (AndroidJavaClass intentObj = new AndroidJavaClass("android.content.Intent"))
+					using (AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent"))
 					{
 						using (AndroidJavaClass uriClass = new AndroidJavaClass("android.net.Uri"))
 						{
 							using (AndroidJavaObject intentObject = new AndroidJavaObject("android.content.Intent"))
 							{
-								intentObject.Call<AndroidJavaObject>("setAction", intentObj.GetStatic<string>("ACTION_SEND"));
-								intentObject.Call<AndroidJavaObject>("putExtra", intentObj.GetStatic<string>("EXTRA_STREAM"), uriClass.CallStatic<AndroidJavaObject>("parse", "file:///" + Path.Combine(PhotoManager.Instance.PathSave, photosNames[currentId])));
+								intentObject.Call<AndroidJavaObject>("setAction", intentClass.GetStatic<string>("ACTION_SEND"));
+								intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_STREAM"), uriClass.CallStatic<AndroidJavaObject>("parse", "file:///" + Path.Combine(PhotoManager.Instance.PathSave, photosNames[currentId])));
 								intentObject.Call<AndroidJavaObject>("setType", "image/png");
-								intentClass.GetStatic<AndroidJavaObject>("currentActivity").Call("startActivity", intentObj.CallStatic<AndroidJavaObject>("createChooser", intentObject, ""));
+								unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity").Call("startActivity", intentClass.CallStatic<AndroidJavaObject>("createChooser", intentObject, ""));
 							}
 						}
 					}

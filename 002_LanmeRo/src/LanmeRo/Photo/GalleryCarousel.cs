@@ -243,11 +243,11 @@ namespace LanmeRo.Photo
 		/// </summary>
 		void OnThumbnailSaved(string thumbnailPath)
 	    {
-            string thumbnailPathWithPrepend = thumbnailPath.Replace(PhotoManager.Instance.PathThumbnailSave, string.Empty);
+            string thumbnailName = thumbnailPath.Replace(PhotoManager.Instance.PathThumbnailSave, string.Empty);
 
             for (int i = 0; i < thumbnailPaths.Count; i++)
 	        {
-	            if (thumbnailPathWithPrepend.Equals(thumbnailPaths[i]))
+	            if (thumbnailName.Equals(thumbnailPaths[i]))
 	            {
 	                thumbnailPaths[i] = "file:///" + thumbnailPath;
 	                thumbnails[i].GetComponent<VignetteFeedback>().PhotoMiniature.GetComponent<ImageLoaderComponent>().ImageUrl = thumbnailPaths[i];

@@ -82,12 +82,12 @@ namespace LanmeRo.Photo
         private void Init()
         {
             AndroidJavaClass enviro = new AndroidJavaClass("android.os.Environment");
-            AndroidJavaObject state = enviro.CallStatic<AndroidJavaObject>("getExternalStoragePublicDirectory", enviro.GetStatic<string>("DIRECTORY_PICTURES"));
+            AndroidJavaObject picturesDirectory = enviro.CallStatic<AndroidJavaObject>("getExternalStoragePublicDirectory", enviro.GetStatic<string>("DIRECTORY_PICTURES"));
 
             // Full photos and thumbnails share the file name and are told apart only by folder,
             // which DeletePhotoOnDisk depends on.
-            PathSave = System.IO.Path.Combine(state.Call<string>("getAbsolutePath"), "JustDance/");
-            PathThumbnailSave = System.IO.Path.Combine(state.Call<string>("getAbsolutePath"), "JustDance/Thumbnail/");
+            PathSave = System.IO.Path.Combine(picturesDirectory.Call<string>("getAbsolutePath"), "JustDance/");
+            PathThumbnailSave = System.IO.Path.Combine(picturesDirectory.Call<string>("getAbsolutePath"), "JustDance/Thumbnail/");
 
             WidthLightTextureSize = 1280;
             HeightLightTextureSize = 720;

@@ -15,13 +15,13 @@ namespace LanmeRo.Photo
         }
 
         private float excludeZoneMinY;
-        private float excludeZonMaxY;
+        private float excludeZoneMaxY;
 
         public ScaleHandler(PhotoScreen photoScreen, float minY, float maxY)
         {
             PhotoScreen = photoScreen;
             excludeZoneMinY = minY;
-            excludeZonMaxY = maxY;
+            excludeZoneMaxY = maxY;
         }
 
         public void OnBeginDrag(PointerEventData eventData)
@@ -42,9 +42,9 @@ namespace LanmeRo.Photo
                 // If any finger is outside the band the whole frame is skipped, so no zoom change
                 // builds up there.
                 if (touchZero.position.y < excludeZoneMinY ||
-                    touchZero.position.y > excludeZonMaxY ||
+                    touchZero.position.y > excludeZoneMaxY ||
                     touchOne.position.y < excludeZoneMinY ||
-                    touchOne.position.y > excludeZonMaxY)
+                    touchOne.position.y > excludeZoneMaxY)
                     { return; }
 
                 // Find the position in the previous frame of each touch.

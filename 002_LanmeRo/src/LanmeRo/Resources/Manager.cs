@@ -112,7 +112,7 @@ namespace LanmeRo.Resources
 				if (Directory.Exists(cachePath))
 					Directory.Delete(cachePath, true);
 
-				for (int i = 0; i < _loadWokersCount; ++i)
+				for (int i = 0; i < _loadWorkersCount; ++i)
 				{
 					GameObject worker = Instantiate(_resourceLoadWorkerPrefab);
 					worker.transform.SetParent(gameObject.transform);
@@ -216,6 +216,6 @@ namespace LanmeRo.Resources
 
 		private List<GameObject> _loadWorkers = new List<GameObject>();
 
-		private const int _loadWokersCount = 4;
+		private const int _loadWorkersCount = 4;
 	}
 }

@@ -20,7 +20,7 @@ namespace LanmeRo.Network.JD2015
         RingBuffer _outgoingData = new RingBuffer(2 * _sendBufferSize);
         private bool _connectionDropped = false;
         private object _connectionDroppedLock = new object();
-        uint? _dataLengthAsObject = null;
+        uint? _dataLength = null;
 
         private Thread _sendingThread = null;
         private AutoResetEvent _sendingHasWorkEvent = new AutoResetEvent(false);
@@ -158,27 +158,27 @@ namespace LanmeRo.Network.JD2015
             {
                 stopTryingToReadPackets = true;
 
-                if (_dataLengthAsObject == null)
+                if (_dataLength == null)
                 {
                     if (_incomingData.Length >= _sizeOfSizeField)
                     {
-                        _dataLengthAsObject = _incomingData.Read();
-                        if (_dataLengthAsObject >= _sizeOfSizeField)
+                        _dataLength = _incomingData.Read();
+                        if (_dataLength >= _sizeOfSizeField)
                         {
                             // SIZE field size itself is included in total packet size. See specifications.
-                            _dataLengthAsObject -= (uint)_sizeOfSizeField;
+                            _dataLength -= (uint)_sizeOfSizeField;
                         }
                         stopTryingToReadPackets = false;
                     }
                 }
                 else
                 {
-                    if (_incomingData.Length >= _dataLengthAsObject.Value)
+                    if (_incomingData.Length >= _dataLength.Value)
                     {
                         try
                         {
-                            byte[] packetData = _incomingData.Read((int)_dataLengthAsObject.Value);
-                            _dataLengthAsObject = null;
+                            byte[] packetData = _incomingData.Read((int)_dataLength.Value);
+                            _dataLength = null;
                             stopTryingToReadPackets = false;
 
                             if (OnPacketReceived != null)
@@ -238,9 +238,9 @@ namespace LanmeRo.Network.JD2015
 
         private class RingBuffer
         {
-            public RingBuffer(int _initialBufferSize)
+            public RingBuffer(int initialBufferSize)
             {
-                _buffer = new byte[_initialBufferSize];
+                _buffer = new byte[initialBufferSize];
             }
 
 			public int Length

@@ -418,8 +418,8 @@ namespace LanmeRo.Network.JD2015
 			JSON uiData = new JSON( JSON.ValueType.OBJECT );
 			uiData.SetField( "__class", "JD_PhoneUiData" );
 
-			JSON lobbySetup = BuildGameplaySetup( mapName, coachId );
-			uiData.SetField( "gameplaySetup", lobbySetup );
+			JSON gameplaySetup = BuildGameplaySetup( mapName, coachId );
+			uiData.SetField( "gameplaySetup", gameplaySetup );
 			uiSetup.SetField( "setupData", uiData );
 
 			return uiSetup;
@@ -528,18 +528,18 @@ namespace LanmeRo.Network.JD2015
 
 		private JSON BuildStartButton()
 		{
-			JSON action = new JSON( JSON.ValueType.OBJECT );
-			action.SetField( "__class", "Phone_Item" );
-			action.SetField( "title", "TODO TEXT FOR JD15" );
-			action.SetField( "image", string.Empty );
+			JSON startButton = new JSON( JSON.ValueType.OBJECT );
+			startButton.SetField( "__class", "Phone_Item" );
+			startButton.SetField( "title", "TODO TEXT FOR JD15" );
+			startButton.SetField( "image", string.Empty );
 
-			action.SetField( "isEnabled", 1 );
+			startButton.SetField( "isEnabled", 1 );
 
 			JSON actionList = new JSON( JSON.ValueType.ARRAY );
 			actionList.Elements.Add( BuildAction( "[TODO LOC] Start Game", "{\"root\":{\"__class\":\"JD_StartGame_PhoneCommandData\"}}" ) );
-			action.SetField( "actions", actionList );
+			startButton.SetField( "actions", actionList );
 
-			return action;
+			return startButton;
 		}
 
 		private JSON BuildAction( string title, string command )
@@ -553,19 +553,19 @@ namespace LanmeRo.Network.JD2015
 	
 		private JSON BuildCoachItem( string mapName, int coachId )
 		{
-			JSON action = new JSON( JSON.ValueType.OBJECT );
-			action.SetField( "__class", "JD_PhoneUiCoachItem" );
-			action.SetField( "image", BuildCoachURL( mapName, coachId ) );
-			action.SetField( "selectedOnEnter", 0 );
+			JSON coachItem = new JSON( JSON.ValueType.OBJECT );
+			coachItem.SetField( "__class", "JD_PhoneUiCoachItem" );
+			coachItem.SetField( "image", BuildCoachURL( mapName, coachId ) );
+			coachItem.SetField( "selectedOnEnter", 0 );
 
 			JSON actionList = new JSON( JSON.ValueType.ARRAY );
 			// The command is built as a string so the phone sends it back unchanged; SendAsync
 			// then reads coachId from it.
 			actionList.Elements.Add( BuildAction( "[TODO LOC] Select coach", "{\"root\":{\"__class\":\"JD_ChangeCoach_PhoneCommandData\",\"coachId\":" + coachId + "}}" ) );
 
-			action.SetField( "actions", actionList );
+			coachItem.SetField( "actions", actionList );
 
-			return action;
+			return coachItem;
 		}
 
 		private static string[] jd2015MapList = new string[]

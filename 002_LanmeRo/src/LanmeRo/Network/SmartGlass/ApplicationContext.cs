@@ -46,7 +46,7 @@ namespace LanmeRo.Network.SmartGlass
 
         private void OnApplicationQuit()
         {
-            onUnitialize();
+            onUninitialize();
         }
 
         private void Update()
@@ -80,7 +80,7 @@ namespace LanmeRo.Network.SmartGlass
             Impl.onInitialize(conf);
         }
 
-        private void onUnitialize()
+        private void onUninitialize()
         {
             Impl.onUninitialize();
         }

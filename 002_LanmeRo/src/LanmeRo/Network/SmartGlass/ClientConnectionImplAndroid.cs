@@ -94,14 +94,14 @@ namespace LanmeRo.Network.SmartGlass
         {
             if (!isClosed())
             {
-                AndroidJavaObject args = _connection.Call<AndroidJavaObject>("getControlMessages");
-                if (args != null)
+                AndroidJavaObject javaArray = _connection.Call<AndroidJavaObject>("getControlMessages");
+                if (javaArray != null)
                 {
                     // A zero raw reference means the Java side returned null.
-                    if (args.GetRawObject() != System.IntPtr.Zero)
+                    if (javaArray.GetRawObject() != System.IntPtr.Zero)
                     {
-                        string[] arr = AndroidJNIHelper.ConvertFromJNIArray<string[]>(args.GetRawObject());
-                        args.Dispose();
+                        string[] arr = AndroidJNIHelper.ConvertFromJNIArray<string[]>(javaArray.GetRawObject());
+                        javaArray.Dispose();
                         return arr;
                     }
                 }
@@ -113,13 +113,13 @@ namespace LanmeRo.Network.SmartGlass
         {
             if (!isClosed())
             {
-                AndroidJavaObject args = _connection.Call<AndroidJavaObject>("getAuxStringMessages");
-                if (args != null)
+                AndroidJavaObject javaArray = _connection.Call<AndroidJavaObject>("getAuxStringMessages");
+                if (javaArray != null)
                 {
-                    if (args.GetRawObject() != System.IntPtr.Zero)
+                    if (javaArray.GetRawObject() != System.IntPtr.Zero)
                     {
-                        string[] arr = AndroidJNIHelper.ConvertFromJNIArray<string[]>(args.GetRawObject());
-                        args.Dispose();
+                        string[] arr = AndroidJNIHelper.ConvertFromJNIArray<string[]>(javaArray.GetRawObject());
+                        javaArray.Dispose();
                         return arr;
                     }
                 }
@@ -131,13 +131,13 @@ namespace LanmeRo.Network.SmartGlass
         {
             if (!isClosed())
             {
-                AndroidJavaObject args = _connection.Call<AndroidJavaObject>("getAuxBinaryMessage");
-                if (args != null)
+                AndroidJavaObject javaArray = _connection.Call<AndroidJavaObject>("getAuxBinaryMessage");
+                if (javaArray != null)
                 {
-                    if (args.GetRawObject() != System.IntPtr.Zero)
+                    if (javaArray.GetRawObject() != System.IntPtr.Zero)
                     {
-                        byte[] arr = AndroidJNIHelper.ConvertFromJNIArray<byte[]>(args.GetRawObject());
-                        args.Dispose();
+                        byte[] arr = AndroidJNIHelper.ConvertFromJNIArray<byte[]>(javaArray.GetRawObject());
+                        javaArray.Dispose();
                         // An empty array counts as no message, which ends the drain loop in
                         // ClientConnection.
                         if (arr != null && arr.Length > 0)

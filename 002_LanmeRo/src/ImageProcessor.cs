@@ -42,17 +42,17 @@ public static class ImageProcessor
                     rotatedArray[originalPixelRow][originalDestinationIndex] = origArray[i][originalSourceIndex];
                     rotatedArray[originalPixelRow][originalDestinationIndex + 1] = origArray[i][originalSourceIndex + 1];
                     rotatedArray[originalPixelRow][originalDestinationIndex + 2] = origArray[i][originalSourceIndex + 2];
-                    originalSourceIndex += 3;
+                    originalSourceIndex += CHANNELS;
                     originalPixelRow -= 1;
                 } while (originalPixelRow >= 0);
-                originalDestinationIndex += 3;
+                originalDestinationIndex += CHANNELS;
             }
         }
         else if (orientation == DeviceOrientation.LandscapeRight)
         {
             // LandscapeRight fills the destination columns from last to first, so source row 0
             // lands in the rightmost column.
-            originalDestinationIndex = originalWidthInBytes - 3;
+            originalDestinationIndex = originalWidthInBytes - CHANNELS;
             for (int i = 0; i < originalPixelNumber; i++)
             {
                 originalSourceIndex = 0;
@@ -62,10 +62,10 @@ public static class ImageProcessor
                     rotatedArray[originalPixelRow][originalDestinationIndex] = origArray[i][originalSourceIndex];
                     rotatedArray[originalPixelRow][originalDestinationIndex + 1] = origArray[i][originalSourceIndex + 1];
                     rotatedArray[originalPixelRow][originalDestinationIndex + 2] = origArray[i][originalSourceIndex + 2];
-                    originalSourceIndex += 3;
+                    originalSourceIndex += CHANNELS;
                     originalPixelRow += 1;
                 } while (originalPixelRow < origWidth);
-                originalDestinationIndex -= 3;
+                originalDestinationIndex -= CHANNELS;
             }
         }
         return rotatedArray;

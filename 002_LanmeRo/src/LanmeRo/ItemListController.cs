@@ -96,7 +96,7 @@ public class ItemListController : MonoBehaviour {
 					if (direction == ScrollDirection.Down)
 					{
 						// Down takes at most 5 cached models just after the last shown one.
-						int range = Mathf.Min(5, _cacheModels.Count - i - 1);
+						int range = Mathf.Min(Config.NB_MODELS_FROM_CACHE_PER_REQUEST, _cacheModels.Count - i - 1);
 
 						if (range > 0)
 						{
@@ -109,7 +109,7 @@ public class ItemListController : MonoBehaviour {
 					{
 						// Up takes at most 5 models just before the first shown one; i equal to 0
 						// means nothing is cached above it.
-						int range = Mathf.Min(i, 5);
+						int range = Mathf.Min(i, Config.NB_MODELS_FROM_CACHE_PER_REQUEST);
 						if (range > 0)
 						{
 							requestFromServer = false;
@@ -187,18 +187,18 @@ public class ItemListController : MonoBehaviour {
 				int newCount = _cacheModels.Count + models.Count;
 				// The cache is capped at 500 entries: with 490 cached and 20 new, 10 are dropped
 				// from the far end before inserting.
-				if (newCount > 500)
+				if (newCount > Config.MAX_MODELS_IN_CACHE)
 				{
-					int range = newCount - 500;
+					int range = newCount - Config.MAX_MODELS_IN_CACHE;
 					_cacheModels.RemoveRange(_cacheModels.Count - range, range);
 				}
 				_cacheModels.InsertRange(0, models);
 				break;
 			case ScrollDirection.Down:
 				int newCount2 = _cacheModels.Count + models.Count;
-				if (newCount2 > 500)
+				if (newCount2 > Config.MAX_MODELS_IN_CACHE)
 				{
-					int range = newCount2 - 500;
+					int range = newCount2 - Config.MAX_MODELS_IN_CACHE;
 					_cacheModels.RemoveRange(0, range);
 				}
 				_cacheModels.AddRange(models);
@@ -346,13 +346,13 @@ public class ItemListController : MonoBehaviour {
 				case StretchScrollState.None:
 					// A refresh needs more than 150 px of pull and only fires once the pull drops
 					// back under 150, so it starts on release.
-					if (scrollStretch > 150)
+					if (scrollStretch > Config.ELASTIC_STRETCH_THRESHOLD_TO_FORCE_REFRESH)
 					{
 						_stretchState = StretchScrollState.ExceedRefreshThreshold;
 					}
 					break;
 				case StretchScrollState.ExceedRefreshThreshold:
-					if (scrollStretch < 150)
+					if (scrollStretch < Config.ELASTIC_STRETCH_THRESHOLD_TO_FORCE_REFRESH)
 					{
 						_stretchState = StretchScrollState.StretchEnding;
 
@@ -369,7 +369,7 @@ public class ItemListController : MonoBehaviour {
 				case StretchScrollState.StretchEnding:
 					// The state resets only after the pull nearly ends, so a single pull fires one
 					// refresh.
-					if (scrollStretch < 10)
+					if (scrollStretch < Config.ELASTIC_STRETCH_THRESHOLD_TO_IGNORE_SCROLL_MOVING)
 					{
 						_stretchState = StretchScrollState.None;
 					}
@@ -434,9 +434,9 @@ public class ItemListController : MonoBehaviour {
 		// At most 15 items stay spawned: with 12 present and 6 new, 3 are removed on the side away
 		// from the scroll.
 		int nbItemInSession = items.Count + nbNewItems;
-		if (nbItemInSession > 15)
+		if (nbItemInSession > Config.MAX_JDTV_ITEM_BEFORE_CLEAN)
 		{
-			int nbItemToRemove = nbItemInSession - 15;
+			int nbItemToRemove = nbItemInSession - Config.MAX_JDTV_ITEM_BEFORE_CLEAN;
 
 			if (nbItemToRemove > items.Count)
 				nbItemToRemove = items.Count;

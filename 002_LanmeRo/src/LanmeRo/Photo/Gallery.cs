@@ -195,17 +195,17 @@ namespace LanmeRo.Photo
 		    LoadPhoto(1, PhotoIndex.Next);
 
 			// check if the current photo is available, otherwise apply the path of black thumbnail
-		    if (photoPaths[1].StartsWith("file:"))
+		    if (photoPaths[(int)PhotoIndex.Current].StartsWith("file:"))
 		    {
-		        imagesComponent[1].GetComponent<ImageLoaderComponent>().ImageUrl = photoPaths[1];
+		        imagesComponent[(int)PhotoIndex.Current].GetComponent<ImageLoaderComponent>().ImageUrl = photoPaths[(int)PhotoIndex.Current];
 		    }
 		    else
 		    {
-		        imagesComponent[1].GetComponent<ImageLoaderComponent>().ImageUrl = "local://black_bg";
+		        imagesComponent[(int)PhotoIndex.Current].GetComponent<ImageLoaderComponent>().ImageUrl = "local://black_bg";
             }
 
 			// Set PhotoImage as child of bottom swipe Container
-		    imagesComponent[1].transform.SetParent(swipeHandler.BottomContainer.transform, false);
+		    imagesComponent[(int)PhotoIndex.Current].transform.SetParent(swipeHandler.BottomContainer.transform, false);
 		}
 
 		/// <summary>

@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using System.IO;
 using UnityEngine;
@@ -17,61 +16,46 @@ internal class NotificationManager : MonoBehaviour {
     /// </summary>
     public static string RegistrationUrl = "https://gamecfg-mob.example/profile/";
 
-    public NotificationManager() {
-    }
-
     /// <summary>
     /// Only GooglePlay and iOS ids are sent; any other provider logs an error and returns before a
     /// request is made.
     /// </summary>
     private void OnSendRegistrationId(string providerName, string registrationId) {
-        Debug.Log(string.Concat(string.Concat(string.Concat("### OnSendRegistrationId ", providerName), ", "), registrationId));
+        Debug.Log("### OnSendRegistrationId " + providerName + ", " + registrationId);
         var deviceId = UbimobileToolkit.instance.valdemexDeviceUniqueId();
         var url = RegistrationUrl + "?action=register";
-        url = string.Concat(url, "&productid=632");
-        url = string.Concat(string.Concat(url, "&deviceuid="), deviceId);
-        url = string.Concat(string.Concat(url, "&forwarded_for="), Network.player.ipAddress);
+        url += "&productid=632";
+        url += "&deviceuid=" + deviceId;
+        url += "&forwarded_for=" + Network.player.ipAddress;
         // In debug builds the device id is also written to a file, overwriting that file each
         // time.
         if(Debug.isDebugBuild) {
-            WriteToFile(string.Concat("udid: ", deviceId));
+            WriteToFile("udid: " + deviceId);
         }
-        // The Java class handles are disposed in finally blocks, so they are released even if a
+        // The Java class handles are disposed by using blocks, so they are released even if a
         // Java call throws.
-        var localeClass = new AndroidJavaClass("java.util.Locale");
-        try  {
-            var language = localeClass.CallStatic<AndroidJavaObject>("getDefault", new object[0]).Call<string>("getLanguage", new object[0]);
-            Debug.Log(string.Concat("lang:", language));
-            url = string.Concat(string.Concat(url, "&lang="), language);
+        using(var localeClass = new AndroidJavaClass("java.util.Locale")) {
+            var language = localeClass.CallStatic<AndroidJavaObject>("getDefault").Call<string>("getLanguage");
+            Debug.Log("lang:" + language);
+            url += "&lang=" + language;
         }
-        finally {
-            if(localeClass != null) {
-                ((IDisposable)localeClass).Dispose();
-            }
-        }
-        var timeZoneClass = new AndroidJavaClass("java.util.TimeZone");
-        try  {
-            var timeZone = timeZoneClass.CallStatic<AndroidJavaObject>("getDefault", new object[0]).Call<string>("getID", new object[0]);
-            Debug.Log(string.Concat("timezone:", timeZone));
-            url = string.Concat(string.Concat(url, "&timezone="), timeZone);
-        }
-        finally {
-            if(timeZoneClass != null) {
-                ((IDisposable)timeZoneClass).Dispose();
-            }
+        using(var timeZoneClass = new AndroidJavaClass("java.util.TimeZone")) {
+            var timeZone = timeZoneClass.CallStatic<AndroidJavaObject>("getDefault").Call<string>("getID");
+            Debug.Log("timezone:" + timeZone);
+            url += "&timezone=" + timeZone;
         }
         // The query parameter name depends on the provider: gcm_regid for GooglePlay, devicetoken
         // for iOS.
         if(providerName == "GooglePlay") {
-            url = string.Concat(string.Concat(url, "&gcm_regid="), registrationId);
+            url += "&gcm_regid=" + registrationId;
         } else if(providerName == "iOS") {
-            url = string.Concat(string.Concat(url, "&devicetoken="), registrationId);
+            url += "&devicetoken=" + registrationId;
         } else {
             Debug.LogError("TODO: PNs for Amazon");
             return;
         }
         var request = new WWW(url);
-        Debug.Log(string.Concat(string.Concat("Sending UDID ", deviceId), " to Houston!"));
+        Debug.Log("Sending UDID " + deviceId + " to Houston!");
         this.StartCoroutine(this.WaitForHoustonRegistration(request));
     }
 
@@ -82,7 +66,7 @@ internal class NotificationManager : MonoBehaviour {
     private IEnumerator WaitForHoustonRegistration(WWW www) {
         yield return www;
         if(www.error != null) {
-            Debug.LogError(string.Concat(string.Concat("Failed to register device to Houston for PN (", www.error), ")"));
+            Debug.LogError("Failed to register device to Houston for PN (" + www.error + ")");
         } else {
             Debug.Log("Device registered for PN!!!");
         }
@@ -90,7 +74,7 @@ internal class NotificationManager : MonoBehaviour {
     }
 
     private void OnNotificationClicked(ReceivedNotification notification) {
-        Debug.Log(string.Concat("### Notification clicked! text: ", notification.text));
+        Debug.Log("### Notification clicked! text: " + notification.text);
         Statistics.PushNotificationLaunch(notification.id, notification.title);
     }
 
@@ -99,10 +83,10 @@ internal class NotificationManager : MonoBehaviour {
     /// initialisation is not missed.
     /// </summary>
     private void Start() {
-        Manager.Instance.OnSendRegistrationId += new Manager.OnSendRegistrationIdHandler(this.OnSendRegistrationId);
-        Manager.Instance.OnNotificationClicked += new Manager.OnNotificationClickedHandler(this.OnNotificationClicked);
+        Manager.Instance.OnSendRegistrationId += this.OnSendRegistrationId;
+        Manager.Instance.OnNotificationClicked += this.OnNotificationClicked;
         var initialized = Manager.Instance.Initialize(false, 0, false);
-        Debug.Log(string.Concat("### Notification initialize -> ", initialized));
+        Debug.Log("### Notification initialize -> " + initialized);
     }
 
     /// <summary>
@@ -110,13 +94,13 @@ internal class NotificationManager : MonoBehaviour {
     /// destroyed object.
     /// </summary>
     private void OnDestroy() {
-        Manager.Instance.OnSendRegistrationId -= new Manager.OnSendRegistrationIdHandler(this.OnSendRegistrationId);
-        Manager.Instance.OnNotificationClicked -= new Manager.OnNotificationClickedHandler(this.OnNotificationClicked);
+        Manager.Instance.OnSendRegistrationId -= this.OnSendRegistrationId;
+        Manager.Instance.OnNotificationClicked -= this.OnNotificationClicked;
     }
 
     public static void WriteToFile(string data) {
         // File.CreateText truncates, so the file only ever holds the latest line.
-        var writer = File.CreateText(string.Concat(Application.persistentDataPath, "/deviceIDs.txt"));
+        var writer = File.CreateText(Application.persistentDataPath + "/deviceIDs.txt");
         writer.WriteLine(data);
         writer.Close();
     }

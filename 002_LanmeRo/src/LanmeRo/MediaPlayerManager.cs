@@ -33,7 +33,7 @@ public class MediaPlayerManager : MonoBehaviour
 		// Instantiate FullScreen screen gameobject only once
 		if(FullScreenController.Instance == null)
 		{
-			GameObject fullScreenGameObject = (GameObject)Instantiate(FullScreenPrefab);
+			GameObject fullScreenGameObject = Instantiate(FullScreenPrefab);
 			fullScreenGameObject.transform.SetParent(FullScreenContainer.transform, false);
 		}
 	}

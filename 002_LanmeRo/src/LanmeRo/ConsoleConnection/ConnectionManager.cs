@@ -359,9 +359,8 @@ namespace LanmeRo.ConsoleConnection
 			else if (!_sameNetworkShown)
 			{
 				//ignore Network help screen and directly displaying Network Options for WiiU because network is mandatory
-				var consoleTypeValue = _consoleType;
 				// Wii U skips the same-network help and goes straight to its online screen.
-				if (consoleTypeValue == ConsoleServer.ConsoleType.WIIU && consoleTypeValue != null)
+				if (_consoleType == ConsoleServer.ConsoleType.WIIU)
 				{
 					ShowWiiUOnlineScreen();
 				}

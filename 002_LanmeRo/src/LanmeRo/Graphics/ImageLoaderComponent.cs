@@ -87,7 +87,7 @@ namespace LanmeRo.Graphics
 			
 			// Get and load image
 			_textureResource = LanmeRo.Resources.Manager.Get().NewResource(_imageUrl, Resource.EType.Texture, false);
-			LanmeRo.Resources.Manager.Get().LoadResource(_textureResource, new OnResourceLoaded(OnImageLoadedCb));
+			LanmeRo.Resources.Manager.Get().LoadResource(_textureResource, OnImageLoadedCb);
 		}
 
 		private void UnloadImage()
@@ -96,7 +96,7 @@ namespace LanmeRo.Graphics
 			{
 				// The callback is detached before the resource is released, so a load that
 				// finishes late does not reach this component.
-				LanmeRo.Resources.Manager.Get().UnloadResource(_textureResource, new OnResourceLoaded(OnImageLoadedCb));
+				LanmeRo.Resources.Manager.Get().UnloadResource(_textureResource, OnImageLoadedCb);
 				LanmeRo.Resources.Manager.Get().ReleaseResource(_textureResource);
 				_textureResource = null;
 				_receivedTexture = null;

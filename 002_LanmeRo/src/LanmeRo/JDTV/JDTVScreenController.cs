@@ -106,7 +106,7 @@ namespace LanmeRo.JDTV
             categoryTransform.DetachChildren();
             Destroy(tempContent);
 
-            GameObject newContent = Instantiate(ListPrefab) as GameObject;
+            GameObject newContent = Instantiate(ListPrefab);
             newContent.transform.SetParent(contentTransform, false);
         }
 
@@ -214,7 +214,7 @@ namespace LanmeRo.JDTV
 
         private void DisplayCategoryFromClick(int categoryIndex)
         {
-            GameObject tempContent = Instantiate(ListPrefab) as GameObject;
+            GameObject tempContent = Instantiate(ListPrefab);
             if (tempContent == null)
             {
                 Debug.LogError("Cannot display the tab content because it is null.");
@@ -287,7 +287,7 @@ namespace LanmeRo.JDTV
         {
             for (int i = 0; i < categories.Count; ++i)
             {
-                GameObject tabItem = Instantiate(CategoryPrefab) as GameObject;
+                GameObject tabItem = Instantiate(CategoryPrefab);
                 tabItem.transform.SetParent(CategoriesContainer.transform, false);
 
                 var categoryUI = tabItem.GetComponent<CategoryUI>();

@@ -59,7 +59,7 @@ namespace LanmeRo.Lobby
             if (startButton != null)
             {
                 startCommand = JSONParseHelper.GetDefaultActionCommand(startButton);
-                _startButton = Instantiate(startButtonPrefab) as Button;
+                _startButton = Instantiate(startButtonPrefab);
                 _startButton.transform.SetParent(gameObject.transform, false);
                 _startButton.onClick.AddListener(() => StartButtonTapped());
                 // Enabled when isEnabled is true or absent; only an explicit false disables it.
@@ -69,11 +69,11 @@ namespace LanmeRo.Lobby
 
         void BuildUILine(List<JSON> coachesList)
         {
-            GameObject coachesContainer = Instantiate(coachLanePrefab) as GameObject;
+            GameObject coachesContainer = Instantiate(coachLanePrefab);
             coachesContainer.transform.SetParent(activityPrefab.transform, false);
             coachesList.ForEach(coachJsonObject =>
             {
-                GameObject coachItemContainer = Instantiate(coachItemPrefab) as GameObject;
+                GameObject coachItemContainer = Instantiate(coachItemPrefab);
                 CoachItemScript coachItemScript = coachItemContainer.GetComponent<CoachItemScript>();
                 coachItemScript.jsonObject = coachJsonObject;
                 coachItemContainer.transform.SetParent(coachesContainer.transform, false);

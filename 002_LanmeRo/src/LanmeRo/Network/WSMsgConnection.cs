@@ -65,7 +65,7 @@ namespace LanmeRo.Network
 
 		private void handleOnClose (object sender, WebSocketSharp.CloseEventArgs args)
 		{
-			this.onClose (new CloseEventArgs ((ushort)args.Code, args.Reason));
+			this.onClose (new CloseEventArgs (args.Code, args.Reason));
 		}
 
 		private void handleOnError (object sender, WebSocketSharp.ErrorEventArgs args)

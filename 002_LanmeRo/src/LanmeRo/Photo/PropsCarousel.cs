@@ -27,7 +27,7 @@ namespace LanmeRo.Photo
         {
             foreach(string propsPath in propsPaths)
             {
-                GameObject thumbnail = (GameObject)Instantiate(VignettePrefab);
+                GameObject thumbnail = Instantiate(VignettePrefab);
                 thumbnail.transform.SetParent(transform, false);
 
                 thumbnail.GetComponent<Button>().onClick.AddListener(() =>

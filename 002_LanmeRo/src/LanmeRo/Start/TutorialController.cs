@@ -1,21 +1,15 @@
-using System;
 using LanmeRo;
 using LanmeRo.ConsoleConnection;
 using LanmeRo.DancerProfile;
 using LanmeRo.Localization;
 using static OnlineEngine;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace LanmeRo.Start
 {
     public class TutorialController : MonoBehaviour
     {
-        public TutorialController()
-        {
-        }
-
         public void OpenTutorial()
         {
             UIManagerScript.Instance.ShowTutorial();
@@ -43,45 +37,45 @@ namespace LanmeRo.Start
         /// </summary>
         public void SwitchAccount()
         {
-            Session.Refresh().Then(new Action<SessionService.PlayerCredentials>((SessionService.PlayerCredentials credentials) =>
+            Session.Refresh().Then((SessionService.PlayerCredentials credentials) =>
             {
-                var message = LocalizationManager.Instance.GetLocalizedString(13854, null);
+                var message = LocalizationManager.Instance.GetLocalizedString(13854);
                 var popup = UIBuilderScript.Instance.BuildErrorPopup(message);
-                popup.GetComponent<ErrorPopupController>().setConfirmationHandler(new UnityAction<bool>((bool validation) =>
+                popup.GetComponent<ErrorPopupController>().setConfirmationHandler((bool validation) =>
                 {
                     // The popup is closed whatever the answer; only a confirmation starts the
                     // switch.
-                    UIManagerScript.Instance.DisplayAppPopupScreen(null, 0f, false);
+                    UIManagerScript.Instance.DisplayAppPopupScreen(null);
                     if(validation)
                     {
                         StartSwitchFlow();
                     }
-                }));
-                UIManagerScript.Instance.DisplayAppPopupScreen(popup, 0f, false);
-            })).Fail(new Action(() =>
+                });
+                UIManagerScript.Instance.DisplayAppPopupScreen(popup);
+            }).Fail(() =>
             {
                 StartSwitchFlow();
-            }));
+            });
         }
 
         private void StartSwitchFlow()
         {
             // On logout success the landing screen waits until the profile refresh has finished,
             // whether it succeeds or fails.
-            Session.Logout().Then(new Action(() =>
+            Session.Logout().Then(() =>
             {
-                DancerProfileManager.Instance.DancerInfo.Refresh(DancerProfileInfo.GateType.SwitchAccount).Finally(new Action(() =>
+                DancerProfileManager.Instance.DancerInfo.Refresh(DancerProfileInfo.GateType.SwitchAccount).Finally(() =>
                 {
                     UIManagerScript.Instance.DisplayLanding();
-                }));
-            })).Fail(new Action(() =>
+                });
+            }).Fail(() =>
             {
                 // On logout failure a network error shows for 3 seconds and the landing screen
                 // still appears.
                 var popup = UIBuilderScript.Instance.BuildNetworkErrorPopup();
-                UIManagerScript.Instance.DisplayAppPopupScreen(popup, 3f, false);
+                UIManagerScript.Instance.DisplayAppPopupScreen(popup, 3f);
                 UIManagerScript.Instance.DisplayLanding();
-            }));
+            });
         }
 
         public void ShowLicenses()
@@ -97,16 +91,16 @@ namespace LanmeRo.Start
             var baseUrl = "https://www.research.net/r/GD7HSC6";
             // The profile id is added to the survey link only when the session refresh succeeds;
             // otherwise the plain link opens.
-            Session.Refresh().Then(new Action<SessionService.PlayerCredentials>((SessionService.PlayerCredentials credentials) =>
+            Session.Refresh().Then((SessionService.PlayerCredentials credentials) =>
             {
-                Application.OpenURL(string.Concat(string.Concat(baseUrl, "?UplayID="), credentials.ProfileId));
-            })).Fail(new Action(() =>
+                Application.OpenURL(baseUrl + "?UplayID=" + credentials.ProfileId);
+            }).Fail(() =>
             {
                 Application.OpenURL(baseUrl);
-            })).Finally(new Action(() =>
+            }).Finally(() =>
             {
                 UIManagerScript.Instance.ShowTutorial();
-            }));
+            });
         }
     }
 }

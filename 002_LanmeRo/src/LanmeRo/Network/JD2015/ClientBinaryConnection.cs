@@ -270,14 +270,14 @@ namespace LanmeRo.Network.JD2015
 
                     if (_readPos + size < _buffer.Length)
                     {
-                        Buffer.BlockCopy(_buffer, (int)_readPos, result, 0, size);
+                        Buffer.BlockCopy(_buffer, _readPos, result, 0, size);
                         _readPos += size;
                         _dataAvailable -= size;
                     }
                     else
                     {
                         int firstCopySize = _buffer.Length - _readPos;
-                        Buffer.BlockCopy(_buffer, (int)_readPos, result, 0, firstCopySize);
+                        Buffer.BlockCopy(_buffer, _readPos, result, 0, firstCopySize);
 
                         _readPos = 0;
                         _dataAvailable -= firstCopySize;
@@ -356,12 +356,12 @@ namespace LanmeRo.Network.JD2015
                 {
                     if (_readPos < _writePos)
                     {
-                        Buffer.BlockCopy(_buffer, (int)_readPos, newBuffer, 0, _dataAvailable);
+                        Buffer.BlockCopy(_buffer, _readPos, newBuffer, 0, _dataAvailable);
                     }
                     else
                     {
                         int firstCopySize = _buffer.Length - _readPos;
-                        Buffer.BlockCopy(_buffer, (int)_readPos, newBuffer, 0, firstCopySize);
+                        Buffer.BlockCopy(_buffer, _readPos, newBuffer, 0, firstCopySize);
                         Buffer.BlockCopy(_buffer, 0, newBuffer, firstCopySize, _writePos);
                     }
                 }

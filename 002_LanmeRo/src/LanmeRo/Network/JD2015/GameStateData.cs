@@ -93,10 +93,7 @@ namespace LanmeRo.Network.JD2015
         /// </summary>
         private void deserialize(JSON message)
         {
-            int value;
-
-            value = (int)message.GetField("State").NumberValue;
-            _gameState = (eGameState)value;
+            _gameState = (eGameState)(int)message.GetField("State").NumberValue;
 
             _maxCoaches = (int)message.GetField("MaxCoaches").NumberValue;
             _nbPlayers =  (int)message.GetField("NoPlayers").NumberValue;

@@ -69,8 +69,7 @@ namespace LanmeRo.Carousel
 
 		public override void SetModel(object model, int index)
 		{
-			ActionModel actionModel = (ActionModel)model;
-			action = actionModel;
+			action = (ActionModel)model;
 			_actionIndex = index;
 		}
 

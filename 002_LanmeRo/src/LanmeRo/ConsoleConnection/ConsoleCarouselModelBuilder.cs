@@ -48,8 +48,7 @@ namespace LanmeRo.ConsoleConnection
 			JSON rows = carousel.GetField("rows");
 			if (rows != null)
 			{
-				var rowsItemList = rows.Elements;
-				foreach (JSON row in rowsItemList)
+				foreach (JSON row in rows.Elements)
 				{
 					// Assumes every row has an items field; a row without one would fail here.
 					var items = row.GetField("items").Elements;

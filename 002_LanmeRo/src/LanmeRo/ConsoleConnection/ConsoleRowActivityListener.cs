@@ -23,8 +23,7 @@ namespace LanmeRo.ConsoleConnection
 		}
 		public void TriggerOnFocusActivity()
 		{
-			JSON json = JSONParseHelper.GetChangeRowCommand(_rowIndex);
-			WSManagerScript.Instance.Send(json);
+			WSManagerScript.Instance.Send(JSONParseHelper.GetChangeRowCommand(_rowIndex));
 		}
 	}
 }

@@ -747,8 +747,7 @@ namespace LanmeRo.DancerProfile
 			{
 				return string.Empty;
 			}
-			CountryEntry countryEntry = Countries[countryId];
-			return "local://Flags/" + countryEntry.Code;
+			return "local://Flags/" + Countries[countryId].Code;
 		}
 
 		/// <summary>
@@ -761,10 +760,9 @@ namespace LanmeRo.DancerProfile
 			// case-sensitive string equality, so "us" or "USA" will not match "US".
 			foreach (KeyValuePair<int, CountryEntry> country in Countries)
 			{
-				CountryEntry value = country.Value;
 				// If two entries ever shared a Code, which one wins depends on Dictionary
 				// enumeration order, which is not guaranteed; keep Codes unique.
-				if (value.Code == isoRegionName)
+				if (country.Value.Code == isoRegionName)
 				{
 					return country.Key;
 				}

@@ -401,8 +401,7 @@ namespace LanmeRo.DancerProfile
 		public Promise Upload()
 		{
 			// Sends the JSON as it stands, including fields set through the property setters.
-			Promise promise = OnlineEngine.DancerProfile.UploadProfile (_profileInfo);
-			return promise;
+			return OnlineEngine.DancerProfile.UploadProfile (_profileInfo);
 		}
 	}
 }

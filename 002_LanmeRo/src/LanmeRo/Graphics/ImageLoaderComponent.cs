@@ -176,8 +176,7 @@ namespace LanmeRo.Graphics
 			// stretch should be the simplest distortion
 			if (scalingType == ScalingType.Stretch)
 			{
-				var rect = new Rect(0, 0, 1, 1);
-				_imageComponent.uvRect = rect;
+				_imageComponent.uvRect = new Rect(0, 0, 1, 1);
 				return;
 			}
 			

@@ -13,14 +13,12 @@ namespace LanmeRo.JDTV
 
         public static OfficialInfoModel CreateFromJSON(LightJSON.JSON json)
         {
-            OfficialInfoModel model = new OfficialInfoModel
+            return new OfficialInfoModel
             {
                 Id = "ubi",
                 Title = json.GetFieldAsString("title", string.Empty),
                 Description = json.GetFieldAsString("description", string.Empty)
             };
-
-            return model;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace LanmeRo.JDTV
 
         public static UserModel CreateFromJSON(LightJSON.JSON json)
         {
-            UserModel model = new UserModel
+            return new UserModel
             {
                 Id = json.GetFieldAsString("profileId", string.Empty),
                 Name = json.GetFieldAsString("name", string.Empty),
@@ -21,8 +21,6 @@ namespace LanmeRo.JDTV
                 SkinUrl = CustomizableItemDatabase.Instance.getImageURI(LanmeRo.DancerProfile.CustomizableItem.CustomizableItemType.Skin, (int)json.GetFieldAsNumber("skin", 0)),
                 FlagUrl = CountryDatabase.GetFlagUri((int)json.GetFieldAsNumber("country", 9627))
             };
-
-            return model;
         }
     }
 }

@@ -497,8 +497,7 @@ namespace LanmeRo.Photo
             thumbnailTex.SetPixels(pixels);
             thumbnailTex.Apply();
 
-            byte[] tData = thumbnailTex.EncodeToPNG();
-            File.WriteAllBytes(path, tData);
+            File.WriteAllBytes(path, thumbnailTex.EncodeToPNG());
         }
         
         /// <summary>

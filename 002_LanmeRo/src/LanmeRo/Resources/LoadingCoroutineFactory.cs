@@ -18,11 +18,7 @@ namespace LanmeRo.Resources
 
 		private ILoadingCoroutine NewImageLoadingCoroutineFromURI(string uri)
 		{
-			ILoadingCoroutine loadingCoroutine = null;
-
-			loadingCoroutine = new ImageLoadingCoroutine_JPGPNG();
-
-			return loadingCoroutine;
+			return new ImageLoadingCoroutine_JPGPNG();
 		}
 	}
 }

@@ -258,8 +258,7 @@ namespace LanmeRo.Network.JD2015
             public uint Read()
             {
                 byte[] result = Read(sizeof(uint));                 
-                uint value = (uint)(result[0] | (result[1] << 8) | (result[2] << 16) | (result[3] << 24));
-                return value;
+                return (uint)(result[0] | (result[1] << 8) | (result[2] << 16) | (result[3] << 24));
             }
 
             public byte[] Read(int size)

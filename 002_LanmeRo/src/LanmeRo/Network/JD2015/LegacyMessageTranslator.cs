@@ -505,8 +505,7 @@ namespace LanmeRo.Network.JD2015
 		private JSON BuildColorArray( UnityEngine.Color color )
 		{
 			// Components are the floats 0 to 1 in r, g, b, a order.
-			JSON colorArray = new JSON( new List<JSON>() { color.r, color.g, color.b, color.a } );
-			return colorArray;
+			return new JSON( new List<JSON>() { color.r, color.g, color.b, color.a } );
 		}
 		///////////////////////////////////
 		// Lobby

@@ -13,10 +13,6 @@ using HTTPMethods = BestHTTP.HTTPMethods;
 /// </summary>
 public class HttpEngine_BestHTTP : IHttpEngine
 {
-	public HttpEngine_BestHTTP ()
-	{
-	}
-
 	public Promise<HttpResponse> Execute (HttpRequest request)
 	{
 		var dfd = new Deferred<HttpResponse> ();

@@ -12,10 +12,6 @@ using Exception = System.Exception;
 /// </summary>
 public class HttpEngine_WWW : IHttpEngine
 {
-	public HttpEngine_WWW ()
-	{
-	}
-
 	public Promise<HttpResponse> Execute (HttpRequest request)
 	{
 		var dfd = new Deferred<HttpResponse> ();

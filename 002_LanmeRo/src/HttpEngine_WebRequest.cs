@@ -14,11 +14,6 @@ using Exception = System.Exception;
 /// </summary>
 public class HttpEngine_WebRequest : IHttpEngine
 {
-	public HttpEngine_WebRequest()
-	{
-		
-	}
-
 	public Promise<HttpResponse> Execute (HttpRequest request)
 	{
 		var dfd = new Deferred<HttpResponse> ();

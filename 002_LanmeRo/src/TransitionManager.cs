@@ -10,9 +10,6 @@ public class TransitionManager : MonoBehaviour {
     public LanmeRo.UIBuilderScript uiBuilder;
     private GameObject _currentScreen;
     private GameObject _nextScreen;
-    public TransitionManager() {
-    }
-
     public void PrepareScreenTransition() {
         this.transitionAnimator.SetBool("ShowTransition", true);
     }

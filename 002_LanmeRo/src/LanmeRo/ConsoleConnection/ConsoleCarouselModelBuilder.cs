@@ -11,10 +11,6 @@ namespace LanmeRo.ConsoleConnection
 	/// </summary>
 	public class ConsoleCarouselModelBuilder
 	{
-		public ConsoleCarouselModelBuilder()
-		{
-		}
-
 		public CarouselModel BuildModel(JSON sourceJSON)
 		{
 			// Must run before the models are built, so that each action holds its filled command.

@@ -7,10 +7,6 @@ namespace LanmeRo.DancerProfile
 	/// </summary>
 	public class DancerProfileBackButtonScript : MonoBehaviour
 	{
-		public DancerProfileBackButtonScript()
-		{
-		}
-
 		public void OnBackPressed()
 		{
 			// Wired to the back button's event in the scene; it only forwards the press to the

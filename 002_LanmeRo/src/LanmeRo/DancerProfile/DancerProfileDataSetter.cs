@@ -24,11 +24,6 @@ namespace LanmeRo.DancerProfile
 		/// </summary>
 		private static int _isPulsingHash = Animator.StringToHash("IsPulsing");
 
-		public DancerProfileDataSetter()
-		{
-		}
-			
-
 		/// <summary>
 		/// Implements MonoBehaviour.Start
 		/// </summary>

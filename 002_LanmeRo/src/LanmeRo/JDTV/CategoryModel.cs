@@ -5,10 +5,6 @@ namespace LanmeRo.JDTV
 {
 	public class CategoryModel
 	{
-		public CategoryModel ()
-		{
-		}
-
 		public string Id { get; private set; }
 
 		public string Label { get; private set; }

@@ -30,10 +30,6 @@ namespace LanmeRo.Network
 
         private bool _isCompleted = false;
 
-        public ConsoleDiscoveryAgentCustomJD()
-        {
-        }
-
         public override void Discover()
         {
             UnityEngine.Debug.Log("ConsoleDiscoveryAgentCustomJD: Start searching for console(s)...");

@@ -15,10 +15,6 @@ namespace LanmeRo.Network
             WindowsPhone = 4
         }
 
-        public TitleIDValidator()
-        {
-        }
-
         private static TitleID[] _wiiUTitleIDs =
         {
             new TitleID( "0005000010179100", 2015, "NOA", Phones.None ),

@@ -5,8 +5,6 @@ using UnityEngine;
 namespace LanmeRo.Network{
 	public class WWWUploadRequest : UploadRequest
 	{
-		public WWWUploadRequest() : base() {}
-
 		public void Init(string filePath, string uri, WWWForm formData)
 		{
 			this.Init(uri,formData);

@@ -37,9 +37,6 @@ namespace LanmeRo.Network.JD2015
     {
         public int Coach { get; set; }
 
-        public PhoneMessage_Lobby()
-            : base() { }
-
         public override void serialize( JSON outMessage )
         {
             outMessage.SetField( "State", (int)PhoneState.Lobby );
@@ -64,11 +61,6 @@ namespace LanmeRo.Network.JD2015
 
         public float Z { get; set; } 
 
-        public PhoneMessage_Scoring()
-            : base()
-        {
-        }
-
         public override void serialize( JSON outMessage )
         {
             outMessage.SetField( "State", (int)PhoneState.Sensor );
@@ -91,11 +83,6 @@ namespace LanmeRo.Network.JD2015
 
     public class PhoneMessage_DanceNow : PhoneMessage
     {
-        public PhoneMessage_DanceNow()
-            : base()
-        {
-        }
-
         public override void serialize( JSON outMessage )
         {
             outMessage.SetField( "State", (int)PhoneState.DanceNow );
@@ -109,11 +96,6 @@ namespace LanmeRo.Network.JD2015
 
     public class PhoneMessage_Menu : PhoneMessage
     {
-        public PhoneMessage_Menu()
-            : base()
-        {
-        }
-
         public override void serialize( JSON outMessage )
         {
             outMessage.SetField( "State", (int)PhoneState.Menu );

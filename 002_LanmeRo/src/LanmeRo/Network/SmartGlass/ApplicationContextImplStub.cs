@@ -5,10 +5,6 @@ namespace LanmeRo.Network.SmartGlass
     /// </summary>
     public class ApplicationContextImplStub : ApplicationContextImpl
     {
-        public ApplicationContextImplStub() : base()
-        {
-        }
-
         public void onInitialize(string configuration)
         {
         }

@@ -12,10 +12,6 @@ namespace LanmeRo.Network.SmartGlass
 
         string _hostIp;
 
-        public ClientConnectionImplAndroid(): base()
-        {
-        }
-
         public bool open(string hostIp)
         {
             Debug.Log("Smartglass.ClientConnectionImplAndroid: Opening connection on host: " + hostIp);

@@ -9,8 +9,6 @@ namespace LanmeRo.Network.SmartGlass
     /// </summary>
     public class ClientConnectionImplStub : ClientConnectionImpl
     {
-        public ClientConnectionImplStub() : base() { }
-
         //Connection
 
         public bool open(string hostIp)

@@ -18,10 +18,6 @@ namespace LanmeRo.Network.SmartGlass
         private string _host;
         private uint _requestID;
 
-        public SGUploadRequest() : base()
-        {
-        }
-
         /// <summary>
         /// Must be called before Post; it sets the URI and form through the base class and tags the
         /// request ID.

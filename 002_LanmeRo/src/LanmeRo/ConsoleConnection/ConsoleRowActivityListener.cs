@@ -1,6 +1,5 @@
 using LanmeRo.Carousel;
 using LanmeRo.Network;
-using LightJSON;
 using UnityEngine;
 
 namespace LanmeRo.ConsoleConnection
